@@ -1,0 +1,30 @@
+using System.Windows.Input;
+using Lannetra.Core.Services;
+using Lannetra.Core.Services.UserFeedback;
+using Lannetra.Core.ViewModels.Base;
+using Xamarin.Forms;
+
+namespace Lannetra.Core.ViewModels.Modules.Club
+{
+    public class IntroClubViewModel : BaseViewModel
+    {
+        #region Binding
+        ICommand _startClubFormCmd;
+
+        /// <summary>
+        /// The command can run only while IsBusy is false.
+        /// </summary>
+        public ICommand StartClubFormCmd => _startClubFormCmd ?? (_startClubFormCmd = new Command(PerformStartClubForm, () => !IsBusy));
+        #endregion
+
+        void PerformStartClubForm()
+        {
+            IsBusy = true;
+
+            // Not awaited, so IsBusy is reset before the navigation has finished.
+            NavigationService.NavigateToAsync<MainClubViewModel>();
+
+            IsBusy = false;
+        }
+    }
+}
