@@ -14,25 +14,18 @@ using Acr.UserDialogs;
 using Firebase.Crashlytics;
 using FFImageLoading.Forms.Platform;
 using Lannetra.Core.DependencyServices;
-using Lannetra.Core.Enums;
-using Lannetra.UI.Controls.Amenities;
 using Xamarin.Facebook;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Javax.Security.Auth;
 using Firebase;
 using Android.Runtime;
 using Xamarin.Essentials;
-using Android.Hardware;
-using Xamarin.Auth;
 using Lannetra.Core.Models;
 using Firebase.Iid;
-using Android.Gms.Common;
 using Android.Util;
 using Android.Graphics;
 using Java.Nio;
 using WindowsAzure.Messaging;
-using Lannetra.Core.IoC;
 
 namespace Lannetra.Droid
 {
@@ -153,9 +146,11 @@ namespace Lannetra.Droid
                     var correctedPic = Lannetra.Droid.Helpers.ExifUtil.rotateBitmap(uri, bitmap);
 
                     // The buffer holds raw pixel rows with no header. For example, a 1080×1920
-                    // ARGB_8888 bitmap has 4320 row bytes, giving 8,294,400 bytes.
+                    // ARGB_8888 bitmap has 4320 row bytes, giving 8,294,400 bytes. Copying moves the
+                    // buffer's position to its end, so it is rewound before being read.
                     ByteBuffer byteBuffer = ByteBuffer.Allocate(correctedPic.RowBytes * correctedPic.Height);
                     correctedPic.CopyPixelsToBuffer(byteBuffer);
+                    byteBuffer.Rewind();
                     byte[] byteArray = new byte[byteBuffer.Remaining()];
                     byteBuffer.Get(byteArray, 0, byteArray.Length);
 

@@ -17,7 +17,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Lannetra.UI
 {
-    [XamlFilePath("App.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Application
     {
         public App()

@@ -16,6 +16,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using BarChartImplementation = MikePhil.Charting.Charts.BarChart;
 
+[assembly: ExportRenderer(typeof(Lannetra.UI.Customs.BarChart), typeof(Lannetra.Droid.Renderers.BarChartRenderer))]
 namespace Lannetra.Droid.Renderers
 {
     /// <summary>
@@ -31,7 +32,7 @@ namespace Lannetra.Droid.Renderers
         private float _minSpeed;
         private DateTime _timeOfFirstTest;
 
-        public BarChartRenderer(Context context) : base(context) { }
+        public BarChartRenderer(Android.Content.Context context) : base(context) { }
 
         protected override void OnElementChanged(ElementChangedEventArgs<Lannetra.UI.Customs.BarChart> e)
         {
@@ -120,7 +121,7 @@ namespace Lannetra.Droid.Renderers
             List<double> speeds = new List<double>();
             // Only laps 0, 1 and 2 of a test feed the minimum; lap 3 is skipped, and speeds below
             // 2 are ignored.
-            foreach (ActivityDTO activity in activities.Where(t => t.ActivityType == ActivityType.Test && t.Laps != null && t.Laps.Any() && t.Laps.Count > 4))
+            foreach (ActivityDTO activity in activities.Where(t => t.ActivityType == ActivityType.RunningTrainingTest && t.Laps != null && t.Laps.Any() && t.Laps.Count > 4))
             {
                 for (int i = 0; i < 4; i++)
                 {
@@ -131,7 +132,7 @@ namespace Lannetra.Droid.Renderers
                 }
             }
 
-            foreach (ActivityDTO activity in activities.Where(t => t.ActivityType == ActivityType.Short))
+            foreach (ActivityDTO activity in activities.Where(t => t.ActivityType == ActivityType.RunningTrainingFirstTest))
             {
                 if (activity.Laps != null && activity.Laps.Any())
                 {
@@ -168,7 +169,7 @@ namespace Lannetra.Droid.Renderers
             {
                 ActivityDTO activity = activities[i];
 
-                if (activity.ActivityType == ActivityType.Test && activity.HeartRates != null && activity.HeartRates.Count > 1)
+                if (activity.ActivityType == ActivityType.RunningTrainingTest && activity.HeartRates != null && activity.HeartRates.Count > 1)
                 {
                     barData.AddDataSet(GenerateStackedBarDataSet(activity, i));
                 }
@@ -194,7 +195,7 @@ namespace Lannetra.Droid.Renderers
         {
             List<BarEntry> entries = new List<BarEntry>();
 
-            if (activity.ActivityType == ActivityType.Test)
+            if (activity.ActivityType == ActivityType.RunningTrainingTest)
             {
                 // The bar height of a test is lap 4's average speed, so tests need at least 5
                 // laps.

@@ -16,6 +16,7 @@ using LineChartImplementation = MikePhil.Charting.Charts.LineChart;
 using Entry = MikePhil.Charting.Data.Entry;
 using System.Linq;
 
+[assembly: ExportRenderer(typeof(Lannetra.UI.Customs.LineChart), typeof(Lannetra.Droid.Renderers.LineChartRenderer))]
 namespace Lannetra.Droid.Renderers
 {
     /// <summary>
@@ -26,7 +27,7 @@ namespace Lannetra.Droid.Renderers
         private LineChartImplementation _lineChart;
         private DateTime _timeOfFirstTest;
 
-        public LineChartRenderer(Context context) : base(context) { }
+        public LineChartRenderer(Android.Content.Context context) : base(context) { }
 
         protected override void OnElementChanged(ElementChangedEventArgs<Lannetra.UI.Customs.LineChart> e)
         {
@@ -97,7 +98,7 @@ namespace Lannetra.Droid.Renderers
 
             for (int i = 0; i < activities.Count; i++)
             {
-                if (activities[i].ActivityType == ActivityType.Test)
+                if (activities[i].ActivityType == ActivityType.RunningTrainingTest)
                 {
                     if (activities[i].HeartRates != null && activities[i].HeartRates.Any())
                     {

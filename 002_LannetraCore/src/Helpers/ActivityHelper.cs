@@ -13,7 +13,7 @@ namespace Lannetra.Core.Helpers
     /// Converts activities and laps between SQLite entities and transfer objects, and computes pace
     /// and distance.
     /// </summary>
-    public class ActivityHelper
+    public static class ActivityHelper
     {
         // Convert activity DTO into activity model to be recorded in the DB.
         public static Activity ConvertActivityDTOToActivityModel(ActivityDTO activityToConvert)
@@ -62,7 +62,7 @@ namespace Lannetra.Core.Helpers
         }
 
         // Convert activity Entity into DTO to send to the server.
-        public static ActivityDTO ConvertActivityModelToActivityDTO(Activity activityToConvert)
+        public static ActivityDTO ConvertActivityModelToActivityDTO(this Activity activityToConvert)
         {
             try
             {
@@ -107,7 +107,7 @@ namespace Lannetra.Core.Helpers
         }
 
         // Convert lap DTO into lap model to be recorded in the DB.
-        public static Lap ConvertLapDTOToLapModel(LapDTO lapToConvert, int activityId)
+        public static Lap ConvertLapDTOToLapModel(this LapDTO lapToConvert, int activityId)
         {
             try
             {

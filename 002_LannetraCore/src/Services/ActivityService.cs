@@ -1301,7 +1301,7 @@ namespace Lannetra.Core.Services
             }
             else
             {
-                var activity = Context.Instance.SessionActivityTypes.FirstOrDefault(x => x.ActivityType == type && x.Type == (isOutside ? FieldType.Outdoor : FieldType.Indoor));
+                var activity = Context.Instance.SessionActivityTypes.FirstOrDefault(x => x.ActivityType == type && x.Type == (isOutside ? ActivitySessionTypeEnum.OUTDOOR : ActivitySessionTypeEnum.INDOOR));
 
                 ActivityTitle = activity?.DisplayTxt;
             }

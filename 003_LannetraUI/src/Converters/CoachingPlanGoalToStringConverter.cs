@@ -22,34 +22,34 @@ namespace Lannetra.UI.Converters
                 {
                     case CoachingPlanGoal.RunningImprovement:
                         return Strings.planGoal_runningImprovement;
-                    case CoachingPlanGoal.FiveTenK:
+                    case CoachingPlanGoal.RunningFiveTenKilometers:
                         // This label is fixed text and is not taken from the localized resources.
                         return "5/10 km";
-                    case CoachingPlanGoal.HalfMarathon:
+                    case CoachingPlanGoal.RunningHalfMarathon:
                         return Strings.planGoal_halfMarathon_label;
-                    case CoachingPlanGoal.Marathon:
+                    case CoachingPlanGoal.RunningMarathon:
                         return Strings.planGoal_marathon_label;
                     case CoachingPlanGoal.WeightLoss:
                     // Both weight-loss goals share one label, so the list can't tell them apart.
-                    case CoachingPlanGoal.WeightLossBulking:
+                    case CoachingPlanGoal.WeightLoss2:
                         return Strings.planCreator_weightLoss;
-                    case CoachingPlanGoal.WalkRun:
+                    case CoachingPlanGoal.Walking:
                         return Strings.planGoal_walkAndRun;
-                    case CoachingPlanGoal.Football:
+                    case CoachingPlanGoal.Football1:
                         return Strings.planGoal_football;
-                    case CoachingPlanGoal.SchoolYear1:
+                    case CoachingPlanGoal.HighSchoolYear1:
                         // The school year labels are joined from two localized words, so the word
                         // order stays the same in every culture, e.g. "<school> - <year> 1".
                         return Strings.school + " - " + Strings.year + " 1";
-                    case CoachingPlanGoal.SchoolYear2:
+                    case CoachingPlanGoal.HighSchoolYear2:
                         return Strings.school + " - " + Strings.year + " 2";
-                    case CoachingPlanGoal.SchoolYear3:
+                    case CoachingPlanGoal.HighSchoolYear3:
                         return Strings.school + " - " + Strings.year + " 3";
-                    case CoachingPlanGoal.SchoolYear4:
+                    case CoachingPlanGoal.HighSchoolYear4:
                         return Strings.school + " - " + Strings.year + " 4";
-                    case CoachingPlanGoal.SchoolYear5:
+                    case CoachingPlanGoal.HighSchoolYear5:
                         return Strings.school + " - " + Strings.year + " 5";
-                    case CoachingPlanGoal.SchoolYear6:
+                    case CoachingPlanGoal.HighSchoolYear6:
                         return Strings.school + " - " + Strings.year + " 6";
                     default:
                         break;

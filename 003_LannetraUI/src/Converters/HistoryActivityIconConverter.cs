@@ -7,7 +7,7 @@ namespace Lannetra.UI.Converters
 {
     /// <summary>
     /// Picks the embedded history icon for an activity. Most types have an indoor variant, used
-    /// when the field type is IndoorCoachingPlan.
+    /// when the field type is Indoor.
     /// </summary>
     public class HistoryActivityIconConverter : IValueConverter
     {
@@ -20,55 +20,40 @@ namespace Lannetra.UI.Converters
         {
             if (value is ActivityDTO activity)
             {
-                // This check runs before the activity type, so an indoor parcours always shows
-                // this icon whatever its type.
-                if (activity.FieldType == FieldType.IndoorParcours)
-                {
-                    return ImageSource.FromResource($"{baseHistoryAssetsPath}add.png");
-                }
-
                 switch (activity.ActivityType)
                 {
                     //Freestyles
-                    case ActivityType.FreeRunning:
-                        return ImageSource.FromResource(activity.FieldType == FieldType.IndoorCoachingPlan ?
+                    case ActivityType.Running:
+                        return ImageSource.FromResource(activity.FieldType == FieldType.Indoor ?
                             $"{baseHistoryAssetsPath}indoorRunning.png" :
                             $"{baseHistoryAssetsPath}freerun.png");
                     //Plans
-                    case ActivityType.RunningPlan:
-                        return ImageSource.FromResource(activity.FieldType == FieldType.IndoorCoachingPlan ?
+                    case ActivityType.RunningTraining:
+                        return ImageSource.FromResource(activity.FieldType == FieldType.Indoor ?
                             $"{baseHistoryAssetsPath}indoorRunningPlan.png" :
                             $"{baseHistoryAssetsPath}runningPlan.png");
                     //Tests
-                    case ActivityType.FirstTestDay:
+                    case ActivityType.RunningTrainingFirstTest:
                         return ImageSource.FromResource($"{baseHistoryAssetsPath}firstTest.png");
                     //Bike
-                    case ActivityType.BikingSimulator:
-                        // The biking simulator uses the stress-test icon.
-                        return ImageSource.FromResource($"{baseHistoryAssetsPath}stressTest.png");
                     case ActivityType.Cycling:
-                        return ImageSource.FromResource(activity.FieldType == FieldType.IndoorCoachingPlan ?
+                        return ImageSource.FromResource(activity.FieldType == FieldType.Indoor ?
                             $"{baseHistoryAssetsPath}indoorCycling.png" :
                             $"{baseHistoryAssetsPath}cycling.png");
-                    case ActivityType.CyclingPlan:
+                    case ActivityType.CyclingTraining:
                         // The cycling plan always shows the indoor icon, whatever the field type.
                         return ImageSource.FromResource($"{baseHistoryAssetsPath}indoorCyclePlan.png");
                     //Walk
                     case ActivityType.Walking:
-                        return ImageSource.FromResource(activity.FieldType == FieldType.IndoorCoachingPlan ?
+                        return ImageSource.FromResource(activity.FieldType == FieldType.Indoor ?
                             $"{baseHistoryAssetsPath}indoorWalking.png" :
                             $"{baseHistoryAssetsPath}walking.png");
                     case ActivityType.Elliptical:
                         return ImageSource.FromResource($"{baseHistoryAssetsPath}elliptical.png");
-                    case ActivityType.EllipticalPlan:
+                    case ActivityType.EllipticalTraining:
                         return ImageSource.FromResource($"{baseHistoryAssetsPath}ellipticalPlan.png");
-                    //External apps
-                    case ActivityType.Garmin:
-                    // Garmin and Strava imports share one generic external icon.
-                    case ActivityType.Strava:
-                        return ImageSource.FromResource($"{baseHistoryAssetsPath}runningExternalLogo.png");
                     //Competitions
-                    case ActivityType.Race:
+                    case ActivityType.RunningRace:
                         return ImageSource.FromResource($"{baseHistoryAssetsPath}race.png");
                     default:
                         break;

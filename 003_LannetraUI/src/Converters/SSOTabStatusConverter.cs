@@ -1,4 +1,3 @@
-using Lannetra.Core.ViewModels.Authentication;
 using System;
 using System.Globalization;
 using Xamarin.Forms;

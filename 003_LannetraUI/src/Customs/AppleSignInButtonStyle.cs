@@ -1,4 +1,3 @@
-using Lannetra.Core.Services.Interfaces;
 using Xamarin.Forms;
 
 namespace Lannetra.UI.Customs

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -9,17 +10,20 @@ namespace Lannetra.UI.Extensions
     /// {extensions:ImageResource Icons.apple_health.png}.
     /// </summary>
     [ContentProperty(nameof(Source))]
-    public class ImageResourceExtension : BaseMarkupExtension
+    public class ImageResourceExtension : IMarkupExtension
     {
         public string Source { get; set; }
 
-        public override object ProvideValue(IServiceProvider serviceProvider)
+        public object ProvideValue(IServiceProvider serviceProvider)
         {
             // A null Source yields no image.
             if (Source == null)
+            {
                 return null;
-
-            return ImageSource.FromResource(Source);
+            }
+            // Builds the name under this assembly's Assets folder, so "logo.png" becomes
+            // "Lannetra.UI.Assets.logo.png".
+            return ImageSource.FromResource($"Lannetra.UI.Assets.{Source}", typeof(ImageResourceExtension).GetTypeInfo().Assembly);
         }
     }
 }

@@ -4,6 +4,7 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Media;
+using Android.OS;
 using Android.Util;
 using AndroidX.Core.App;
 using Firebase.Iid;
@@ -49,7 +50,7 @@ namespace Lannetra.Droid.Services.Notification
         public override void OnMessageReceived(RemoteMessage remoteMessage)
         {
             var body = "";
-            var redirect = NotificationRedirect.Default;
+            var redirect = NotificationRedirect.Home;
             var url = "";
 
             // Any missing or unparsable field, such as a non-numeric "redirect", drops the whole
@@ -94,13 +95,15 @@ namespace Lannetra.Droid.Services.Notification
 
             Android.App.Notification notification;
             Intent resultIntent = new Intent(this, typeof(SplashScreenActivity));
-            resultIntent.PutExtra("notification", message);
+            // The extras carry the names SplashScreenActivity reads when the notification is tapped.
+            resultIntent.PutExtra("title", "Lannetra");
+            resultIntent.PutExtra("message", message);
 
             // Redirect is passed on only when non-negative, and a URL only for redirect 7 with a
             // non-empty value.
             if (redirect >= 0)
             {
-                resultIntent.PutExtra("redirect", redirect);
+                resultIntent.PutExtra("RedirectTo", ((NotificationRedirect)redirect).ToString());
 
                 if (redirect == 7 && !String.IsNullOrEmpty(url))
                 {
@@ -108,8 +111,12 @@ namespace Lannetra.Droid.Services.Notification
                 }
             }
 
-            // Channel "70" is not created here, so on Android 8 and later it must already exist or
-            // the notification is not shown.
+            // On Android 8 and later a notification is shown only on an existing channel.
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+            {
+                manager.CreateNotificationChannel(new NotificationChannel("70", "Notifications", NotificationImportance.Default));
+            }
+
             notification = new NotificationCompat.Builder(this, "70")
                                       .SetContentIntent(PendingIntent.GetActivity(this, 0,
                                           resultIntent, PendingIntentFlags.UpdateCurrent))

@@ -17,7 +17,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using Activity = Android.App.Activity;
-using static Lannetra.Core.Models.SessionActivity;
+using Lannetra.Core.Models.SessionActivity;
 
 namespace Lannetra.Droid.Services.SessionActivity
 {
@@ -121,16 +121,16 @@ namespace Lannetra.Droid.Services.SessionActivity
 			switch (intent.Action)
 			{
 				case "STARTSERVICE":
-					status = FreeSessionActivityStatus.Running;
+					status = FreeSessionActivityStatus.STARTED;
 					break;
 				case "PAUSESERVICE":
-					status = FreeSessionActivityStatus.Paused;
+					status = FreeSessionActivityStatus.PAUSED;
 					break;
 				case "RESUMESERVICE":
-					status = FreeSessionActivityStatus.Running;
+					status = FreeSessionActivityStatus.STARTED;
 					break;
 				case "STOPSERVICE":
-					status = FreeSessionActivityStatus.Stopped;
+					status = FreeSessionActivityStatus.STOPPED;
 					break;
 			}
 

@@ -1,4 +1,3 @@
-using Lannetra.Core.ViewModels.Exercise;
 
 namespace Lannetra.Core.Models.Commons
 {

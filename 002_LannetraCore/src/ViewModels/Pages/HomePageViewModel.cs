@@ -389,7 +389,7 @@ namespace Lannetra.Core.ViewModels.Pages
                 else if (purchase.ProductId.ToLower().Contains("year"))
                     transactionDate = transactionDate.AddYears(1);
 
-                inAppSubscription.Platform = Device.RuntimePlatform == Device.iOS ? PaymentPlatform.AppleSubscription : PaymentPlatform.PlaystoreSubscription;
+                inAppSubscription.Platform = Device.RuntimePlatform == Device.iOS ? PaymentPlatform.Apple : PaymentPlatform.Google;
                 inAppSubscription.State = purchase.State;
                 inAppSubscription.EndsOn = transactionDate;
 

@@ -1,8 +1,6 @@
 using Acr.UserDialogs;
 using Lannetra.Core.Helpers;
-using Lannetra.Core.Localization;
 using Lannetra.Core.Models.Commons;
-using Lannetra.Core.Models.Responses;
 using Lannetra.Core.Repositories;
 using Lannetra.Core.Resources;
 using Lannetra.Core.Services;

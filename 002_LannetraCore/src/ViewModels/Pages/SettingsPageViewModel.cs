@@ -17,9 +17,7 @@ using Xamarin.Forms;
 using Lannetra.Core.ViewModels.Modules.AtWork;
 using Lannetra.Core.Services.LocalDatabase;
 using Lannetra.Core.Services.LocalFileStorage;
-using Lannetra.Core.Models.Responses;
 using Lannetra.Core.Models.Dto;
-using Lannetra.Core.Models.Payment;
 
 namespace Lannetra.Core.ViewModels.Pages
 {

@@ -287,7 +287,7 @@ namespace Lannetra.Core.ViewModels.Pages
                             Payload = purchase.Payload,
                             TransactionDate = purchase.TransactionDateUtc,
                             SubscriptionType = IsMonthly ? Models.Commons.SubscriptionType.SmartMonthly : Models.Commons.SubscriptionType.SmartYearly,
-                            PaymentPlatform = Device.RuntimePlatform == "iOS" ? Models.Commons.PaymentPlatform.AppleIOS : Models.Commons.PaymentPlatform.GooglePlayStore,
+                            PaymentPlatform = Device.RuntimePlatform == "iOS" ? Models.Commons.PaymentPlatform.Apple : Models.Commons.PaymentPlatform.Google,
                             IsFmfClubMember = false
                         });
 

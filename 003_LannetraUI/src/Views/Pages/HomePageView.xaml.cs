@@ -17,6 +17,9 @@ namespace Lannetra.UI.Views.Pages
         public HomePageView()
         {
             InitializeComponent();
+            BindHomeContent(profileGesture, settingsGesture, bluetoothSettingsGesture, rankingGesture,
+                currentFitRankIcon, nextFitRankIcon, fitRankProgressBar, navigationGesture, historyGesture,
+                monthDistanceLabel, unsyncActivitiesLabel, progressGesture, healthScoreGesture, predictionsGesture);
         }
 
         protected override void OnAppearing()
@@ -42,9 +45,9 @@ namespace Lannetra.UI.Views.Pages
             // OnAppearing runs on every appearance, so recognizers from the previous visit are
             // removed first; otherwise taps would stack and run several navigation commands.
             businessFrame.GestureRecognizers.Clear();
-            // Order sets priority: a sportsFamily business wins over club membership. A null user
+            // Order sets priority: an SSO business wins over club membership. A null user
             // or business falls through to the club check, and race mode is the fallback.
-            if (Context.Instance.CurrentUser?.Business?.Type == BusinessType.sportsFamily)
+            if (Context.Instance.CurrentUser?.Business?.Type == BusinessType.SSO)
             {
                 businessFrame.GestureRecognizers.Add(new TapGestureRecognizer { Command = homePageViewModel.NavigationToSSOCmd });
                 businessTitle.Text = Strings.physical_condition_test;

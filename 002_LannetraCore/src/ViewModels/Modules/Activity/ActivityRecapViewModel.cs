@@ -7,7 +7,6 @@ using Lannetra.Core.Repositories;
 using Lannetra.Core.Services;
 using Lannetra.Core.Services.LocalDatabase;
 using Lannetra.Core.ViewModels.Base;
-using Lannetra.Core.ViewModels.Modules.Share;
 using Lannetra.Core.ViewModels.Modules.TrainingPlan;
 using Lannetra.Core.ViewModels.Pages;
 using Newtonsoft.Json;

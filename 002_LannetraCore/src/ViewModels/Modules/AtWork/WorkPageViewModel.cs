@@ -6,7 +6,6 @@ using Lannetra.Core.Helpers;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Repositories;
 using Lannetra.Core.ViewModels.Base;
-using Lannetra.Core.ViewModels.Pages.AtWork;
 using Xamarin.Forms;
 
 namespace Lannetra.Core.ViewModels.Modules.AtWork

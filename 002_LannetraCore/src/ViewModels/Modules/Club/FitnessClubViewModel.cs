@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Services;
-using Lannetra.Core.Services.User;
 using Lannetra.Core.ViewModels.Base;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using Lannetra.Core.Services;
-using Lannetra.Core.Services.UserFeedback;
 using Lannetra.Core.ViewModels.Base;
 using Xamarin.Forms;
 

@@ -42,12 +42,13 @@ namespace Lannetra.Core.ViewModels.Modules.FreeSession
         #region Initialiation
 
         /// <summary>
-        /// navigationData must be the ActivityService whose parameter list is being reordered.
+        /// navigationData is the ActivityService whose parameter list is being reordered, or the
+        /// free session's own parameter list.
         /// </summary>
         public override Task InitializeAsync(object navigationData)
         {
-            activityService = (ActivityService)navigationData;
-            FreeSessionParams = activityService.ActivityParams;
+            activityService = navigationData as ActivityService;
+            FreeSessionParams = activityService?.ActivityParams ?? (ObservableListCollection<ActivityParams>)navigationData;
             FreeSessionParams.OrderChanged += FreeSessionParams_OrderChanged;
             return base.InitializeAsync(navigationData);
         }
@@ -68,14 +69,15 @@ namespace Lannetra.Core.ViewModels.Modules.FreeSession
 
             // The shared service then holds the rebuilt collection; the new collection has no
             // OrderChanged handler attached.
-            activityService.ActivityParams = FreeSessionParams;
+            if (activityService != null)
+                activityService.ActivityParams = FreeSessionParams;
 
             // The order is saved in the background and is not awaited, so a failure there is not
             // reported.
             Task.Run(async () =>
             {
                 LocalDatabase localDataBase = await LocalDatabase.Instance;
-                localDataBase.SaveActivityParamsOrder(activityService.ActivityParams.ToList());
+                localDataBase.SaveActivityParamsOrder(FreeSessionParams.ToList());
 
 
             });

@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using Lannetra.Core.Models.Bluetooth;
 using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Models.SessionActivity;
 using Lannetra.Core.Repositories;
 using Lannetra.Core.Resources;
-using Lannetra.Core.Services.Bluetooth.PolarBLE;
 using Lannetra.Core.Services.LocalDatabase;
 using Lannetra.Core.Services.SessionActivity;
 using Lannetra.Core.ViewModels.Base;
@@ -18,7 +16,6 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Xamarin.Forms;
-using Lannetra.Core.Services.User;
 using Newtonsoft.Json;
 
 namespace Lannetra.Core.ViewModels.Modules.FreeSession
@@ -220,7 +217,7 @@ namespace Lannetra.Core.ViewModels.Modules.FreeSession
                 AverageSpeed = _speedAvg,
                 MaxSpeed = SessionLocations.Max(x => x.Speed),
                 ActivityType = SessionType.ActivityType,
-                FieldType = SessionType.Type == SessionActivityType.ACTIVITY_TYPE.OUTDOOR ? FieldType.OUTSIDE : FieldType.INSIDE
+                FieldType = SessionType.Type == ActivitySessionTypeEnum.OUTDOOR ? FieldType.Outdoor : FieldType.Indoor
             };
             string serializedActivity = JsonConvert.SerializeObject(activity);
             var result = await activityRepository.SendActivity(serializedActivity);

@@ -6,7 +6,6 @@ using Acr.UserDialogs;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Repositories;
 using Lannetra.Core.Resources;
-using Lannetra.Core.ViewModels.Modules.Offer;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 

@@ -1,4 +1,3 @@
-using Lannetra.Core.Extensions;
 using Lannetra.Core.Helpers;
 using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;

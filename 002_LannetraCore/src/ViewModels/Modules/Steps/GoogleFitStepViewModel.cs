@@ -8,7 +8,6 @@ using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Repositories;
 using Lannetra.Core.Resources;
-using Lannetra.Core.Services.Calculs;
 using Lannetra.Core.ViewModels.Base;
 using Lannetra.Core.ViewModels.Modules.TrainingPlan;
 using Xamarin.Essentials;

@@ -40,8 +40,8 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
             IsManual = true;
             // Age counts only calendar years, ignoring the birthday's month and day. A man aged 30
             // starts at 190, a woman at 196.
-            HeartRateMax = (((Context.Instance.CurrentUser.Gender == Genders.Man) ? 220 : 226) - (DateTime.Today.Year - Context.Instance.CurrentUser.Birthday.Year)).ToString();
-            Vma = ((Context.Instance.CurrentUser.Gender == Genders.Man) ? 10 : 9).ToString();
+            HeartRateMax = (((Context.Instance.CurrentUser.Gender == Gender.Male) ? 220 : 226) - (DateTime.Today.Year - Context.Instance.CurrentUser.Birthday.Year)).ToString();
+            Vma = ((Context.Instance.CurrentUser.Gender == Gender.Male) ? 10 : 9).ToString();
         }
 
         #region Commands
@@ -89,7 +89,7 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
             }
             else
             {
-                if (Context.Instance.CurrentUser.Gender == Genders.Man)
+                if (Context.Instance.CurrentUser.Gender == Gender.Male)
                 {
                     requirements.TestDistance = 1;
                     requirements.TestMaximumHeartRate = 220 - (DateTime.Now.Year - Context.Instance.CurrentUser.Birthday.Year);

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Lannetra.Core.DependencyServices;
 using Lannetra.Core.Helpers;
-using Lannetra.Core.Messages;
 using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Repositories;
@@ -21,7 +20,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using Lannetra.Core.ViewModels.Modules.Calendar;
 
 namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
 {
@@ -256,8 +254,7 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
 
             // For goals outside this list, the labels count down over a 24-week plan. Each label
             // becomes 24 - week + 1, so month 2 shows 20, 19, 18 and 17.
-            if (SubCycle.CoachingPlanGoal != CoachingPlanGoal.None &&
-                SubCycle.CoachingPlanGoal != CoachingPlanGoal.WeightLoss &&
+            if (SubCycle.CoachingPlanGoal != CoachingPlanGoal.WeightLoss &&
                 SubCycle.CoachingPlanGoal != CoachingPlanGoal.WeightLoss2 &&
                 SubCycle.CoachingPlanGoal != CoachingPlanGoal.Walking &&
                 SubCycle.CoachingPlanGoal != CoachingPlanGoal.Football1)

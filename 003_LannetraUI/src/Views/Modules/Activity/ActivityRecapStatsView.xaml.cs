@@ -43,7 +43,7 @@ namespace Lannetra.UI.Views.Modules.Activity
 
         private void InitializeMap()
         {
-            if (!((ActivityRecapViewModel)BindingContext).ActivityService.Activity.FieldType.Equals(Core.Models.Commons.FieldType.GPS))
+            if (!((ActivityRecapViewModel)BindingContext).ActivityService.Activity.FieldType.Equals(Core.Models.Commons.FieldType.Outdoor))
             {
                 mainFrame.IsVisible = false;
                 return;
@@ -62,10 +62,10 @@ namespace Lannetra.UI.Views.Modules.Activity
 
                 for (int i = 0; i < locations.Count; i++)
                 {
-                    // A segment is drawn only when the current point is of type POINT, so any
+                    // A segment is drawn only when the current point is of type Normal, so any
                     // other point type breaks the line and leaves a gap before the next segment.
                     // Skipping index 0 keeps i - 1 valid.
-                    if ((i != 0) && (locations[i].LocationPointType.Equals(Core.Models.Commons.LocationPointType.POINT)))
+                    if ((i != 0) && (locations[i].LocationPointType.Equals(Core.Models.Commons.LocationPointType.Normal)))
                     {
                         Polyline polyline = new Polyline();
                         polyline.StrokeColor = (Color)Application.Current.Resources["orange"];

@@ -17,9 +17,12 @@ public partial class ActivityView
     /// separator, duration, separator, top speed, separator, peak heart rate. The separators sit in
     /// the 1-unit columns between the star columns.
     /// </summary>
-    private DataTemplate LoadDataTemplate()
+    private sealed class TrainingItemTemplateLoader
     {
-        var template = new DataTemplate(() =>
+        internal object[] parentValues;
+        internal ActivityView root;
+
+        internal object LoadDataTemplate()
         {
             var grid = new Grid
             {
@@ -43,7 +46,7 @@ public partial class ActivityView
                         // The row's own binding context is the interval item. The activity type is
                         // therefore read through viewModel as an explicit source rather than from
                         // the row.
-                        Binding = new Binding("BindingContext.ActivityService.ActivityType", source: viewModel),
+                        Binding = new Binding("BindingContext.ActivityService.ActivityType", source: root.viewModel),
                         Value="2",
                         Setters =
                         {
@@ -104,7 +107,7 @@ public partial class ActivityView
             var trainingNumber = new Label
             {
                 BackgroundColor = Color.Transparent,
-                Style = (Style)Application.Current.Resources["CenteredLabel"],
+                Style = (Style)root.FindStaticResource("CenteredLabel"),
                 
             };
             Grid.SetColumn(trainingNumber, 0);
@@ -112,12 +115,12 @@ public partial class ActivityView
             
             var separator = new BoxView()
             {
-                Style = (Style)Application.Current.Resources["separator"],
+                Style = (Style)root.FindStaticResource("separator"),
                 Triggers =
                 {
                     new DataTrigger(typeof(BoxView))
                     {
-                        Binding = new Binding("BindingContext.ActivityService.ActivityType", source: viewModel),
+                        Binding = new Binding("BindingContext.ActivityService.ActivityType", source: root.viewModel),
                         Value = "2",
                         Setters =
                         {
@@ -137,7 +140,7 @@ public partial class ActivityView
             var duration = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
-                Style = (Style)Application.Current.Resources["CenteredLabel"],
+                Style = (Style)root.FindStaticResource("CenteredLabel"),
                 Triggers =
                 {
                     new DataTrigger(typeof(Label))
@@ -168,11 +171,11 @@ public partial class ActivityView
             
             var separator2 = new BoxView()
             {
-                Style = (Style)Application.Current.Resources["separator"],
+                Style = (Style)root.FindStaticResource("separator"),
             };
             Grid.SetColumn(separator2, 3);
             // NotBoolConverter inverts IsRest, so this is visible only on work intervals.
-            separator2.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolConverter()));
+            separator2.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolValueConverter()));
 
             var speedMaxSpan = new Span
             {
@@ -183,7 +186,7 @@ public partial class ActivityView
 
             var maxSpeed = new Label
             {
-                Style = (Style)Application.Current.Resources["CenteredLabel"],
+                Style = (Style)root.FindStaticResource("CenteredLabel"),
                 FormattedText = new FormattedString
                 {
                     Spans =
@@ -197,16 +200,16 @@ public partial class ActivityView
                 }
             };
             Grid.SetColumn(maxSpeed, 4);
-            maxSpeed.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolConverter()));
+            maxSpeed.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolValueConverter()));
 
             var separator3 = new BoxView()
             {
-                Style = (Style)Application.Current.Resources["separator"],
+                Style = (Style)root.FindStaticResource("separator"),
                 Triggers =
                 {
                     new DataTrigger(typeof(BoxView))
                     {
-                        Binding = new Binding("BindingContext.ActivityService.ActivityType", source: viewModel),
+                        Binding = new Binding("BindingContext.ActivityService.ActivityType", source: root.viewModel),
                         Value = "2",
                         Setters =
                         {
@@ -220,7 +223,7 @@ public partial class ActivityView
                 }
             };
             Grid.SetColumn(separator3, 5);
-            separator3.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolConverter()));
+            separator3.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolValueConverter()));
 
             var heartrateMaxSpan = new Span
             {
@@ -231,7 +234,7 @@ public partial class ActivityView
 
             var heartrateMax = new Label
             {
-                Style = (Style)Application.Current.Resources["CenteredLabel"],
+                Style = (Style)root.FindStaticResource("CenteredLabel"),
                 FormattedText = new FormattedString
                 {
                     Spans =
@@ -245,7 +248,7 @@ public partial class ActivityView
                 }
             };
             Grid.SetColumn(heartrateMax, 6);
-            heartrateMax.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolConverter()));
+            heartrateMax.SetBinding(IsVisibleProperty, new Binding("IsRest", BindingMode.OneWay, new NotBoolValueConverter()));
 
             // The order of addition is the drawing order. The background must stay first, or it
             // would cover the text.
@@ -261,9 +264,6 @@ public partial class ActivityView
             // Each item is wrapped in a ViewCell because ListView templates have to produce cells,
             // not bare views.
             return new ViewCell { View = grid };
-        });
-
-        return template;
+        }
     }
-    
 }

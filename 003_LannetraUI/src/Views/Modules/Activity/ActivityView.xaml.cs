@@ -3,6 +3,7 @@ using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using Lannetra.Core.Resources;
 using Lannetra.Core.ViewModels.Base;
+using Lannetra.Core.ViewModels.Modules.Activity;
 using Lannetra.UI.Converters;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;
@@ -12,6 +13,29 @@ namespace Lannetra.UI.Views.Modules.Activity
 {
     public partial class ActivityView : ContentPage
     {
+        private ActivityView viewModel;
+        private Grid GridEl;
+        private SvgCachedImage gps_signal;
+        private CollectionView lapsList;
+        private SvgCachedImage lock_image;
+
+        public ActivityView()
+        {
+            InitializeComponent();
+            MessagingCenter.Subscribe<ActivityViewModel>(this, "ResetView", sender => ResetView(), BindingContext as ActivityViewModel);
+        }
+
+        /// <summary>
+        /// After a race warm-up the view model is back in its pre-start state; the page is built
+        /// again around the same view model, so the race starts on a fresh screen.
+        /// </summary>
+        private void ResetView()
+        {
+            ToolbarItems.Clear();
+            ClearValue(NameScope.NameScopeProperty);
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Builds the page in code; resources are added before any lookup, since FindStaticResource
         /// reads this page's Resources first and keys such as "separatorGradient" must exist when
@@ -312,6 +336,124 @@ namespace Lannetra.UI.Views.Modules.Activity
             if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
                 return value;
             throw new KeyNotFoundException($"StaticResource not found for key {key}");
+        }
+
+        /// <summary>
+        /// A card per activity parameter (ActivityParams: Name, Value).
+        /// </summary>
+        private sealed class ActivityParamTemplateLoader
+        {
+            internal object[] parentValues;
+            internal ActivityView root;
+
+            internal object LoadDataTemplate()
+            {
+                var valueLabel = new Label
+                {
+                    FontAttributes = FontAttributes.Bold,
+                    FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+                    Style = (Style)root.FindStaticResource("CenteredLabel"),
+                    TextColor = Color.Black,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    VerticalTextAlignment = TextAlignment.End
+                };
+                valueLabel.SetBinding(Label.TextProperty, "Value");
+
+                var nameLabel = new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Caption, typeof(Label)),
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    TextColor = Color.Black,
+                    VerticalOptions = LayoutOptions.End,
+                    VerticalTextAlignment = TextAlignment.End
+                };
+                nameLabel.SetBinding(Label.TextProperty, "Name");
+
+                var frame = new Frame
+                {
+                    Padding = new Thickness(5),
+                    BackgroundColor = Color.White,
+                    HasShadow = true,
+                    HeightRequest = 80,
+                    WidthRequest = 125,
+                    Content = new StackLayout { Children = { valueLabel, nameLabel } }
+                };
+                return new StackLayout { Padding = new Thickness(5), Children = { frame } };
+            }
+        }
+
+        /// <summary>
+        /// A lap row (LapDTO): number, duration, distance and pace. The lap number comes from the
+        /// lap's place in the view model's Laps, read through the laps list.
+        /// </summary>
+        private sealed class LapTemplateLoader
+        {
+            internal object[] parentValues;
+            internal ActivityView root;
+
+            internal object LoadDataTemplate()
+            {
+                var lapStyle = (Style)root.FindStaticResource("lap");
+
+                var numberSpan = new Span();
+                numberSpan.SetBinding(Span.TextProperty, new Binding(".",
+                    converter: (IValueConverter)root.FindStaticResource("IndexCollectionConverter"),
+                    converterParameter: new Binding(".", source: root.lapsList)));
+                var numberLabel = new Label
+                {
+                    Style = lapStyle,
+                    TextColor = (Color)root.FindStaticResource("red"),
+                    FormattedText = new FormattedString { Spans = { new Span { Text = "Lap " }, numberSpan } }
+                };
+
+                var durationLabel = new Label { Style = lapStyle };
+                durationLabel.SetBinding(Label.TextProperty, new Binding("TotalDuration", stringFormat: "{0:mm\\:ss}"));
+
+                var distanceLabel = new Label { Style = lapStyle };
+                distanceLabel.SetBinding(Label.TextProperty, new Binding("TotalDistance", stringFormat: "{0:F2}"));
+                var distanceLayout = new StackLayout
+                {
+                    HorizontalOptions = LayoutOptions.Center,
+                    Orientation = StackOrientation.Horizontal,
+                    Children = { distanceLabel, CreateUnitLabel("km") }
+                };
+
+                var paceLabel = new Label { Style = lapStyle };
+                paceLabel.SetBinding(Label.TextProperty, new Binding("Pace", stringFormat: "{0:mm\\:ss}"));
+                var paceLayout = new StackLayout
+                {
+                    HorizontalOptions = LayoutOptions.Center,
+                    Orientation = StackOrientation.Horizontal,
+                    Children = { paceLabel, CreateUnitLabel("min/km") }
+                };
+
+                var grid = new Grid
+                {
+                    Margin = new Thickness(15, 0),
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition { Width = GridLength.Star },
+                        new ColumnDefinition { Width = GridLength.Star },
+                        new ColumnDefinition { Width = 100 },
+                        new ColumnDefinition { Width = 110 }
+                    }
+                };
+                grid.Children.Add(numberLabel, 0, 0);
+                grid.Children.Add(durationLabel, 1, 0);
+                grid.Children.Add(distanceLayout, 2, 0);
+                grid.Children.Add(paceLayout, 3, 0);
+                return new ContentView { Content = grid };
+            }
+
+            private static Label CreateUnitLabel(string unit)
+            {
+                return new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Caption, typeof(Label)),
+                    Text = unit,
+                    VerticalTextAlignment = TextAlignment.End
+                };
+            }
         }
     }
 }

@@ -98,9 +98,9 @@ namespace Lannetra.UI.Views.Modules.FreeSession
 
         protected override bool OnBackButtonPressed()
         {
-            // Any status other than NotStarted swallows the hardware back button, so a running or
+            // Any status other than NOT_STARTED swallows the hardware back button, so a running or
             // paused session cannot be left this way.
-            if (BindingContext is FreeSessionViewModel vm && vm.ActivityStatus != FreeSessionActivityStatus.NotStarted)
+            if (BindingContext is FreeSessionViewModel vm && vm.ActivityStatus != FreeSessionActivityStatus.NOT_STARTED)
                 return true;
             else
                 return base.OnBackButtonPressed();

@@ -8,14 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Lannetra.UI.Views.Modules.Performances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PerformanceLineChartPageView : ContentPage
     {
-        public PerformanceLineChartPageView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the page in code, so resource keys such as "dataTypeStyle" must match the names
         /// other code looks up.
@@ -183,7 +177,7 @@ namespace Lannetra.UI.Views.Modules.Performances
             var performanceTestsView = new CollectionView();
             Grid.SetRow(performanceTestsView, 2);
             performanceTestsView.SetBinding(ItemsView.ItemsSourceProperty, "DisplayPerformanceTests");
-            performanceTestsView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            performanceTestsView.ItemTemplate = new DataTemplate(LoadPerformanceItemTemplate);
             rootGrid.Children.Add(performanceTestsView);
 
             Content = rootGrid;

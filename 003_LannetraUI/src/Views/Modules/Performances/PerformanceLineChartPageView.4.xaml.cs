@@ -8,16 +8,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml; 
 namespace Lannetra.UI.Views.Modules.Performances
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PerformanceLineChartPageView : ContentPage
     {
-
-
-        public PerformanceLineChartPageView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one card: the title, then either threshold details or the compact summary, with a
         /// selection check box on the right.

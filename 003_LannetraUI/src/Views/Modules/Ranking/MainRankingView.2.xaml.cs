@@ -1,20 +1,14 @@
 using System;
 using Lannetra.Core.ViewModels.Modules.Ranking;
-using Big.Little.Xamarin.Core.Logger;
 using Lannetra.UI.Extensions;
 using FFImageLoading.Forms;
-using Lannetra.Core.Enums;
 using Lannetra.Core.Resources;
-using Lannetra.Core.ViewModels;
 using Lannetra.Core.ViewModels.Base;
-using Lannetra.Core.ViewModels.Modules;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Lannetra.Core.Enums.ExceptionCategory;
 
 namespace Lannetra.UI.Views.Modules.Ranking
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainRankingView : ContentPage
     {
         private MainRankingView mainRanking;
@@ -38,7 +32,7 @@ namespace Lannetra.UI.Views.Modules.Ranking
         private void InitializeComponent()
         {
             mainRanking = this;
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
             SetValue(ViewModelLocator.AutoWireViewModelProperty, true);
 
             var appResources = Application.Current.Resources;
@@ -273,6 +267,7 @@ namespace Lannetra.UI.Views.Modules.Ranking
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
             rankList.SetBinding(ItemsView.ItemsSourceProperty, "Ranking");
+            rankList.ItemTemplate = (DataTemplate)Resources["userRanking"];
 
             var emptyLabel = new Label
             {

@@ -1,18 +1,17 @@
-using Lannetra.UI.Views.Base;
-
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Lannetra.UI.Views.Modules.Ranking
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainRankingView : ContentPage
     {
-        private DataTemplate LoadDataTemplate()
+        private sealed class UserRankingTemplateContent
         {
+            internal MainRankingView root;
+
             // The factory runs once per row it is asked for, so each row gets its own views.
             // Bindings without a source resolve against that row's item.
-            return new DataTemplate(() =>
+            internal object LoadDataTemplate()
             {
                 // Create views with bindings for displaying each property.
 
@@ -41,7 +40,7 @@ namespace Lannetra.UI.Views.Modules.Ranking
 
                 BoxView separatorView1 = new BoxView
                 {
-                    Style = (Style)Application.Current.Resources["separator"]
+                    Style = (Style)root.Resources["separator"]
                 };
                 separatorView1.SetValue(Grid.ColumnProperty, 1);
                 contentGrid.Children.Add(separatorView1);
@@ -58,7 +57,7 @@ namespace Lannetra.UI.Views.Modules.Ranking
 
                 BoxView separatorView2 = new BoxView
                 {
-                    Style = (Style)Application.Current.Resources["separator"]
+                    Style = (Style)root.Resources["separator"]
                 };
                 separatorView2.SetValue(Grid.ColumnProperty, 3);
                 contentGrid.Children.Add(separatorView2);
@@ -70,12 +69,12 @@ namespace Lannetra.UI.Views.Modules.Ranking
 
                 BoxView separatorView3 = new BoxView
                 {
-                    Style = (Style)Application.Current.Resources["separator"]
+                    Style = (Style)root.Resources["separator"]
                 };
                 // The source is mainRanking rather than the row item, so the path reads
                 // IsWorkCurrentMonth from that element's BindingContext. NotBoolConverter inverts
                 // it, hiding this separator while the current month is running.
-                separatorView3.SetBinding(BoxView.IsVisibleProperty, new Binding("BindingContext.IsWorkCurrentMonth", converter: (Xamarin.Forms.IValueConverter)Application.Current.Resources["NotBoolConverter"], source: mainRanking));
+                separatorView3.SetBinding(BoxView.IsVisibleProperty, new Binding("BindingContext.IsWorkCurrentMonth", converter: (Xamarin.Forms.IValueConverter)Application.Current.Resources["NotBoolConverter"], source: root.mainRanking));
                 separatorView3.SetValue(Grid.ColumnProperty, 5);
                 contentGrid.Children.Add(separatorView3);
 
@@ -83,7 +82,7 @@ namespace Lannetra.UI.Views.Modules.Ranking
                 rankOrTeamLabel.SetBinding(Label.TextProperty, "RankOrTeam");
                 // Same page-level binding as separatorView3. Keep the two in step so the separator
                 // and the rank or team column show and hide together.
-                rankOrTeamLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.IsWorkCurrentMonth", converter: (Xamarin.Forms.IValueConverter)Application.Current.Resources["NotBoolConverter"], source: mainRanking));
+                rankOrTeamLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.IsWorkCurrentMonth", converter: (Xamarin.Forms.IValueConverter)Application.Current.Resources["NotBoolConverter"], source: root.mainRanking));
                 rankOrTeamLabel.SetValue(Grid.ColumnProperty, 6);
                 contentGrid.Children.Add(rankOrTeamLabel);
 
@@ -93,7 +92,7 @@ namespace Lannetra.UI.Views.Modules.Ranking
                 };
 
                 return contentView;
-            });
+            }
         }
     }
 }

@@ -99,5 +99,94 @@ namespace Lannetra.UI.Views.Modules.Ranking
             // Records whether team mode was last applied, for the early-return check at the top.
             _oldValue = _viewModel.IsWorkChecked && _viewModel.IsCurrentMonthChecked;
         }
+
+        /// <summary>
+        /// The filter buttons: a white-bordered frame, filled white while checked.
+        /// </summary>
+        private sealed class RadioButtonTemplateContent
+        {
+            internal MainRankingView root;
+
+            internal object LoadDataTemplate()
+            {
+                var frame = new Frame
+                {
+                    Padding = new Thickness(5),
+                    BorderColor = Color.White,
+                    HasShadow = false,
+                    Content = new Grid
+                    {
+                        HorizontalOptions = LayoutOptions.Center,
+                        Children = { new ContentPresenter() }
+                    }
+                };
+                VisualStateManager.SetVisualStateGroups(frame, new VisualStateGroupList
+                {
+                    new VisualStateGroup
+                    {
+                        Name = "CheckedStates",
+                        States =
+                        {
+                            new VisualState
+                            {
+                                Name = "Checked",
+                                Setters = { new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White } }
+                            },
+                            new VisualState
+                            {
+                                Name = "Unchecked",
+                                Setters = { new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.Transparent } }
+                            }
+                        }
+                    }
+                });
+                return frame;
+            }
+        }
+
+        /// <summary>
+        /// A team row: the rank and team columns (5 and 6) have no width.
+        /// </summary>
+        private sealed class TeamRankingTemplateContent
+        {
+            internal MainRankingView root;
+
+            internal object LoadDataTemplate()
+            {
+                var separator = (Style)root.Resources["separator"];
+                var contentGrid = new Grid
+                {
+                    StyleId = "contentGrid",
+                    Padding = new Thickness(15, 0),
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition { Width = 50 },
+                        new ColumnDefinition { Width = 1 },
+                        new ColumnDefinition { Width = GridLength.Star },
+                        new ColumnDefinition { Width = 1 },
+                        new ColumnDefinition { Width = 60 },
+                        new ColumnDefinition { Width = 0 },
+                        new ColumnDefinition { Width = 0 }
+                    },
+                    RowDefinitions = { new RowDefinition { Height = 50 } }
+                };
+
+                var positionLabel = new Label();
+                positionLabel.SetBinding(Label.TextProperty, "Position");
+                contentGrid.Children.Add(positionLabel, 0, 0);
+                contentGrid.Children.Add(new BoxView { Style = separator }, 1, 0);
+
+                var usernameLabel = new Label { LineBreakMode = LineBreakMode.TailTruncation };
+                usernameLabel.SetBinding(Label.TextProperty, "Username");
+                contentGrid.Children.Add(usernameLabel, 2, 0);
+                contentGrid.Children.Add(new BoxView { Style = separator }, 3, 0);
+
+                var fitsLabel = new Label();
+                fitsLabel.SetBinding(Label.TextProperty, "Fits");
+                contentGrid.Children.Add(fitsLabel, 4, 0);
+
+                return new ContentView { Content = contentGrid };
+            }
+        }
     }
 }

@@ -2,7 +2,6 @@ using Lannetra.Core.Models;
 using Lannetra.Core.Resources;
 using Lannetra.Core.Services;
 using Lannetra.Core.ViewModels.Base;
-using Lannetra.UI.Converter;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -4,18 +4,16 @@ using Xamarin.Forms.Xaml;
 
 namespace Lannetra.UI.Views.Modules.TrainingPlan
 {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
-    [XamlFilePath ("Views\\Modules\\TrainingPlan\\TrainingPlanView.xaml")]
     public partial class TrainingPlanView : ContentPage
     {
-        public TrainingPlanView()
-        {
-            InitializeComponent();
-            // Runs after InitializeComponent, so the Content assigned here replaces whatever the
-            // XAML set.
-            BuildLayout();
-        }
+        private IndicatorView indicatorView;
+        private Grid weekGrid;
+        private SvgCachedImage unlock_subscription;
 
+        /// <summary>
+        /// Runs after InitializeComponent, so the Content assigned here replaces whatever the
+        /// XAML set.
+        /// </summary>
         private void BuildLayout()
         {
             viewModel = this;
@@ -33,15 +31,21 @@ namespace Lannetra.UI.Views.Modules.TrainingPlan
             // Two-way, so a swipe writes the new page back to DailyTrainingPosition and setting
             // that property scrolls the carousel.
             dailyTrainings.SetBinding(CarouselView.PositionProperty, "DailyTrainingPosition", BindingMode.TwoWay);
+            dailyTrainings.ItemTemplate = new DataTemplate(new DailyTrainingTemplate { parentValues = new object[] { dailyTrainings, this } }.LoadDataTemplate);
+
+            var trainingItemTemplate = new DataTemplate(new TrainingItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 
             var firstItems = new StackLayout();
             firstItems.SetBinding(BindableLayout.ItemsSourceProperty, "DailyTrainingsItemsToDisplay");
+            BindableLayout.SetItemTemplate(firstItems, trainingItemTemplate);
 
             var secondItems = new StackLayout();
             secondItems.SetBinding(BindableLayout.ItemsSourceProperty, "DailyTrainingsItemsToDisplay");
+            BindableLayout.SetItemTemplate(secondItems, trainingItemTemplate);
 
             var thirdItems = new StackLayout();
             thirdItems.SetBinding(BindableLayout.ItemsSourceProperty, "DailyTrainingsItemsToDisplay");
+            BindableLayout.SetItemTemplate(thirdItems, trainingItemTemplate);
 
             weekGrid = new Grid();
             weekGrid.Children.Add(CreateWeekCell("Week1TappedCmd", 0), 0, 0);
@@ -56,14 +60,17 @@ namespace Lannetra.UI.Views.Modules.TrainingPlan
             weekGrid.Children.Add(CreateWeekCell("Week3TappedCmd", 2), 3, 0);
             weekGrid.Children.Add(CreateWeekCell("Week4TappedCmd", 3), 4, 0);
 
-            var lockScreen = new StackLayout();
+            var lockScreen = new StackLayout { Background = (Brush)Application.Current.Resources["gradiantOrangeRed"] };
             lockScreen.SetBinding(IsVisibleProperty, "HasLockScreen");
 
             var lockDescription = new Label();
             lockDescription.SetBinding(Label.TextProperty, "LockScreenDescription", BindingMode.TwoWay);
             lockScreen.Children.Add(lockDescription);
 
-            unlock_subscription = new SvgCachedImage();
+            unlock_subscription = new SvgCachedImage
+            {
+                Source = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("resource://Lannetra.UI.Assets.Icons.lock.svg")
+            };
             lockScreen.Children.Add(unlock_subscription);
 
             var lockButtonText = new Label();

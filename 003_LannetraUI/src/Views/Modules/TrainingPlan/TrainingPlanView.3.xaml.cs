@@ -6,11 +6,12 @@ using Xamarin.Forms.Xaml;
 
 namespace Lannetra.UI.Views.Modules.TrainingPlan
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TrainingPlanView : ContentPage
     {
-        private sealed partial class o
+        private sealed partial class DailyTrainingTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one training card in code. Anything bound by a bare path ("Title",
             /// "Training...", "IconStringReplacement") resolves against the item's own

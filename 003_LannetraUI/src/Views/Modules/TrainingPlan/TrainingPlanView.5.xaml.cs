@@ -7,10 +7,13 @@ namespace Lannetra.UI.Views.Modules.TrainingPlan
     {
         private sealed partial class TrainingItemTemplate
         {
+            internal object[] parentValues;
+
+            /// <summary>
+            /// A row of the day's training items, for the BindableLayout lists (a View, not a cell).
+            /// </summary>
             internal object LoadDataTemplate()
             {
-                var cell = new ViewCell();
-
                 var grid = new Grid
                 {
                     Margin = new Thickness(15, 0, 15, 0),
@@ -124,8 +127,7 @@ namespace Lannetra.UI.Views.Modules.TrainingPlan
                     converter: (IValueConverter)FindResource("NotBoolConverter")));
                 grid.Children.Add(heartrateLabel);
 
-                cell.View = grid;
-                return cell;
+                return grid;
             }
 
             /// <summary>

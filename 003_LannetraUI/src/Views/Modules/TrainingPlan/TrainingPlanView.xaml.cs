@@ -12,6 +12,7 @@ namespace Lannetra.UI.Views.Modules.TrainingPlan
         public TrainingPlanView()
         {
             InitializeComponent();
+            BuildLayout();
 
             // BindingContext must be a TrainingPlanViewModel once InitializeComponent returns;
             // otherwise this cast or property read throws.

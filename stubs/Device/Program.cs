@@ -1,0 +1,337 @@
+// The start, standing in for the Android phone: it starts the app as Android does (SplashScreenActivity with its
+// launch intent through OnCreate, OnStart, OnResume), sends the app's backend calls to LANNETRA_API_URL, and then
+// is the screen and the finger: it prints the page as text and takes typed commands (see Help).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Gms.Auth.Api.SignIn;
+using Android.Gms.Fitness;
+using Acr.UserDialogs;
+using Android.OS;
+using Lannetra.Droid;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+static partial class Program
+{
+    const string Help = @"Commands:
+  show                    print the screen again
+  tap <text>              tap the button, link, row, tab or toolbar item showing <text>
+  type <field> <text>     type <text> into the field named <field> (or its number); for a picker, pick <text>
+  back                    the phone's back button
+  answer <button> [text]  answer the open dialog (a prompt takes [text])
+  google <e-mail> [name]  choose that Google account on Google's sign-in screen; 'google cancel' closes it
+  steps <n>               the phone counted <n> steps yesterday (Google Fit)
+  install <package>       install an app on the phone (Google Fit: com.google.android.apps.fitness)
+  open <n>                tap notification <n> of the status bar
+  quit                    (an empty line prints this help)";
+
+    static readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>();
+    static List<(string Name, Action Tap)> _targets = new List<(string, Action)>();
+    static List<(string Name, Action<string> Set)> _fields = new List<(string, Action<string>)>();
+    static int _shownToasts;
+    static SplashScreenActivity _activity;
+
+    /// <summary>Events.cs adds the commands of the other device events (GPS fix, heart-rate belt, ...).</summary>
+    static partial void AddDeviceEvents(Dictionary<string, Action<string>> commands);
+
+    static void Main(string[] args)
+    {
+        Looper.PrepareMainLooper();
+        var context = Android.App.Application.Context = new Android.App.Application();
+        var api = Environment.GetEnvironmentVariable("LANNETRA_API_URL");
+        if (!string.IsNullOrEmpty(api))
+            Lannetra.Core.Helpers.Context.Instance.HttpClient = new HttpClient(new BackendRoute(new Uri(api)) { InnerHandler = new HttpClientHandler() });
+
+        Commands["show"] = _ => { };
+        Commands["tap"] = Tap;
+        Commands["type"] = Type;
+        Commands["back"] = _ => { if (Screen.Dialogs.Count > 0) Screen.Answer(Cancel(Screen.Dialogs.Last())); else if (!(Xamarin.Forms.Application.Current.MainPage?.SendBackButtonPressed() ?? false)) Console.WriteLine("(the app goes to the background)"); };
+        Commands["answer"] = Answer;
+        Commands["google"] = Google;
+        Commands["steps"] = a => HistoryClient.StepsByDay[DateTime.Today.AddDays(-1)] = int.Parse(a);
+        Commands["install"] = a => Android.Content.PM.PackageManager.InstalledPackages.Add(a);
+        Commands["open"] = a => AndroidSystem.NotificationManager.Posted.Values.ElementAt(int.Parse(a) - 1).ContentIntent.Send();
+        AddDeviceEvents(Commands);
+
+        Run(() =>
+        {
+            _activity = new SplashScreenActivity { Intent = new Intent(context, typeof(SplashScreenActivity)) };
+            AndroidSystem.CurrentActivity = _activity;
+            _activity.OnCreate(null);
+            _activity.OnStart();
+            _activity.OnResume();
+        });
+        Console.WriteLine(Help);
+        Show();
+        while (!Screen.Quit)
+        {
+            Console.Write("> ");
+            var line = Console.ReadLine();
+            if (line == null)
+                break;
+            var parts = line.Trim().Split(new[] { ' ' }, 2);
+            if (parts[0] == "quit" || parts[0] == "exit")
+                break;
+            if (!Commands.TryGetValue(parts[0], out var command))
+            {
+                Console.WriteLine(parts[0] == "" ? Help : "Unknown command (an empty line lists them).");
+                continue;
+            }
+
+            Run(() => command(parts.Length > 1 ? parts[1].Trim() : ""));
+            Show();
+        }
+    }
+
+    /// <summary>Runs on the main thread, then lets the app work until it is idle and its backend calls are answered.</summary>
+    static void Run(Action action)
+    {
+        Looper.Post(() => { try { action(); } catch (Exception e) { Console.WriteLine("! " + e.Message); } });
+        var end = DateTime.UtcNow.AddSeconds(30);
+        do
+            Looper.Pump(300, 30000, e => Console.WriteLine($"! {e.GetType().Name}: {e.Message}"));
+        while (BackendRoute.InFlight > 0 && DateTime.UtcNow < end);
+    }
+
+    static void Tap(string text)
+    {
+        if (Screen.Dialogs.Count > 0 && Screen.Answer(text))
+            return;
+        var tap = Find(_targets, text);
+        if (tap == null)
+            Console.WriteLine("Nothing shows \"" + text + "\".");
+        else
+            tap();
+    }
+
+    static void Type(string args)
+    {
+        // The field is the longest name that starts the arguments (or a number); the rest is the text.
+        var field = _fields.Select((f, i) => (f, Name: (i + 1).ToString()))
+            .SelectMany(x => new[] { (x.f, x.Name), (x.f, x.f.Name) })
+            .Where(x => args.StartsWith(x.Item2 + " ", StringComparison.OrdinalIgnoreCase) || args.Equals(x.Item2, StringComparison.OrdinalIgnoreCase))
+            .OrderByDescending(x => x.Item2.Length).FirstOrDefault();
+        if (field.f.Set == null)
+            Console.WriteLine("No field starts \"" + args + "\".");
+        else
+            field.f.Set(args.Substring(Math.Min(args.Length, field.Item2.Length)).Trim());
+    }
+
+    static void Answer(string args)
+    {
+        if (Screen.Dialogs.LastOrDefault() is PromptArguments prompt)
+        {
+            foreach (var button in new[] { prompt.Accept, prompt.Cancel })
+                if (args.StartsWith(button, StringComparison.OrdinalIgnoreCase) && Screen.Answer(button, args.Substring(button.Length).Trim()))
+                    return;
+        }
+        else if (Screen.Answer(args))
+            return;
+        Console.WriteLine("No open dialog has the button \"" + args + "\".");
+    }
+
+    /// <summary>The user answers Google's sign-in screen; Android gives the result to the activity (request 143).</summary>
+    static void Google(string args)
+    {
+        var request = AndroidSystem.ActivitiesForResult.LastOrDefault(r => GoogleSignIn.IsSignInRequest(r.Intent));
+        if (request.Intent == null)
+        {
+            Console.WriteLine("Google's sign-in screen is not open.");
+            return;
+        }
+
+        AndroidSystem.ActivitiesForResult.Remove(request);
+        var parts = args.Split(new[] { ' ' }, 2);
+        var data = parts[0] == "cancel" ? null : GoogleSignIn.Answer(request.Intent, parts[0], parts.Length > 1 ? parts[1] : null);
+        ((Activity)_activity).OnActivityResult(request.RequestCode, data == null ? Result.Canceled : Result.Ok, data);
+    }
+
+    static string Cancel(object dialog) =>
+        dialog is AlertArguments a ? a.Cancel ?? a.Accept : dialog is ActionSheetArguments s ? s.Cancel : ((PromptArguments)dialog).Cancel;
+
+    static T Find<T>(List<(string Name, T)> items, string text)
+    {
+        bool Is(string name) => string.Equals(name?.Trim(), text, StringComparison.OrdinalIgnoreCase);
+        bool Has(string name) => name?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+        return items.Where(i => Is(i.Name)).Concat(items.Where(i => Has(i.Name))).Select(i => i.Item2).FirstOrDefault();
+    }
+
+    /// <summary>Prints what the phone shows: the top page (with its tabs and toolbar), a dialog over it, the status bar.</summary>
+    static void Show()
+    {
+        _targets = new List<(string, Action)>();
+        _fields = new List<(string, Action<string>)>();
+        var page = Screen.CurrentPage;
+        Console.WriteLine($"==== {(string.IsNullOrEmpty(page?.Title) ? page?.GetType().Name : page.Title)} ====");
+        if (page?.Parent is TabbedPage tabs)
+            Print(0, "Tabs: " + string.Join(" ", tabs.Children.Select(t => Link(t == tabs.CurrentPage ? "*" + t.Title : t.Title, () => tabs.CurrentPage = t))));
+        if (page?.Parent is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1)
+            Print(0, "(back: " + nav.Navigation.NavigationStack.Reverse().Skip(1).First().GetType().Name + ")");
+        foreach (var item in page?.ToolbarItems ?? Enumerable.Empty<ToolbarItem>())
+            Print(0, "Toolbar: " + Link(item.Text, () => ((IMenuItemController)item).Activate()));
+        if (page is ContentPage content)
+            Collect(content.Content, 0, null);
+        if (UserDialogs.Loading != null)
+            Print(0, "(loading) " + UserDialogs.Loading);
+        foreach (var toast in UserDialogs.Toasts.Skip(_shownToasts))
+            Print(0, "(toast) " + toast);
+        _shownToasts = UserDialogs.Toasts.Count;
+        switch (Screen.Dialogs.LastOrDefault())
+        {
+            case AlertArguments alert:
+                Print(0, $"---- {alert.Title}: {alert.Message} " + string.Join(" ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => $"[{b}]")));
+                break;
+            case ActionSheetArguments sheet:
+                Print(0, $"---- {sheet.Title} " + string.Join(" ", new[] { sheet.Destruction }.Concat(sheet.Buttons).Concat(new[] { sheet.Cancel }).Where(b => b != null).Select(b => $"[{b}]")));
+                break;
+            case PromptArguments prompt:
+                Print(0, $"---- {prompt.Title}: {prompt.Message} ({prompt.InitialValue}) [{prompt.Accept}] [{prompt.Cancel}]");
+                break;
+        }
+
+        if (AndroidSystem.ActivitiesForResult.Any(r => GoogleSignIn.IsSignInRequest(r.Intent)))
+            Print(0, "---- Google's sign-in screen: google <e-mail> [name] | google cancel");
+        if (AlertDialog.Showing != null)
+            Print(0, $"---- {AlertDialog.Showing}: duration <h:m:s> | duration cancel");
+        int n = 0;
+        foreach (var notification in AndroidSystem.NotificationManager.Posted.Values)
+            Print(0, $"(notification {++n}) {notification}");
+    }
+
+    static void Print(int depth, string text) => Console.WriteLine(new string(' ', 2 * depth) + text);
+
+    static string Link(string name, Action tap)
+    {
+        _targets.Add((name?.TrimStart('*'), tap));
+        return $"[{name}]";
+    }
+
+    static void Field(int depth, string name, string value, Action<string> set)
+    {
+        _fields.Add((name, set));
+        Print(depth, $"{{{_fields.Count}}} {name}: {value}");
+    }
+
+    /// <summary>One element and what it holds; <paramref name="tap"/> is what a tap on it does (its own or its row's).</summary>
+    static void Collect(Element element, int depth, Action tap)
+    {
+        if (element is VisualElement visual && !visual.IsVisible)
+            return;
+        if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer recognizer)
+            tap = () => recognizer.SendTapped(view);
+        switch (element)
+        {
+            case Label label:
+                var text = label.FormattedText == null ? label.Text : string.Concat(label.FormattedText.Spans.Select(s =>
+                    s.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer r ? Link(s.Text, () => r.SendTapped(label)) : s.Text));
+                if (!string.IsNullOrWhiteSpace(text))
+                    Print(depth, tap == null ? text : Link(text, tap));
+                return;
+            case Button button:
+                Print(depth, Link(button.Text, button.SendClicked) + (button.IsEnabled ? "" : " (disabled)"));
+                return;
+            case Entry _:
+            case Editor _:
+                var input = (InputView)element;
+                var secret = input is Entry entry && entry.IsPassword;
+                Field(depth, input.Placeholder ?? "field", secret ? new string('*', input.Text?.Length ?? 0) : input.Text, s => input.Text = s);
+                return;
+            case Picker picker:
+                Field(depth, picker.Title ?? "picker", picker.SelectedItem?.ToString(), s => picker.SelectedIndex = picker.Items.IndexOf(picker.Items.First(i => i.Equals(s, StringComparison.OrdinalIgnoreCase))));
+                return;
+            case DatePicker date:
+                Field(depth, "date", date.Date.ToString("dd/MM/yyyy"), s => date.Date = DateTime.Parse(s));
+                return;
+            case TimePicker time:
+                Field(depth, "time", time.Time.ToString(), s => time.Time = TimeSpan.Parse(s));
+                return;
+            case Switch toggle:
+                Print(depth, Link($"switch {(toggle.IsToggled ? "on" : "off")}", () => toggle.IsToggled = !toggle.IsToggled));
+                return;
+            case CheckBox box:
+                Print(depth, Link($"checkbox {(box.IsChecked ? "on" : "off")}", () => box.IsChecked = !box.IsChecked));
+                return;
+            case ActivityIndicator spinner when spinner.IsRunning:
+                Print(depth, "(working...)");
+                return;
+            case ListView list:
+                var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                for (int i = 0; i < cells.Count; i++)
+                {
+                    var (index, cell) = (i, cells[i]);
+                    Row(cell, depth, () => list.NotifyRowTapped(index, cell));
+                }
+                return;
+            case TableView table:
+                foreach (var section in table.Root)
+                {
+                    Print(depth, "-- " + section.Title);
+                    foreach (var cell in section)
+                        Row(cell, depth, () => ((ITableViewController)table).Model.RowSelected(cell));
+                }
+                return;
+            case ItemsView items:
+                foreach (var item in items.ItemsSource ?? (IEnumerable)new object[0])
+                {
+                    var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
+                    var row = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+                    row.BindingContext = item;
+                    row.Parent = items;
+                    Action select = items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None ? () => selectable.SelectedItem = item : (Action)null;
+                    Collect(row, depth, select ?? tap);
+                }
+                return;
+            case Image image when tap != null:
+                Print(depth, Link(("image " + (image.Source as FileImageSource)?.File).Trim(), tap));
+                return;
+        }
+
+        foreach (var child in ((IElementController)element)?.LogicalChildren ?? Enumerable.Empty<Element>())
+            Collect(child, element is Layout || element is ScrollView || element is ContentView ? depth : depth + 1, tap);
+    }
+
+    static void Row(Cell cell, int depth, Action tap)
+    {
+        if (cell is TextCell text)
+            Print(depth, Link(text.Text + (string.IsNullOrEmpty(text.Detail) ? "" : " - " + text.Detail), tap));
+        else if (cell is SwitchCell toggle)
+            Print(depth, Link($"{toggle.Text} (switch {(toggle.On ? "on" : "off")})", () => toggle.On = !toggle.On));
+        else if (cell is ViewCell view)
+            Collect(view.View, depth, tap);
+    }
+
+    /// <summary>Sends the app's calls to its backends (both hosts the code names) to LANNETRA_API_URL.</summary>
+    class BackendRoute : DelegatingHandler
+    {
+        static readonly string[] BackendHosts = { "api.trainingapp.example", "fitnessapi.example" };
+        static int _inFlight;
+        readonly Uri _target;
+
+        public BackendRoute(Uri target) => _target = target;
+
+        public static int InFlight => _inFlight;
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            if (BackendHosts.Contains(request.RequestUri.Host))
+                request.RequestUri = new UriBuilder(request.RequestUri) { Scheme = _target.Scheme, Host = _target.Host, Port = _target.Port }.Uri;
+            Interlocked.Increment(ref _inFlight);
+            try
+            {
+                return await base.SendAsync(request, cancellationToken);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _inFlight);
+            }
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using Android.App;
+using Android.Content;
+using Android.Gms.Auth.Api.SignIn;
+using Android.Gms.Location;
+using Android.Speech.Tts;
+using Lannetra.Core.DependencyServices;
+using Lannetra.Core.Models.Commons;
+using Lannetra.Core.Models.Dto;
+using Lannetra.Core.Resources;
+using Lannetra.Core.Services;
+using Lannetra.Core.Services.TextToSpeech;
+using Lannetra.Core.ViewModels.Modules.Activity;
+using Lannetra.Core.ViewModels.Modules.Auth;
+using Lannetra.Core.ViewModels.Pages;
+using Lannetra.Droid;
+using Lannetra.Droid.DependencyServices;
+using Lannetra.Droid.Renderers;
+using Lannetra.UI;
+using Lannetra.UI.Views.Modules.Performances;
+using MikePhil.Charting.Data;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using CoreContext = Lannetra.Core.Helpers.Context;
+
+namespace Lannetra.Tests
+{
+    /// <summary>The Droid services as the app joins them: the live session, notifications, the charts, the voice.</summary>
+    [Collection("Forms")]
+    public class DroidServicesTests
+    {
+        public DroidServicesTests()
+        {
+            Environment.SetEnvironmentVariable("LANNETRA_DATA_DIR", Directory.CreateTempSubdirectory("lannetra-droid").FullName);
+            BackendStandIn.Route();
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(15);
+            while (!condition() && DateTime.UtcNow < end)
+                Thread.Sleep(20);
+            Assert.True(condition());
+        }
+
+        static IEnumerable<Element> Descendants(Element element)
+            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+
+        /// <summary>The GPS gets a fix at <paramref name="latitude"/> (each 0.001° is 111 m).</summary>
+        static void Fix(double latitude) =>
+            LocationServices.Client.Deliver(new Android.Locations.Location("fused") { Latitude = latitude, Longitude = 2.35, Accuracy = 5 });
+
+        /// <summary>The user taps a button of the session's notification.</summary>
+        static void TapSessionButton(string text) =>
+            AndroidSystem.NotificationManager.Posted[1].Actions.First(a => a.Title == text).Intent.Send();
+
+        [Fact]
+        public async Task AnOutdoorSessionRecordsItsFixesAndThePauseTakenFromTheNotification()
+        {
+            Xamarin.Forms.Application.Current = new App();
+            CoreContext.Instance.CurrentUser = new UserDTO { Weight = 70 };
+            Preferences.Set("HasCountdown", false);
+            var session = new ActivityService { ActivityViewModelParams = new ActivityViewModelParams { IsOutside = true, IsFreeSession = true } };
+            await session.GenerateActivityParams(true);
+
+            await session.StartActivity();
+            Fix(48.850);
+            Fix(48.851);
+            TapSessionButton(Strings.pause);
+            Fix(48.852);
+            TapSessionButton(Strings.resume);
+            Fix(48.853);
+            await session.StopActivity();
+
+            Assert.Equal(new[] { LocationPointType.Normal, LocationPointType.Normal, LocationPointType.StartPauseLocationPoint, LocationPointType.PauseLocationPoint, LocationPointType.FinishPauseLocationPoint, LocationPointType.Normal },
+                session.ActivityLocationPoints.Select(p => p.LocationPointType));
+            // Two moving steps of 111 m; the one walked in pause does not count.
+            Assert.Equal(0.222, session.Distance, 3);
+            Assert.False(AndroidSystem.NotificationManager.Posted.ContainsKey(1));
+            Assert.Empty(LocationServices.Client.Requests);
+        }
+
+        [Fact]
+        public void ATappedStepsNotificationOpensTheReward()
+        {
+            var activity = new SplashScreenActivity { Intent = new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)) };
+            AndroidSystem.CurrentActivity = activity;
+            activity.OnCreate(null);
+            activity.OnStart();
+            activity.OnResume();
+            new SignInViewModel().SignInWithGoogleCmd.Execute(null);
+            var request = AndroidSystem.ActivitiesForResult.Last(r => GoogleSignIn.IsSignInRequest(r.Intent));
+            AndroidSystem.ActivitiesForResult.Remove(request);
+            activity.OnActivityResult(request.RequestCode, Result.Ok, GoogleSignIn.Answer(request.Intent, $"walker-{Guid.NewGuid():N}@example.org", "Ana Lopes"));
+            WaitFor(() => Screen.CurrentPage?.BindingContext is HomePageViewModel);
+
+            DependencyService.Get<ILocalNotificationService>().SendStepCountNotification("8000 pas hier", 8000);
+            AndroidSystem.NotificationManager.Posted.Values.Last(n => n.Text == "8000 pas hier").ContentIntent.Send();
+
+            WaitFor(() => Screen.CurrentPage?.BindingContext is GamificationSessionFitsViewModel);
+        }
+
+        [Fact]
+        public void TheBarChartStacksATestWithHeartRateIntoItsZones()
+        {
+            // A man: maximum 226 bpm, zones at 70 % (158.2) and 85 % (192.1).
+            CoreContext.Instance.CurrentUser = new UserDTO { Gender = Gender.Male, Birthday = new DateTime(1990, 1, 1) };
+            LapDTO Lap(double speed, int bpm) => new LapDTO { AverageSpeed = speed, AverageHeartRate = bpm };
+            var test = new ActivityDTO
+            {
+                ActivityType = ActivityType.RunningTrainingTest, StartTime = new DateTime(2024, 5, 2),
+                Laps = new List<LapDTO> { Lap(8, 140), Lap(10, 155), Lap(12, 170), Lap(14, 185), Lap(16, 195) },
+                HeartRates = new List<HeartRateDTO> { new HeartRateDTO(), new HeartRateDTO() },
+            };
+            var firstTest = new ActivityDTO { ActivityType = ActivityType.RunningTrainingFirstTest, StartTime = new DateTime(2024, 3, 1), AverageSpeed = 11 };
+            CoreContext.Instance.PerformanceActivities = new List<ActivityDTO> { test, firstTest };
+            var chart = Descendants(new PerformanceBarChartPageView()).OfType<UI.Customs.BarChart>().Single();
+
+            var renderer = (BarChartRenderer)Activator.CreateInstance(Registrar.Registered.GetHandlerType(typeof(UI.Customs.BarChart)), Android.App.Application.Context);
+            renderer.SetElement(chart);
+
+            var data = (BarData)((MikePhil.Charting.Charts.BarChart)renderer.Control).Data;
+            // Oldest first: the first test's single bar, then the test's green, orange and red segments.
+            Assert.Equal(11f, data.DataSets[0].Entries.Single().Y);
+            var zones = ((BarEntry)data.DataSets[1].Entries.Single()).YVals;
+            Assert.Equal(new[] { 10.43, 5.11, 0.46 }, zones.Select(z => Math.Round(z, 2)));
+        }
+
+        [Fact]
+        public void TheVoiceCoachIsHeardInTheOrderItSpeaks()
+        {
+            // The app's own speech service (another test may have registered a recorder in its place).
+            DependencyService.Register<ITextToSpeechService, TextToSpeechService>();
+            TextToSpeech.CharactersPerSecond = 1000;
+            var coach = new ActivityService().voiceInstructor;
+
+            coach.SwitchExercise("Ana", new List<TrainingItemDTO> { new TrainingItemDTO { TrainingLabel = "Footing", Duration = TimeSpan.FromMinutes(10), SpeedMax = 9 } }, ActivityType.RunningTraining, FieldType.Outdoor);
+
+            var expected = new[] { string.Format(Strings.voice_exercise, "Footing", string.Format(Strings.voice_minutes, 10)), string.Format(Strings.voice_targetSpeed, "9") };
+            WaitFor(() => TextToSpeech.Said.Skip(TextToSpeech.Said.Count - 2).SequenceEqual(expected));
+        }
+    }
+}

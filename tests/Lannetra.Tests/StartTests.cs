@@ -1,0 +1,133 @@
+using Android.App;
+using Android.Content;
+using Android.Gms.Auth.Api.SignIn;
+using Android.Gms.Fitness;
+using Android.Graphics;
+using Lannetra.Core.DependencyServices;
+using Lannetra.Core.ViewModels.Modules.Auth;
+using Lannetra.Core.ViewModels.Pages;
+using Lannetra.Droid;
+using Lannetra.Droid.Helpers;
+using Lannetra.UI.Views.Modules.Auth;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using CoreContext = Lannetra.Core.Helpers.Context;
+
+namespace Lannetra.Tests
+{
+    /// <summary>The start (SplashScreenActivity as Android runs it) and the Droid services it hands the activity to.</summary>
+    [Collection("Forms")]
+    public class StartTests
+    {
+        /// <summary>A fresh install (no saved token) started as Android does, its backend calls on the stand-in.</summary>
+        static SplashScreenActivity Start()
+        {
+            Environment.SetEnvironmentVariable("LANNETRA_DATA_DIR", Directory.CreateTempSubdirectory("lannetra-start").FullName);
+            BackendStandIn.Route();
+            var activity = new SplashScreenActivity { Intent = new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)) };
+            AndroidSystem.CurrentActivity = activity;
+            activity.OnCreate(null);
+            activity.OnStart();
+            activity.OnResume();
+            return activity;
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(15);
+            while (!condition() && DateTime.UtcNow < end)
+                Thread.Sleep(20);
+            Assert.True(condition());
+        }
+
+        /// <summary>Google's sign-in screen, open for the activity's result, answered with <paramref name="email"/> (null: cancelled).</summary>
+        static void AnswerGoogle(Activity activity, string email)
+        {
+            var request = AndroidSystem.ActivitiesForResult.Last(r => GoogleSignIn.IsSignInRequest(r.Intent));
+            AndroidSystem.ActivitiesForResult.Remove(request);
+            var data = email == null ? null : GoogleSignIn.Answer(request.Intent, email, "Ana Lopes");
+            activity.OnActivityResult(request.RequestCode, data == null ? Result.Canceled : Result.Ok, data);
+        }
+
+        [Fact]
+        public void WithoutASavedTokenTheAppStartsOnTheSignInPage()
+        {
+            Start();
+
+            WaitFor(() => Screen.CurrentPage is SignInView);
+            Assert.IsType<SignInViewModel>(Screen.CurrentPage.BindingContext);
+        }
+
+        [Fact]
+        public void GoogleSignInRegistersTheAccountAndOpensHome()
+        {
+            var activity = Start();
+            var email = $"google-{Guid.NewGuid():N}@example.org";
+
+            new SignInViewModel().SignInWithGoogleCmd.Execute(null);
+            AnswerGoogle(activity, email);
+
+            WaitFor(() => Screen.CurrentPage?.BindingContext is HomePageViewModel);
+            Assert.Equal(email, CoreContext.Instance.CurrentUser.Email);
+        }
+
+        [Fact]
+        public void YesterdaysStepsAreReadOnlyOnceTheUserGrantsGoogleFitAccess()
+        {
+            var activity = Start();
+            var service = DependencyService.Get<IStepCounterService>();
+            HistoryClient.StepsByDay[DateTime.Today.AddDays(-1)] = 4321;
+            HistoryClient.StepsByDay[DateTime.Today] = 99;
+            int? steps = -1;
+            var callback = new Command<int?>(s => steps = s);
+
+            service.AuthenticateUser(callback);
+            AnswerGoogle(activity, null);
+            WaitFor(() => steps == null);
+
+            service.AuthenticateUser(callback);
+            AnswerGoogle(activity, "walker@example.org");
+            WaitFor(() => steps == 4321);
+            Assert.True(service.HasAutorizations);
+        }
+
+        [Fact]
+        public void ATappedStepsNotificationReachesTheAppWithItsSteps()
+        {
+            Start();
+            var notifications = DependencyService.Get<ILocalNotificationService>();
+            ReceiveNotificationParam received = null;
+            notifications.NotificationReceived += (s, e) => received = e;
+
+            notifications.SendStepCountNotification("8000 pas aujourd'hui", 8000);
+            AndroidSystem.NotificationManager.Posted.Values.Last(n => n.Text == "8000 pas aujourd'hui").ContentIntent.Send();
+
+            Assert.Equal(8000, Assert.IsType<ReceiveStepsNotification>(received).Steps);
+        }
+
+        /// <summary>A 3×2 photo (pixels 1..6 row by row) is shown upright as its EXIF orientation tag says.</summary>
+        [Theory]
+        [InlineData(1, 3, "1 2 3 4 5 6")]
+        [InlineData(2, 3, "3 2 1 6 5 4")]
+        [InlineData(3, 3, "6 5 4 3 2 1")]
+        [InlineData(4, 3, "4 5 6 1 2 3")]
+        [InlineData(5, 2, "1 4 2 5 3 6")]
+        [InlineData(6, 2, "4 1 5 2 6 3")]
+        [InlineData(7, 2, "6 3 5 2 4 1")]
+        [InlineData(8, 2, "3 6 2 5 1 4")]
+        public void ExifOrientationTurnsThePhotoUpright(int orientation, int width, string pixels)
+        {
+            var photo = new Bitmap(3, 2, new[] { 1, 2, 3, 4, 5, 6 });
+
+            var upright = ExifUtil.rotateBitmap(photo, orientation);
+
+            Assert.Equal(width, upright.Width);
+            Assert.Equal(pixels, string.Join(" ", upright.Pixels));
+        }
+    }
+}
