@@ -30,6 +30,7 @@ static partial class Program
   google <e-mail> [name]  choose that Google account on Google's sign-in screen; 'google cancel' closes it
   steps <n>               the phone counted <n> steps yesterday (Google Fit)
   install <package>       install an app on the phone (Google Fit: com.google.android.apps.fitness)
+  photo <w> <h>           the gallery and the camera give a <w>x<h> photo
   open <n>                tap notification <n> of the status bar
   quit                    (an empty line prints this help)";
 
@@ -58,6 +59,14 @@ static partial class Program
         Commands["google"] = Google;
         Commands["steps"] = a => HistoryClient.StepsByDay[DateTime.Today.AddDays(-1)] = int.Parse(a);
         Commands["install"] = a => Android.Content.PM.PackageManager.InstalledPackages.Add(a);
+        Commands["photo"] = a =>
+        {
+            var size = a.Split(' ').Select(int.Parse).ToArray();
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "lannetra-photo.jpg");
+            using (var file = System.IO.File.Create(path))
+                new Android.Graphics.Bitmap(size[0], size[1]).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, file);
+            Plugin.Media.CrossMedia.GalleryPhotoPath = Plugin.Media.CrossMedia.CameraPhotoPath = path;
+        };
         Commands["open"] = a => AndroidSystem.NotificationManager.Posted.Values.ElementAt(int.Parse(a) - 1).ContentIntent.Send();
         AddDeviceEvents(Commands);
 
@@ -172,41 +181,41 @@ static partial class Program
         var page = Screen.CurrentPage;
         Console.WriteLine($"==== {(string.IsNullOrEmpty(page?.Title) ? page?.GetType().Name : page.Title)} ====");
         if (page?.Parent is TabbedPage tabs)
-            Print(0, "Tabs: " + string.Join(" ", tabs.Children.Select(t => Link(t == tabs.CurrentPage ? "*" + t.Title : t.Title, () => tabs.CurrentPage = t))));
+            Print("Tabs: " + string.Join(" ", tabs.Children.Select(t => Link(t == tabs.CurrentPage ? "*" + t.Title : t.Title, () => tabs.CurrentPage = t))));
         if (page?.Parent is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1)
-            Print(0, "(back: " + nav.Navigation.NavigationStack.Reverse().Skip(1).First().GetType().Name + ")");
+            Print("(back: " + nav.Navigation.NavigationStack.Reverse().Skip(1).First().GetType().Name + ")");
         foreach (var item in page?.ToolbarItems ?? Enumerable.Empty<ToolbarItem>())
-            Print(0, "Toolbar: " + Link(item.Text, () => ((IMenuItemController)item).Activate()));
+            Print("Toolbar: " + Link(item.Text, () => ((IMenuItemController)item).Activate()));
         if (page is ContentPage content)
-            Collect(content.Content, 0, null);
+            Collect(content.Content, null);
         if (UserDialogs.Loading != null)
-            Print(0, "(loading) " + UserDialogs.Loading);
+            Print("(loading) " + UserDialogs.Loading);
         foreach (var toast in UserDialogs.Toasts.Skip(_shownToasts))
-            Print(0, "(toast) " + toast);
+            Print("(toast) " + toast);
         _shownToasts = UserDialogs.Toasts.Count;
         switch (Screen.Dialogs.LastOrDefault())
         {
             case AlertArguments alert:
-                Print(0, $"---- {alert.Title}: {alert.Message} " + string.Join(" ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => $"[{b}]")));
+                Print($"---- {alert.Title}: {alert.Message} " + string.Join(" ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => $"[{b}]")));
                 break;
             case ActionSheetArguments sheet:
-                Print(0, $"---- {sheet.Title} " + string.Join(" ", new[] { sheet.Destruction }.Concat(sheet.Buttons).Concat(new[] { sheet.Cancel }).Where(b => b != null).Select(b => $"[{b}]")));
+                Print($"---- {sheet.Title} " + string.Join(" ", new[] { sheet.Destruction }.Concat(sheet.Buttons).Concat(new[] { sheet.Cancel }).Where(b => b != null).Select(b => $"[{b}]")));
                 break;
             case PromptArguments prompt:
-                Print(0, $"---- {prompt.Title}: {prompt.Message} ({prompt.InitialValue}) [{prompt.Accept}] [{prompt.Cancel}]");
+                Print($"---- {prompt.Title}: {prompt.Message} ({prompt.InitialValue}) [{prompt.Accept}] [{prompt.Cancel}]");
                 break;
         }
 
         if (AndroidSystem.ActivitiesForResult.Any(r => GoogleSignIn.IsSignInRequest(r.Intent)))
-            Print(0, "---- Google's sign-in screen: google <e-mail> [name] | google cancel");
+            Print("---- Google's sign-in screen: google <e-mail> [name] | google cancel");
         if (AlertDialog.Showing != null)
-            Print(0, $"---- {AlertDialog.Showing}: duration <h:m:s> | duration cancel");
+            Print($"---- {AlertDialog.Showing}: duration <h:m:s> | duration cancel");
         int n = 0;
         foreach (var notification in AndroidSystem.NotificationManager.Posted.Values)
-            Print(0, $"(notification {++n}) {notification}");
+            Print($"(notification {++n}) {notification}");
     }
 
-    static void Print(int depth, string text) => Console.WriteLine(new string(' ', 2 * depth) + text);
+    static void Print(string text) => Console.WriteLine(text);
 
     static string Link(string name, Action tap)
     {
@@ -214,14 +223,14 @@ static partial class Program
         return $"[{name}]";
     }
 
-    static void Field(int depth, string name, string value, Action<string> set)
+    static void Field(string name, string value, Action<string> set)
     {
         _fields.Add((name, set));
-        Print(depth, $"{{{_fields.Count}}} {name}: {value}");
+        Print($"{{{_fields.Count}}} {name}: {value}");
     }
 
     /// <summary>One element and what it holds; <paramref name="tap"/> is what a tap on it does (its own or its row's).</summary>
-    static void Collect(Element element, int depth, Action tap)
+    static void Collect(Element element, Action tap)
     {
         if (element is VisualElement visual && !visual.IsVisible)
             return;
@@ -233,79 +242,66 @@ static partial class Program
                 var text = label.FormattedText == null ? label.Text : string.Concat(label.FormattedText.Spans.Select(s =>
                     s.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer r ? Link(s.Text, () => r.SendTapped(label)) : s.Text));
                 if (!string.IsNullOrWhiteSpace(text))
-                    Print(depth, tap == null ? text : Link(text, tap));
+                    Print(tap == null ? text : Link(text, tap));
                 return;
             case Button button:
-                Print(depth, Link(button.Text, button.SendClicked) + (button.IsEnabled ? "" : " (disabled)"));
+                Print(Link(button.Text, button.SendClicked) + (button.IsEnabled ? "" : " (disabled)"));
                 return;
             case Entry _:
             case Editor _:
                 var input = (InputView)element;
                 var secret = input is Entry entry && entry.IsPassword;
-                Field(depth, input.Placeholder ?? "field", secret ? new string('*', input.Text?.Length ?? 0) : input.Text, s => input.Text = s);
+                Field(input.Placeholder ?? (input as Lannetra.UI.Customs.LannetraEntry)?.Title ?? "field", secret ? new string('*', input.Text?.Length ?? 0) : input.Text, s => input.Text = s);
                 return;
             case Picker picker:
-                Field(depth, picker.Title ?? "picker", picker.SelectedItem?.ToString(), s => picker.SelectedIndex = picker.Items.IndexOf(picker.Items.First(i => i.Equals(s, StringComparison.OrdinalIgnoreCase))));
+                Field(picker.Title ?? "picker", picker.SelectedIndex < 0 ? null : picker.Items[picker.SelectedIndex], s => picker.SelectedIndex = picker.Items.IndexOf(picker.Items.First(i => i.Equals(s, StringComparison.OrdinalIgnoreCase))));
                 return;
             case DatePicker date:
-                Field(depth, "date", date.Date.ToString("dd/MM/yyyy"), s => date.Date = DateTime.Parse(s));
-                return;
-            case TimePicker time:
-                Field(depth, "time", time.Time.ToString(), s => time.Time = TimeSpan.Parse(s));
+                Field((date as Lannetra.UI.Customs.LannetraDatePicker)?.Title ?? "date", date.Date.ToString("dd/MM/yyyy"), s => date.Date = DateTime.Parse(s));
                 return;
             case Switch toggle:
-                Print(depth, Link($"switch {(toggle.IsToggled ? "on" : "off")}", () => toggle.IsToggled = !toggle.IsToggled));
+                Print(Link($"switch {(toggle.IsToggled ? "on" : "off")}", () => toggle.IsToggled = !toggle.IsToggled));
                 return;
             case CheckBox box:
-                Print(depth, Link($"checkbox {(box.IsChecked ? "on" : "off")}", () => box.IsChecked = !box.IsChecked));
+                Print(Link($"checkbox {(box.IsChecked ? "on" : "off")}", () => box.IsChecked = !box.IsChecked));
                 return;
             case ActivityIndicator spinner when spinner.IsRunning:
-                Print(depth, "(working...)");
+                Print("(working...)");
                 return;
             case ListView list:
                 var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
                 for (int i = 0; i < cells.Count; i++)
                 {
                     var (index, cell) = (i, cells[i]);
-                    Row(cell, depth, () => list.NotifyRowTapped(index, cell));
+                    if (cell is ViewCell row)
+                        Collect(row.View, () => list.NotifyRowTapped(index, cell));
                 }
                 return;
             case TableView table:
                 foreach (var section in table.Root)
                 {
-                    Print(depth, "-- " + section.Title);
-                    foreach (var cell in section)
-                        Row(cell, depth, () => ((ITableViewController)table).Model.RowSelected(cell));
+                    Print("-- " + section.Title);
+                    foreach (var cell in section.OfType<ViewCell>())
+                        Collect(cell.View, () => ((ITableViewController)table).Model.RowSelected(cell));
                 }
                 return;
             case ItemsView items:
                 foreach (var item in items.ItemsSource ?? (IEnumerable)new object[0])
                 {
-                    var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
-                    var row = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+                    var row = items.ItemTemplate?.CreateContent() as View ?? new Label { Text = item?.ToString() };
                     row.BindingContext = item;
                     row.Parent = items;
                     Action select = items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None ? () => selectable.SelectedItem = item : (Action)null;
-                    Collect(row, depth, select ?? tap);
+                    Collect(row, select ?? tap);
                 }
                 return;
             case Image image when tap != null:
-                Print(depth, Link(("image " + (image.Source as FileImageSource)?.File).Trim(), tap));
+                Print(Link(("image " + (image.Source as FileImageSource)?.File).Trim(), tap));
                 return;
         }
 
         foreach (var child in ((IElementController)element)?.LogicalChildren ?? Enumerable.Empty<Element>())
-            Collect(child, element is Layout || element is ScrollView || element is ContentView ? depth : depth + 1, tap);
-    }
-
-    static void Row(Cell cell, int depth, Action tap)
-    {
-        if (cell is TextCell text)
-            Print(depth, Link(text.Text + (string.IsNullOrEmpty(text.Detail) ? "" : " - " + text.Detail), tap));
-        else if (cell is SwitchCell toggle)
-            Print(depth, Link($"{toggle.Text} (switch {(toggle.On ? "on" : "off")})", () => toggle.On = !toggle.On));
-        else if (cell is ViewCell view)
-            Collect(view.View, depth, tap);
+            Collect(child, tap);
     }
 
     /// <summary>Sends the app's calls to its backends (both hosts the code names) to LANNETRA_API_URL.</summary>

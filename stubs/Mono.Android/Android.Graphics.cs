@@ -1,7 +1,8 @@
-// Stand-in for Android.Graphics of Mono.Android: colours and bitmaps. A bitmap here is plain ARGB pixels; its
+// Stand-in for Android.Graphics of Mono.Android: colours, bitmaps and canvases. A bitmap here is plain ARGB pixels; its
 // encoded form (what DecodeStream/DecodeByteArray read and Compress writes) is width and height as two
 // little-endian ints followed by the pixels, since no image codec is at hand.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 
@@ -23,6 +24,7 @@ namespace Android.Graphics
 
         public static Color LightGray => new Color(unchecked((int)0xFFCCCCCC));
         public static Color DarkGray => new Color(unchecked((int)0xFF444444));
+        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
 
         public static Color Argb(int alpha, int red, int green, int blue) =>
             new Color((alpha & 0xFF) << 24 | (red & 0xFF) << 16 | (green & 0xFF) << 8 | (blue & 0xFF));
@@ -111,6 +113,37 @@ namespace Android.Graphics
         {
             Jpeg,
         }
+
+        public enum Config
+        {
+            Argb8888,
+        }
+
+        public Bitmap Copy(Config config, bool isMutable) => new Bitmap(Width, Height, (int[])Pixels.Clone());
+    }
+
+    /// <summary>Draws no pixels: what is drawn on which bitmap goes to <see cref="Drawn"/>, in order.</summary>
+    public class Canvas : Java.Lang.Object
+    {
+        private readonly Bitmap _bitmap;
+
+        public Canvas(Bitmap bitmap)
+        {
+            _bitmap = bitmap;
+        }
+
+        public static List<(Bitmap Target, string Text, Bitmap Bitmap)> Drawn { get; } = new List<(Bitmap, string, Bitmap)>();
+
+        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) => Drawn.Add((_bitmap, null, bitmap));
+
+        public void DrawText(string text, float x, float y, Paint paint) => Drawn.Add((_bitmap, text, null));
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Color Color { get; set; }
+
+        public float TextSize { get; set; }
     }
 
     public static class BitmapFactory

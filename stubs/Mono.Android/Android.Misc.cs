@@ -199,6 +199,18 @@ namespace Android.Provider
                 {
                     public const string Data = "_data";
                 }
+
+                /// <summary>Adds the picture to the gallery as JPEG under a new content uri, which it returns.</summary>
+                public static string InsertImage(ContentResolver cr, Android.Graphics.Bitmap source, string title, string description)
+                {
+                    var uri = "content://media/external/images/media/" + (cr.Files.Count + 1);
+                    using (var stream = new MemoryStream())
+                    {
+                        source.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, stream);
+                        cr.Files[uri] = stream.ToArray();
+                    }
+                    return uri;
+                }
             }
         }
     }
