@@ -1,6 +1,5 @@
 // Stand-in for FFImageLoading.Forms.ImageSourceConverter: "resource://<id>" becomes the embedded
-// resource <id> of the loaded assembly that carries it; an http(s) address a UriImageSource; any
-// other text a file name.
+// resource <id> of the loaded assembly that carries it; other text converts as Forms converts it.
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -29,11 +28,7 @@ namespace FFImageLoading.Forms
                 }
                 return ImageSource.FromResource(id, assembly);
             }
-            if (Uri.TryCreate(value, UriKind.Absolute, out var uri) && uri.Scheme.StartsWith("http"))
-            {
-                return ImageSource.FromUri(uri);
-            }
-            return ImageSource.FromFile(value);
+            return (ImageSource)value;
         }
     }
 }

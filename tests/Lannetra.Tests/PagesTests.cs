@@ -1,8 +1,8 @@
 using Lannetra.Core.Helpers;
 using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
-using Lannetra.Core.ViewModels.Base;
 using Lannetra.Core.Resources;
+using Lannetra.Core.ViewModels.Base;
 using Lannetra.Core.ViewModels.Modules.Steps;
 using Lannetra.Core.ViewModels.Modules.TrainingPlan;
 using Lannetra.Droid;
@@ -25,7 +25,7 @@ namespace Lannetra.Tests
         static readonly MethodInfo GetContext = typeof(BindableObject).GetMethod("GetContext", BindingFlags.Instance | BindingFlags.NonPublic);
 
         [Fact]
-        public void AppAndEveryPageOpenWithTheirViewModelAndShowABoundValue()
+        public void AppAndEveryPageOpenBoundToTheirViewModel()
         {
             var app = StartSignedIn(Gender.Female);
             Assert.NotNull(app.MainPage);
@@ -34,6 +34,8 @@ namespace Lannetra.Tests
             // The home page opens the performance pages with the user's test activities.
             Context.Instance.PerformanceActivities = new List<ActivityDTO> { new ActivityDTO { ActivityType = ActivityType.RunningTrainingFirstTest, StartTime = DateTime.Today, AverageSpeed = 10 } };
 
+            // A page may open with a question (the activity page asks about battery optimisation): the user dismisses it.
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, alert) => alert.SetResult(false));
             var failures = new List<string>();
             var opened = new HashSet<Type>();
             // Tabbed pages first: they create their tabs and give them their context.
@@ -61,6 +63,7 @@ namespace Lannetra.Tests
                 }
             }
 
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             Assert.True(failures.Count == 0, "Pages that cannot open:\n" + string.Join("\n", failures));
         }
 
