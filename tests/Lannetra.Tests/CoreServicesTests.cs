@@ -1,4 +1,5 @@
 using Intent = Android.Content.Intent;
+using Android.Speech.Tts;
 using Lannetra.Core.Helpers;
 using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
@@ -18,6 +19,7 @@ using Lannetra.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -30,12 +32,18 @@ namespace Lannetra.Tests
     [Collection("Forms")]
     public class CoreServicesTests
     {
-        class RecordedSpeech : ITextToSpeechService
+        /// <summary>What the phone's speech engine says for <paramref name="speak"/>: the texts it says between two marks.</summary>
+        static List<string> Said(Action speak)
         {
-            public static readonly List<string> Said = new List<string>();
-            public bool IsSpeaking => false;
-            public void SpeakAsync(string text) { lock (Said) Said.Add(text); }
-            public void CancelSpeaking() { }
+            var speech = DependencyService.Get<ITextToSpeechService>();
+            TextToSpeech.CharactersPerSecond = 1000;
+            var before = TextToSpeech.Said.Count;
+            speech.SpeakAsync("début");
+            speak();
+            speech.SpeakAsync("fin");
+            for (int i = 0; i < 500 && !TextToSpeech.Said.Skip(before).Contains("fin"); i++)
+                Thread.Sleep(20);
+            return TextToSpeech.Said.Skip(before).SkipWhile(s => s != "début").Skip(1).TakeWhile(s => s != "fin").ToList();
         }
 
         [Fact]
@@ -177,29 +185,30 @@ namespace Lannetra.Tests
         [Fact]
         public void VoiceCoachAnnouncesEachKilometreAndTheLostBeltAsTheSettingsAllow()
         {
-            DependencyService.Register<ITextToSpeechService, RecordedSpeech>();
             var voiceSettings = new SettingsVoicePageViewModel();
             var settings = new SettingsPageViewModel();
             try
             {
-                RecordedSpeech.Said.Clear();
-                var coach = new VoiceInstructorService();
-                foreach (var km in new[] { 0.6, 1.0, 1.4 })
-                    coach.UpdateLastKmFeedbackFreeSession(km, 10, TimeSpan.FromMinutes(6 * km), ActivityType.Running);
-                coach.HrLost();
-                Assert.Equal(new[] { "Kilomètre 1 en 6 minutes. Allure moyenne : 6 minutes 0 par kilomètre.", Strings.voice_hrLost }, RecordedSpeech.Said);
+                var said = Said(() =>
+                {
+                    var coach = new VoiceInstructorService();
+                    foreach (var km in new[] { 0.6, 1.0, 1.4 })
+                        coach.UpdateLastKmFeedbackFreeSession(km, 10, TimeSpan.FromMinutes(6 * km), ActivityType.Running);
+                    coach.HrLost();
+                });
+                Assert.Equal(new[] { "Kilomètre 1 en 6 minutes. Allure moyenne : 6 minutes 0 par kilomètre.", Strings.voice_hrLost }, said);
 
                 voiceSettings.HasDistanceAndPace = false;
-                RecordedSpeech.Said.Clear();
-                coach = new VoiceInstructorService();
-                coach.UpdateLastKmFeedbackFreeSession(1.0, 10, TimeSpan.FromMinutes(6), ActivityType.Running);
-                coach.HrLost();
-                Assert.Equal(new[] { Strings.voice_hrLost }, RecordedSpeech.Said);
+                said = Said(() =>
+                {
+                    var coach = new VoiceInstructorService();
+                    coach.UpdateLastKmFeedbackFreeSession(1.0, 10, TimeSpan.FromMinutes(6), ActivityType.Running);
+                    coach.HrLost();
+                });
+                Assert.Equal(new[] { Strings.voice_hrLost }, said);
 
                 settings.HasVoiceCoach = false;
-                RecordedSpeech.Said.Clear();
-                new VoiceInstructorService().HrLost();
-                Assert.Empty(RecordedSpeech.Said);
+                Assert.Empty(Said(() => new VoiceInstructorService().HrLost()));
             }
             finally
             {
@@ -211,23 +220,24 @@ namespace Lannetra.Tests
         [Fact]
         public void VoiceCoachExplainsTheSplitTrainingOnceAndGivesTheTargetOfTheField()
         {
-            DependencyService.Register<ITextToSpeechService, RecordedSpeech>();
-            RecordedSpeech.Said.Clear();
             var coach = new VoiceInstructorService();
             var vma = new TrainingItemDTO("VMA", TimeSpan.FromSeconds(30), 15, 180, ExerciseType.RunningVMATraining, 10, true, true, true);
             var rest = new TrainingItemDTO(Strings.detailTraining_activeRest, TimeSpan.FromSeconds(30), 8, 140, ExerciseType.Resting, 10, true);
             var items = new List<TrainingItemDTO> { vma, rest };
 
             coach.CalculateIntensityLimits(vma, rest);
-            coach.SwitchExercise("Léa", items, ActivityType.RunningTraining, FieldType.Outdoor);
-            coach._fractionned = true;
-            coach.SwitchExercise("Léa", items, ActivityType.RunningTraining, FieldType.Indoor);
+            var said = Said(() =>
+            {
+                coach.SwitchExercise("Léa", items, ActivityType.RunningTraining, FieldType.Outdoor);
+                coach._fractionned = true;
+                coach.SwitchExercise("Léa", items, ActivityType.RunningTraining, FieldType.Indoor);
+            });
 
             Assert.Equal(new[]
             {
                 Strings.voice_fractionned, "VMA pendant 30 secondes.", "Vitesse cible : 15 kilomètres heure.",
                 "VMA pendant 30 secondes.", "Fréquence cardiaque maximale : 180."
-            }, RecordedSpeech.Said);
+            }, said);
         }
     }
 }

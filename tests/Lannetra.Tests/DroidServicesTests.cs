@@ -8,7 +8,6 @@ using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Resources;
 using Lannetra.Core.Services;
-using Lannetra.Core.Services.TextToSpeech;
 using Lannetra.Core.ViewModels.Modules.Activity;
 using Lannetra.Core.ViewModels.Modules.Auth;
 using Lannetra.Core.ViewModels.Pages;
@@ -79,6 +78,8 @@ namespace Lannetra.Tests
             TapSessionButton(Strings.resume);
             Fix(48.853);
             await session.StopActivity();
+            // The session is saved in the background: it is in the database before the test ends.
+            WaitFor(() => session.Fits != string.Empty);
 
             Assert.Equal(new[] { LocationPointType.Normal, LocationPointType.Normal, LocationPointType.StartPauseLocationPoint, LocationPointType.PauseLocationPoint, LocationPointType.FinishPauseLocationPoint, LocationPointType.Normal },
                 session.ActivityLocationPoints.Select(p => p.LocationPointType));
@@ -91,6 +92,8 @@ namespace Lannetra.Tests
         [Fact]
         public void ATappedStepsNotificationOpensTheReward()
         {
+            // A fresh process: the home pages of earlier tests do not hear this tap.
+            DependencyService.Register<ILocalNotificationService, LocalNotificationService>();
             var activity = new SplashScreenActivity { Intent = new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)) };
             AndroidSystem.CurrentActivity = activity;
             activity.OnCreate(null);
@@ -106,6 +109,12 @@ namespace Lannetra.Tests
             AndroidSystem.NotificationManager.Posted.Values.Last(n => n.Text == "8000 pas hier").ContentIntent.Send();
 
             WaitFor(() => Screen.CurrentPage?.BindingContext is GamificationSessionFitsViewModel);
+            var reward = Screen.CurrentPage;
+            var revealed = false;
+            reward.DescendantAdded += (s, e) => revealed |= e.Element is Button;
+            Assert.Equal(8000, ((GamificationSessionFitsViewModel)reward.BindingContext).Steps);
+            // The points are revealed one row at a time; the continue button comes last.
+            WaitFor(() => revealed);
         }
 
         [Fact]
@@ -137,8 +146,6 @@ namespace Lannetra.Tests
         [Fact]
         public void TheVoiceCoachIsHeardInTheOrderItSpeaks()
         {
-            // The app's own speech service (another test may have registered a recorder in its place).
-            DependencyService.Register<ITextToSpeechService, TextToSpeechService>();
             TextToSpeech.CharactersPerSecond = 1000;
             var coach = new ActivityService().voiceInstructor;
 

@@ -9,6 +9,7 @@ using Lannetra.Core.ViewModels.Pages;
 using Lannetra.Droid;
 using Lannetra.Droid.Helpers;
 using Lannetra.UI.Views.Modules.Auth;
+using Plugin.FacebookClient;
 using System;
 using System.IO;
 using System.Linq;
@@ -77,6 +78,19 @@ namespace Lannetra.Tests
         }
 
         [Fact]
+        public void FacebookSignInRegistersTheAccountAndLoadsItsProfile()
+        {
+            Start();
+            var email = $"facebook-{Guid.NewGuid():N}@example.org";
+            FacebookClientManager.Account = new FacebookAccount { Id = email, Email = email, Token = "facebook-token." + Guid.NewGuid().ToString("N") };
+
+            new SignInViewModel().SignInWithFacebookCmd.Execute(null);
+
+            WaitFor(() => Screen.CurrentPage?.BindingContext is HomePageViewModel);
+            Assert.Equal(email, CoreContext.Instance.CurrentUser?.Email);
+        }
+
+        [Fact]
         public void YesterdaysStepsAreReadOnlyOnceTheUserGrantsGoogleFitAccess()
         {
             var activity = Start();
@@ -94,20 +108,6 @@ namespace Lannetra.Tests
             AnswerGoogle(activity, "walker@example.org");
             WaitFor(() => steps == 4321);
             Assert.True(service.HasAutorizations);
-        }
-
-        [Fact]
-        public void ATappedStepsNotificationReachesTheAppWithItsSteps()
-        {
-            Start();
-            var notifications = DependencyService.Get<ILocalNotificationService>();
-            ReceiveNotificationParam received = null;
-            notifications.NotificationReceived += (s, e) => received = e;
-
-            notifications.SendStepCountNotification("8000 pas aujourd'hui", 8000);
-            AndroidSystem.NotificationManager.Posted.Values.Last(n => n.Text == "8000 pas aujourd'hui").ContentIntent.Send();
-
-            Assert.Equal(8000, Assert.IsType<ReceiveStepsNotification>(received).Steps);
         }
 
         /// <summary>A 3×2 photo (pixels 1..6 row by row) is shown upright as its EXIF orientation tag says.</summary>

@@ -19,7 +19,8 @@ namespace Lannetra.Droid.DependencyServices
     {
         const string ChannelId = "70";
 
-        int notificationId;
+        // Numbered above the session's notification (id 1), which these must not replace.
+        int notificationId = (int)Lannetra.Core.Models.SessionActivity.FreeSessionActivityNotificationNotificationKind.ActivityProgess;
         EventHandler<ReceiveNotificationParam> notificationReceived;
         ReceiveNotificationParam pendingNotification;
 

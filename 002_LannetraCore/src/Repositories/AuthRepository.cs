@@ -117,7 +117,7 @@ namespace Lannetra.Core.Repositories
         }
 
         /// <summary>
-        /// Returns the token without setting the Authorization header, unlike RegisterGoogle and
+        /// Returns the token and sets it as the Authorization header, like RegisterGoogle and
         /// RegisterExternalApple.
         /// </summary>
         public async Task<string> RegisterExternal(RegisterExternalDTO registerDTO)
@@ -133,6 +133,7 @@ namespace Lannetra.Core.Repositories
                 var contentReq = await httpResponse.Content.ReadAsStringAsync();
                 var jsonObject = JObject.Parse(contentReq);
                 var token = jsonObject.SelectToken("access_token").ToString();
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 return token;
             }
             catch (Exception)
