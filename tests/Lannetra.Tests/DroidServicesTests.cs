@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Gms.Auth.Api.SignIn;
 using Android.Gms.Location;
 using Android.Speech.Tts;
 using Lannetra.Core.DependencyServices;
@@ -21,13 +20,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static Lannetra.Tests.Phone;
 using CoreContext = Lannetra.Core.Helpers.Context;
 
 namespace Lannetra.Tests
@@ -40,14 +39,6 @@ namespace Lannetra.Tests
         {
             Environment.SetEnvironmentVariable("LANNETRA_DATA_DIR", Directory.CreateTempSubdirectory("lannetra-droid").FullName);
             BackendStandIn.Route();
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            var end = DateTime.UtcNow.AddSeconds(15);
-            while (!condition() && DateTime.UtcNow < end)
-                Thread.Sleep(20);
-            Assert.True(condition());
         }
 
         static IEnumerable<Element> Descendants(Element element)
@@ -94,15 +85,9 @@ namespace Lannetra.Tests
         {
             // A fresh process: the home pages of earlier tests do not hear this tap.
             DependencyService.Register<ILocalNotificationService, LocalNotificationService>();
-            var activity = new SplashScreenActivity { Intent = new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)) };
-            AndroidSystem.CurrentActivity = activity;
-            activity.OnCreate(null);
-            activity.OnStart();
-            activity.OnResume();
+            var activity = Launch();
             new SignInViewModel().SignInWithGoogleCmd.Execute(null);
-            var request = AndroidSystem.ActivitiesForResult.Last(r => GoogleSignIn.IsSignInRequest(r.Intent));
-            AndroidSystem.ActivitiesForResult.Remove(request);
-            activity.OnActivityResult(request.RequestCode, Result.Ok, GoogleSignIn.Answer(request.Intent, $"walker-{Guid.NewGuid():N}@example.org", "Ana Lopes"));
+            AnswerGoogle(activity, $"walker-{Guid.NewGuid():N}@example.org");
             WaitFor(() => Screen.CurrentPage?.BindingContext is HomePageViewModel);
 
             DependencyService.Get<ILocalNotificationService>().SendStepCountNotification("8000 pas hier", 8000);

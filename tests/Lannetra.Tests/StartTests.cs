@@ -1,6 +1,4 @@
 using Android.App;
-using Android.Content;
-using Android.Gms.Auth.Api.SignIn;
 using Android.Gms.Fitness;
 using Android.Graphics;
 using Lannetra.Core.DependencyServices;
@@ -13,10 +11,10 @@ using Plugin.FacebookClient;
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static Lannetra.Tests.Phone;
 using CoreContext = Lannetra.Core.Helpers.Context;
 
 namespace Lannetra.Tests
@@ -30,29 +28,7 @@ namespace Lannetra.Tests
         {
             Environment.SetEnvironmentVariable("LANNETRA_DATA_DIR", Directory.CreateTempSubdirectory("lannetra-start").FullName);
             BackendStandIn.Route();
-            var activity = new SplashScreenActivity { Intent = new Intent(Android.App.Application.Context, typeof(SplashScreenActivity)) };
-            AndroidSystem.CurrentActivity = activity;
-            activity.OnCreate(null);
-            activity.OnStart();
-            activity.OnResume();
-            return activity;
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            var end = DateTime.UtcNow.AddSeconds(15);
-            while (!condition() && DateTime.UtcNow < end)
-                Thread.Sleep(20);
-            Assert.True(condition());
-        }
-
-        /// <summary>Google's sign-in screen, open for the activity's result, answered with <paramref name="email"/> (null: cancelled).</summary>
-        static void AnswerGoogle(Activity activity, string email)
-        {
-            var request = AndroidSystem.ActivitiesForResult.Last(r => GoogleSignIn.IsSignInRequest(r.Intent));
-            AndroidSystem.ActivitiesForResult.Remove(request);
-            var data = email == null ? null : GoogleSignIn.Answer(request.Intent, email, "Ana Lopes");
-            activity.OnActivityResult(request.RequestCode, data == null ? Result.Canceled : Result.Ok, data);
+            return Launch();
         }
 
         [Fact]
