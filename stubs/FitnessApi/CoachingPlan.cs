@@ -78,7 +78,7 @@ namespace FitnessApi
                         ["Id"] = i + 1, ["ExerciseType"] = t,
                         ["Speed"] = Math.Round(vma * Intensity[t].Vma, 2), ["HeartRate"] = Math.Round(hrMax * Intensity[t].Hr),
                     })),
-                    ["ExpirationDate"] = today.AddDays(7 * firstMonthWeeks + 28 * (month - 1)),
+                    ["ExpirationDate"] = today.AddDays(7 * firstMonthWeeks - 1 + 28 * (month - 1)),
                     ["MonthNumber"] = month,
                     ["CoachingPlanGoal"] = goal,
                 });

@@ -210,6 +210,8 @@ namespace FitnessApi
                     int trainingId = (int?)activity["TrainingId"] ?? 0;
                     var training = user.Plan?.SelectMany(s => s["Trainings"]).FirstOrDefault(t => trainingId > 0 && (int)t["Id"] == trainingId);
                     if (training != null) { training["IsDone"] = true; training["ActivityId"] = stored.Id; }
+                    // The server's own points, whatever the app put in the body; the user's total sums them.
+                    activity["SessionFitPoints"] = store.SessionPoints(user, activity);
                 }
                 return Json(stored.Json);
             }));
@@ -262,7 +264,14 @@ namespace FitnessApi
             app.MapPost("/api/Business/SetBusiness", Api(store, (ctx, user, body) => Json(new { Message = 0 }, 404)));   // BusinessNotFound
             app.MapGet("/api/Business/GetTeams", Api(store, (ctx, user, body) => Json(new object[0])));
             app.MapPost("/api/Business/SetTeam", Api(store, (ctx, user, body) => Json(new { Message = 3 }, 400)));       // BusinessHasNoTeams
-            app.MapPost("/api/Business/GenerateWorkGeofencingReportPDF", Api(store, (ctx, user, body) => Json(new { Message = 0 }, 400)));
+            // No e-mail can leave this machine: the report request is recorded and accepted, as the server would accept it.
+            app.MapPost("/api/Business/GenerateWorkGeofencingReportPDF", Api(store, (ctx, user, body) =>
+            {
+                var range = Obj(body);
+                store.Requests.Add(new { Kind = "WorkGeofencingReport", UserId = user.Id, user.Email, On = Store.Now,
+                    StartDate = (DateTime?)range["StartDate"], EndDate = (DateTime?)range["EndDate"] });
+                return Results.Ok();
+            }));
             app.MapGet("/api/Business/GetBusinessRanking", Api(store, (ctx, user, body) => Json(new object[0])));
 
             // --- Coaching plan ---

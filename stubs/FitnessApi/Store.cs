@@ -30,6 +30,9 @@ namespace FitnessApi
             && CryptographicOperations.FixedTimeEquals(PasswordHash, Rfc2898DeriveBytes.Pbkdf2(password ?? "", Salt, 10000, HashAlgorithmName.SHA256, 32));
     }
 
+    /// <summary>A row of the fit-distribution route: the points a session of the activity type earns (FitPointsDistributionDTO).</summary>
+    public record FitPointsDistribution(int ActivityType, int FitPoints, int ShareFitPoints);
+
     public class StoredActivity
     {
         public int Id;
@@ -55,7 +58,7 @@ namespace FitnessApi
 
         public readonly List<object> FitRanks;
         public readonly int[] RankThresholds = { 0, 5000, 15000, 35000, 70000, 120000, 200000, 320000, 500000, 750000, 1100000, 1600000 };
-        public readonly List<object> FitPointsDistributions = new List<object>();
+        public readonly List<FitPointsDistribution> FitPointsDistributions = new List<FitPointsDistribution>();
         public readonly Dictionary<int, int> BonusPoints = new Dictionary<int, int>
         {
             // FitBonusEvent: AllWeekSessionDone, BetterMAS, KCAL, Step, RunningMinute (100/min), WalkingMinute (66/min),
@@ -78,7 +81,7 @@ namespace FitnessApi
                 FitRankIconUri = $"https://fitnessapi.example/static/ranks/{n}.png" }).ToList();
             // ActivityType 0..36: the running, walking and cycling families and their tests earn more than the others.
             for (int type = 0; type <= 36; type++)
-                FitPointsDistributions.Add(new { ActivityType = type, FitPoints = type <= 14 ? 200 : 100, ShareFitPoints = 50 });
+                FitPointsDistributions.Add(new FitPointsDistribution(type, type <= 14 ? 200 : 100, 50));
         }
 
         public User Caller(string authorization)
@@ -102,7 +105,40 @@ namespace FitnessApi
         public int StepPoints(int steps) => steps / 1000 * BonusPoints[3]
             + (steps >= 20000 ? BonusPoints[9] : steps >= 7000 ? BonusPoints[7] : steps >= 3500 ? BonusPoints[10] : 0);
 
-        /// <summary>Fit points: what the app's FitService put on each activity, plus the steps days, optionally from a date on.</summary>
+        /// <summary>
+        /// A session's fit points by the rule of the app's FitService, on the tables the fit-distribution routes serve:
+        /// running, walking and elliptical by the whole minute, cycling by whole 3 km, another type its distribution's
+        /// points once it lasts a minute; then, when it earned any, KCAL for a session other than running or cycling,
+        /// BetterMAS for a test whose VMA (its 20th lap for the first test, 5th for a later one, times 10) beats the user's,
+        /// AllWeekSessionDone when its plan training is done and so is every training of its week.
+        /// </summary>
+        public int SessionPoints(User user, JObject activity)
+        {
+            int type = (int?)activity["ActivityType"] ?? 0;
+            int minutes = (int)((TimeSpan?)activity["TotalDuration"] ?? TimeSpan.Zero).TotalMinutes;
+            bool running = type <= 3 || type == 12 || type == 13 || type == 14, cycling = type >= 4 && type <= 7;
+            int points = running ? minutes * BonusPoints[4]
+                : type >= 8 && type <= 11 ? minutes * BonusPoints[5]
+                : cycling ? (int)(((double?)activity["TotalDistance"] ?? 0) / 3) * BonusPoints[6]
+                : type == 15 || type == 16 ? minutes * BonusPoints[8]
+                : minutes > 0 ? FitPointsDistributions.FirstOrDefault(d => d.ActivityType == type)?.FitPoints ?? 0 : 0;
+            if (points <= 0) return 0;
+
+            double kiloCalories = (double?)activity["KiloCalories"] ?? 0;
+            if (!running && !cycling && kiloCalories >= 1) points += (int)kiloCalories * BonusPoints[2];
+            int lapIndex = type == 2 ? 19 : type == 3 ? 4 : -1;
+            var laps = activity["Laps"] as JArray;
+            if ((lapIndex >= 0 && laps?.Count > lapIndex ? ((double?)laps[lapIndex]["TotalDistance"] ?? 0) * 10 : 0) > user.Vma) points += BonusPoints[1];
+            int trainingId = (int?)activity["TrainingId"] ?? 0;
+            var trainings = user.Plan?.Select(s => s["Trainings"]).FirstOrDefault(t => t.Any(x => trainingId > 0 && (int)x["Id"] == trainingId));
+            var training = trainings?.First(x => (int)x["Id"] == trainingId);
+            if (training != null && (bool)training["IsDone"]
+                && trainings.Where(x => (int)x["TrainingWeekNumber"] == (int)training["TrainingWeekNumber"]).All(x => (bool)x["IsDone"]))
+                points += BonusPoints[0];
+            return points;
+        }
+
+        /// <summary>Fit points: what the server computed for each activity, plus the steps days, optionally from a date on.</summary>
         public int FitPoints(User user, DateTime from = default) =>
             ActivitiesOf(user).Where(a => a.StartTime >= from).Sum(a => a.FitPoints)
             + user.StepsByDay.Where(d => d.Key >= from).Sum(d => StepPoints(d.Value));

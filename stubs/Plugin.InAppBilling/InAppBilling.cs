@@ -1,7 +1,9 @@
-// Stand-in for Plugin.InAppBilling (Google Play billing): the store lists no product, holds no purchase and refuses
-// every purchase, so the app stays unpaid. Only a test's own call may put another IInAppBilling in Current.
+// Stand-in for Plugin.InAppBilling (Google Play billing): the store lists the monthly and yearly products asked for with
+// their price in euros, holds no purchase and refuses every purchase, so the app stays unpaid. Only a test's own call
+// may put another IInAppBilling in Current.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -71,12 +73,19 @@ namespace Plugin.InAppBilling
 
     public class InAppBillingImplementation : IInAppBilling
     {
+        // The store's price list: a subscription's price by its period, as named at the end of its product id.
+        static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal> { ["monthly"] = 9.99m, ["yearly"] = 59.99m };
+
         public Task<bool> ConnectAsync(bool reconnectIfCached = true) => Task.FromResult(true);
 
         public Task DisconnectAsync() => Task.CompletedTask;
 
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
-            => Task.FromResult(Enumerable.Empty<InAppBillingProduct>());
+            => Task.FromResult(productIds.Where(id => Prices.ContainsKey(id.Substring(id.LastIndexOf('_') + 1))).Select(id => new InAppBillingProduct
+            {
+                ProductId = id,
+                LocalizedPrice = Prices[id.Substring(id.LastIndexOf('_') + 1)].ToString("C", CultureInfo.GetCultureInfo("fr-FR")),
+            }).ToList().AsEnumerable());
 
         public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null, string obfuscatedProfileId = null)
             => Task.FromException<InAppBillingPurchase>(new InAppBillingPurchaseException("Aucun achat possible : " + productId));

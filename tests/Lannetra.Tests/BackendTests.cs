@@ -74,7 +74,7 @@ namespace Lannetra.Tests
             var json = JsonConvert.SerializeObject(Run(DateTime.Today.AddHours(-30), 3200));
 
             var sent = await repository.SendActivity(json);
-            Assert.Equal(3200, sent.SessionFitPoints);
+            Assert.Equal(3000, sent.SessionFitPoints);
             Assert.Equal(sent.Id, (await repository.SendActivity(json)).Id);
             Assert.Equal(new List<int> { sent.Id }, await repository.GetActivitiesIdsFromApi());
 
@@ -120,6 +120,7 @@ namespace Lannetra.Tests
             var other = (await new AuthRepository().GetUserInformations()).Id;
             await SignedInAccount();
             await new ActivityRepository().SendActivity(JsonConvert.SerializeObject(Run(DateTime.Now.AddHours(-3), 900)));
+            await new ActivityRepository().SendActivity(JsonConvert.SerializeObject(Run(DateTime.Now.AddHours(-4), 900)));
             var me = (await new AuthRepository().GetUserInformations()).Id;
 
             var ranking = await new RankingRepository().GetCommunityUsers();
@@ -127,8 +128,8 @@ namespace Lannetra.Tests
             var mine = Assert.Single(ranking, u => u.IsCurrentUser == 1);
             var theirs = Assert.Single(ranking, u => u.Id == other);
             Assert.Equal(me, mine.Id);
-            Assert.Equal(900, mine.Fits);
-            Assert.Equal(500, theirs.Fits);
+            Assert.Equal(6000, mine.Fits);
+            Assert.Equal(3000, theirs.Fits);
             Assert.True(int.Parse(mine.Position) < int.Parse(theirs.Position));
             Assert.True(ranking.IndexOf(mine) < ranking.IndexOf(theirs));
         }
