@@ -17,7 +17,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Lannetra.UI
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Application
     {
         public App()

@@ -105,8 +105,8 @@ namespace Lannetra.Tests
         [Fact]
         public void TheBarChartStacksATestWithHeartRateIntoItsZones()
         {
-            // A man: maximum 226 bpm, zones at 70 % (158.2) and 85 % (192.1).
-            CoreContext.Instance.CurrentUser = new UserDTO { Gender = Gender.Male, Birthday = new DateTime(1990, 1, 1) };
+            // A man of 36 by calendar years: maximum 220 - 36 = 184 bpm, zones at 70 % (128.8) and 85 % (156.4).
+            CoreContext.Instance.CurrentUser = new UserDTO { Gender = Gender.Male, Birthday = new DateTime(DateTime.Now.Year - 36, 1, 1) };
             LapDTO Lap(double speed, int bpm) => new LapDTO { AverageSpeed = speed, AverageHeartRate = bpm };
             var test = new ActivityDTO
             {
@@ -125,7 +125,7 @@ namespace Lannetra.Tests
             // Oldest first: the first test's single bar, then the test's green, orange and red segments.
             Assert.Equal(11f, data.DataSets[0].Entries.Single().Y);
             var zones = ((BarEntry)data.DataSets[1].Entries.Single()).YVals;
-            Assert.Equal(new[] { 10.43, 5.11, 0.46 }, zones.Select(z => Math.Round(z, 2)));
+            Assert.Equal(new[] { 8, 2.19, 5.81 }, zones.Select(z => Math.Round(z, 2)));
         }
 
         [Fact]

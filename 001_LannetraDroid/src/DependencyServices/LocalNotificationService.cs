@@ -26,13 +26,13 @@ namespace Lannetra.Droid.DependencyServices
 
         /// <summary>
         /// A notification tapped on a cold start arrives before any page listens; it goes to the first
-        /// handler that subscribes.
+        /// handler that subscribes. Only the last handler, the home page the user is on, gets a tap.
         /// </summary>
         public event EventHandler<ReceiveNotificationParam> NotificationReceived
         {
             add
             {
-                notificationReceived += value;
+                notificationReceived = value;
                 var pending = pendingNotification;
                 pendingNotification = null;
                 if (pending != null)

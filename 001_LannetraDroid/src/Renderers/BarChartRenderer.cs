@@ -107,10 +107,9 @@ namespace Lannetra.Droid.Renderers
 
         private void LoadActivitiesData(List<ActivityDTO> activities)
         {
-            // The conditional binds before the subtraction, so men always get 226 and only others
-            // get 220 minus age; age counts calendar years only, e.g. born in 1990 and run in 2024
-            // gives 220 - 34 = 186.
-            _vmaBpm = Lannetra.Core.Helpers.Context.Instance.CurrentUser.Gender == Gender.Male ? 226 : 220 - (DateTime.Now.Year - Lannetra.Core.Helpers.Context.Instance.CurrentUser.Birthday.Year);
+            // Women get 226 and others 220, minus an age that counts calendar years only, e.g. a man
+            // born in 1990 and running in 2024 gets 220 - 34 = 186.
+            _vmaBpm = (Lannetra.Core.Helpers.Context.Instance.CurrentUser.Gender == Gender.Female ? 226 : 220) - (DateTime.Now.Year - Lannetra.Core.Helpers.Context.Instance.CurrentUser.Birthday.Year);
             _vma85PercentBpm = _vmaBpm * 0.85;
             _vma70PercentBpm = _vmaBpm * 0.7;
 

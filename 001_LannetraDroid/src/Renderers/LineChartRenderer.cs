@@ -149,9 +149,8 @@ namespace Lannetra.Droid.Renderers
 
         private LineDataSet FullTestWithoutHRToDataSet(LapDTO vmaLap, int color)
         {
-            // Same precedence as the bar chart: men always get 226, others 220 minus calendar-year
-            // age.
-            float vmaBpm = Lannetra.Core.Helpers.Context.Instance.CurrentUser.Gender == Gender.Male ? 226 : 220 - (DateTime.Now.Year - Lannetra.Core.Helpers.Context.Instance.CurrentUser.Birthday.Year);
+            // Same rule as the bar chart: women get 226, others 220, minus calendar-year age.
+            float vmaBpm = (Lannetra.Core.Helpers.Context.Instance.CurrentUser.Gender == Gender.Female ? 226 : 220) - (DateTime.Now.Year - Lannetra.Core.Helpers.Context.Instance.CurrentUser.Birthday.Year);
 
             List<Entry> entries = new List<Entry>();
             entries.Add(new Entry(vmaBpm, (float)vmaLap.AverageSpeed));

@@ -84,6 +84,14 @@ namespace Lannetra.Core.Services.Navigation
         public async Task<bool> ReturnToRootAsync()
         {
             var mainPage = MainPage;
+            // A cleared back stack (the plan page opened from the activities hub) no longer holds the root
+            // InitializeAsync made: it is made again.
+            if (mainPage != null && !(mainPage.RootPage.BindingContext is HomePageViewModel || mainPage.RootPage.BindingContext is SignInViewModel))
+            {
+                await InitializeAsync(_assemblyName);
+                return true;
+            }
+
             if (mainPage == null || mainPage.Navigation.NavigationStack.Count < 2)
                 return false;
 

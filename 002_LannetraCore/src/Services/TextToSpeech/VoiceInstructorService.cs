@@ -162,7 +162,8 @@ namespace Lannetra.Core.Services.TextToSpeech
         }
 
         /// <summary>
-        /// The regeneration that follows the test's steps ends the test.
+        /// The regeneration that follows the test's steps ends the test; an item without a speed is
+        /// announced by its name.
         /// </summary>
         public void SwitchFirstTestExercise(TrainingItemDTO next)
         {
@@ -171,8 +172,10 @@ namespace Lannetra.Core.Services.TextToSpeech
 
             if (next.TrainingItemType == ExerciseType.RunningRegeneration)
                 Speak(Strings.voice_testEnd);
-            else
+            else if (next.SpeedMax > 0)
                 Speak(string.Format(Strings.voice_testStep, next.SpeedMax.ToString("0.#")));
+            else
+                AnnounceItem(next);
         }
 
         /// <summary>
@@ -216,7 +219,7 @@ namespace Lannetra.Core.Services.TextToSpeech
         public void HandleFirstTestInstructions(TimeSpan remainingInItem, List<TrainingItemDTO> items, HeartRateDTO lastHr)
         {
             if ((int)remainingInItem.TotalSeconds == 10 && items.Count > 1)
-                Speak(string.Format(Strings.voice_nextTestStep, items[1].SpeedMax.ToString("0.#")));
+                Speak(items[1].SpeedMax > 0 ? string.Format(Strings.voice_nextTestStep, items[1].SpeedMax.ToString("0.#")) : string.Format(Strings.voice_nextExercise, items[1].TrainingLabel));
             else
                 HeartRateFeedback(lastHr);
         }

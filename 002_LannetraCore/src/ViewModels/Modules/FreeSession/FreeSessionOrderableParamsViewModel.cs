@@ -66,9 +66,10 @@ namespace Lannetra.Core.ViewModels.Modules.FreeSession
 
             // to reset the observablelistcollection
             FreeSessionParams = new ObservableListCollection<ActivityParams>(orderedParams);
+            FreeSessionParams.OrderChanged += FreeSessionParams_OrderChanged;
 
-            // The shared service then holds the rebuilt collection; the new collection has no
-            // OrderChanged handler attached.
+            // The shared service then holds the rebuilt collection, which gets the OrderChanged
+            // handler too, so a later move is numbered and saved as well.
             if (activityService != null)
                 activityService.ActivityParams = FreeSessionParams;
 

@@ -185,6 +185,7 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
             Context.Instance.CurrentUser.Height = Height;
             Context.Instance.CurrentUser.Weight = Weight;
             Context.Instance.CurrentUser.Gender = Gender;
+            Context.Instance.CurrentUser.Birthday = Birthdate;
 
             // The profile update is not awaited, so navigation goes ahead before it finishes.
             // CurrentUser is replaced with the returned user whenever the call completes.

@@ -62,15 +62,15 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
             }
         }
         /// <summary>
-        /// These return null until DailyTrainings exists. They index by SelectedWeekIndex and
-        /// DailyTrainingPosition, so both must stay within the current page.
+        /// These return null until DailyTrainings holds the week of SelectedWeekIndex and its day of
+        /// DailyTrainingPosition: InitiliazeData assigns it empty before GenerateDailyCard fills it.
         /// </summary>
-        public ObservableCollection<DailyTraining> DailyTrainingsToDisplay => DailyTrainings?[SelectedWeekIndex];
+        public ObservableCollection<DailyTraining> DailyTrainingsToDisplay => DailyTrainings?.ElementAtOrDefault(SelectedWeekIndex);
         public List<TrainingItemDTO> DailyTrainingsItemsToDisplay
         {
             get
             {
-                return DailyTrainings?[SelectedWeekIndex]?[DailyTrainingPosition]?.TrainingItems;
+                return DailyTrainings?.ElementAtOrDefault(SelectedWeekIndex)?.ElementAtOrDefault(DailyTrainingPosition)?.TrainingItems;
             }
         }
 

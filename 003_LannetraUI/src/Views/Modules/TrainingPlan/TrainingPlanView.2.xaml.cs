@@ -31,7 +31,7 @@ namespace Lannetra.UI.Views.Modules.TrainingPlan
             // Two-way, so a swipe writes the new page back to DailyTrainingPosition and setting
             // that property scrolls the carousel.
             dailyTrainings.SetBinding(CarouselView.PositionProperty, "DailyTrainingPosition", BindingMode.TwoWay);
-            dailyTrainings.ItemTemplate = new DataTemplate(new DailyTrainingTemplate { parentValues = new object[] { dailyTrainings, this } }.LoadDataTemplate);
+            dailyTrainings.ItemTemplate = new DataTemplate(new o { parentValues = new object[] { dailyTrainings, this } }.LoadDataTemplate);
 
             var trainingItemTemplate = new DataTemplate(new TrainingItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 

@@ -8,7 +8,7 @@ namespace Lannetra.UI.Views.Modules.TrainingPlan
 {
     public partial class TrainingPlanView : ContentPage
     {
-        private sealed partial class DailyTrainingTemplate
+        private sealed partial class o
         {
             internal object[] parentValues;
 
