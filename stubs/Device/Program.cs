@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -32,11 +33,16 @@ static partial class Program
   install <package>       install an app on the phone (Google Fit: com.google.android.apps.fitness)
   photo <w> <h>           the gallery and the camera give a <w>x<h> photo
   open <n>                tap notification <n> of the status bar
+  drag <row> <place>      long-press the list row showing <row> and drop it on the row at <place> (1 = first)
+  pull                    pull the list down (refresh)
+  end                     scroll the list to its end (loads more)
+  swipe [left|right]      swipe the carousel: left shows the next card, right the previous
   quit                    (an empty line prints this help)";
 
     static readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>();
     static List<(string Name, Action Tap)> _targets = new List<(string, Action)>();
     static List<(string Name, Action<string> Set)> _fields = new List<(string, Action<string>)>();
+    static List<View> _lists = new List<View>();
     static int _shownToasts;
     static SplashScreenActivity _activity;
 
@@ -45,6 +51,8 @@ static partial class Program
 
     static void Main(string[] args)
     {
+        // The app's users' phones are French.
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("fr-FR");
         Looper.PrepareMainLooper();
         var context = Android.App.Application.Context = new Android.App.Application();
         var api = Environment.GetEnvironmentVariable("LANNETRA_API_URL");
@@ -62,12 +70,17 @@ static partial class Program
         Commands["photo"] = a =>
         {
             var size = a.Split(' ').Select(int.Parse).ToArray();
-            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "lannetra-photo.jpg");
+            // A new file each time: the app may still hold the previous photo open.
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"lannetra-photo-{Guid.NewGuid():N}.jpg");
             using (var file = System.IO.File.Create(path))
                 new Android.Graphics.Bitmap(size[0], size[1]).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, file);
-            Plugin.Media.CrossMedia.GalleryPhotoPath = Plugin.Media.CrossMedia.CameraPhotoPath = path;
+            Plugin.Media.CrossMedia.GalleryPhotoPath = Plugin.Media.CrossMedia.CameraPhotoPath = Xamarin.Essentials.MediaPicker.GalleryPhotoPath = path;
         };
         Commands["open"] = a => AndroidSystem.NotificationManager.Posted.Values.ElementAt(int.Parse(a) - 1).ContentIntent.Send();
+        Commands["drag"] = Drag;
+        Commands["pull"] = _ => Gesture<RefreshView>(r => r.IsRefreshing = true);
+        Commands["end"] = _ => Gesture<ItemsView>(i => i.SendRemainingItemsThresholdReached(), i => i.RemainingItemsThreshold >= 0);
+        Commands["swipe"] = a => Gesture<CarouselView>(c => c.Position = Math.Max(0, Math.Min((c.ItemsSource?.Cast<object>().Count() ?? 0) - 1, c.Position + (a == "right" ? -1 : 1))));
         AddDeviceEvents(Commands);
 
         Run(() =>
@@ -121,6 +134,16 @@ static partial class Program
             tap();
     }
 
+    /// <summary>A finger gesture on the first list or carousel of the screen that takes it.</summary>
+    static void Gesture<T>(Action<T> gesture, Func<T, bool> takes = null) where T : View
+    {
+        var view = _lists.OfType<T>().FirstOrDefault(v => takes?.Invoke(v) ?? true);
+        if (view == null)
+            Console.WriteLine("Nothing on the screen takes that gesture.");
+        else
+            gesture(view);
+    }
+
     static void Type(string args)
     {
         // The field is the longest name that starts the arguments (or a number); the rest is the text.
@@ -147,7 +170,8 @@ static partial class Program
         Console.WriteLine("No open dialog has the button \"" + args + "\".");
     }
 
-    /// <summary>The user answers Google's sign-in screen; Android gives the result to the activity (request 143).</summary>
+    /// <summary>The user answers Google's sign-in screen; Android gives the result to the activity (request 143) between
+    /// pausing it (the screen was over it) and resuming it.</summary>
     static void Google(string args)
     {
         var request = AndroidSystem.ActivitiesForResult.LastOrDefault(r => GoogleSignIn.IsSignInRequest(r.Intent));
@@ -160,7 +184,9 @@ static partial class Program
         AndroidSystem.ActivitiesForResult.Remove(request);
         var parts = args.Split(new[] { ' ' }, 2);
         var data = parts[0] == "cancel" ? null : GoogleSignIn.Answer(request.Intent, parts[0], parts.Length > 1 ? parts[1] : null);
+        ((Activity)_activity).OnPause();
         ((Activity)_activity).OnActivityResult(request.RequestCode, data == null ? Result.Canceled : Result.Ok, data);
+        ((Activity)_activity).OnResume();
     }
 
     static string Cancel(object dialog) =>
@@ -178,13 +204,19 @@ static partial class Program
     {
         _targets = new List<(string, Action)>();
         _fields = new List<(string, Action<string>)>();
+        _lists = new List<View>();
+        _rows.Clear();
         var page = Screen.CurrentPage;
         Console.WriteLine($"==== {(string.IsNullOrEmpty(page?.Title) ? page?.GetType().Name : page.Title)} ====");
         if (page?.Parent is TabbedPage tabs)
             Print("Tabs: " + string.Join(" ", tabs.Children.Select(t => Link(t == tabs.CurrentPage ? "*" + t.Title : t.Title, () => tabs.CurrentPage = t))));
         if (page?.Parent is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1)
             Print("(back: " + nav.Navigation.NavigationStack.Reverse().Skip(1).First().GetType().Name + ")");
-        foreach (var item in page?.ToolbarItems ?? Enumerable.Empty<ToolbarItem>())
+        // The toolbar holds the items of the page and of the tabbed pages around it, as Android's toolbar tracker does.
+        var pages = new List<Page>();
+        for (var p = page; p != null && !(p is NavigationPage); p = p.Parent as Page)
+            pages.Insert(0, p);
+        foreach (var item in pages.SelectMany(p => p.ToolbarItems))
             Print("Toolbar: " + Link(item.Text, () => ((IMenuItemController)item).Activate()));
         if (page is ContentPage content)
             Collect(content.Content, null);
@@ -193,6 +225,7 @@ static partial class Program
         foreach (var toast in UserDialogs.Toasts.Skip(_shownToasts))
             Print("(toast) " + toast);
         _shownToasts = UserDialogs.Toasts.Count;
+        PrintRequests();
         switch (Screen.Dialogs.LastOrDefault())
         {
             case AlertArguments alert:
@@ -229,13 +262,34 @@ static partial class Program
         Print($"{{{_fields.Count}}} {name}: {value}");
     }
 
+    /// <summary>The file an image shows: its file, the end of its address, or its embedded resource's file name.</summary>
+    static string ImageName(ImageSource source)
+    {
+        if (source is FileImageSource file)
+            return file.File;
+        if (source is UriImageSource uri)
+            return uri.Uri?.Segments.Last();
+        // Forms' FromResource keeps the resource id only in its loader (a delegate around a delegate).
+        for (var loader = (source as StreamImageSource)?.Stream as Delegate; loader?.Target != null; )
+        {
+            var captured = loader.Target.GetType().GetFields().Select(f => f.GetValue(loader.Target)).ToList();
+            if (captured.OfType<string>().FirstOrDefault() is string id)
+                return string.Join(".", id.Split('.').Reverse().Take(2).Reverse());
+            loader = captured.OfType<Delegate>().FirstOrDefault();
+        }
+        return null;
+    }
+
     /// <summary>One element and what it holds; <paramref name="tap"/> is what a tap on it does (its own or its row's).</summary>
     static void Collect(Element element, Action tap)
     {
         if (element is VisualElement visual && !visual.IsVisible)
             return;
+        Render(element);
         if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer recognizer)
             tap = () => recognizer.SendTapped(view);
+        if (element is RefreshView || element is ItemsView)
+            _lists.Add((View)element);
         switch (element)
         {
             case Label label:
@@ -245,7 +299,20 @@ static partial class Program
                     Print(tap == null ? text : Link(text, tap));
                 return;
             case Button button:
-                Print(Link(button.Text, button.SendClicked) + (button.IsEnabled ? "" : " (disabled)"));
+                // A button without text goes by its image, else by its number among the things to tap.
+                var name = string.IsNullOrEmpty(button.Text) ? (button.ImageSource == null ? "button " + (_targets.Count + 1) : "image " + ImageName(button.ImageSource)) : button.Text;
+                Print(Link(name, button.SendClicked) + (button.IsEnabled ? "" : " (disabled)"));
+                return;
+            case InputView through when through.InputTransparent:
+                // Touches go through it to what holds it (a read-only field whose frame opens a picker).
+                var shown = $"{through.Placeholder}: {through.Text}";
+                Print(tap == null ? shown : Link(shown, tap));
+                return;
+            case Slider slider:
+                Field("slider", $"{slider.Value:0.##} ({slider.Minimum:0.##}-{slider.Maximum:0.##})" + (slider.IsEnabled ? "" : " (disabled)"), s => { if (slider.IsEnabled) slider.Value = double.Parse(s); });
+                return;
+            case ProgressBar bar:
+                Print($"(progress {bar.Progress:P0})");
                 return;
             case Entry _:
             case Editor _:
@@ -273,8 +340,10 @@ static partial class Program
                 for (int i = 0; i < cells.Count; i++)
                 {
                     var (index, cell) = (i, cells[i]);
+                    int shownTargets = _targets.Count;
                     if (cell is ViewCell row)
                         Collect(row.View, () => list.NotifyRowTapped(index, cell));
+                    _rows.AddRange(_targets.Skip(shownTargets).Select(t => (t.Name, (list, index))));
                 }
                 return;
             case TableView table:
@@ -286,17 +355,43 @@ static partial class Program
                 }
                 return;
             case ItemsView items:
-                foreach (var item in items.ItemsSource ?? (IEnumerable)new object[0])
+                void Row(DataTemplate template, object item, bool selects)
                 {
-                    var row = items.ItemTemplate?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+                    var row = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
                     row.BindingContext = item;
                     row.Parent = items;
-                    Action select = items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None ? () => selectable.SelectedItem = item : (Action)null;
+                    Action select = items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None && selects ? () => selectable.SelectedItem = item : (Action)null;
                     Collect(row, select ?? tap);
                 }
+
+                var shownItems = (items.ItemsSource ?? new object[0]).Cast<object>().ToList();
+                if (shownItems.Count == 0 && items.EmptyView is View empty)
+                    Collect(empty, tap);
+                if (items is CarouselView carousel && shownItems.Count > 0)
+                {
+                    // A carousel shows one card at a time.
+                    Print($"(card {carousel.Position + 1}/{shownItems.Count}: swipe left or right)");
+                    shownItems = shownItems.Skip(carousel.Position).Take(1).ToList();
+                }
+                foreach (var item in shownItems)
+                    if (items is GroupableItemsView groups && groups.IsGrouped)
+                    {
+                        // A group shows its header, then its own items.
+                        if (groups.GroupHeaderTemplate != null)
+                            Row(groups.GroupHeaderTemplate, item, false);
+                        foreach (var child in (IEnumerable)item)
+                            Row(items.ItemTemplate, child, true);
+                    }
+                    else
+                        Row(items.ItemTemplate, item, true);
                 return;
-            case Image image when tap != null:
-                Print(Link(("image " + (image.Source as FileImageSource)?.File).Trim(), tap));
+            case Image _:
+            case FFImageLoading.Forms.CachedImage _:
+                var image = ("image " + ImageName(element is Image picture ? picture.Source : ((FFImageLoading.Forms.CachedImage)element).Source)).Trim();
+                if (tap != null)
+                    Print(Link(image, tap));
+                else if (image != "image")
+                    Print($"({image})");
                 return;
         }
 

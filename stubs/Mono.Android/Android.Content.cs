@@ -155,7 +155,7 @@ namespace Android.Content
 
         public override string ToString()
         {
-            var text = $"Intent({Component?.Name ?? Action}";
+            var text = $"Intent({Component?.Name ?? Action}" + (Data == null ? "" : " " + Data);
             if (_extras != null)
                 foreach (var pair in _extras.Values)
                     text += $" {pair.Key}={pair.Value}";

@@ -109,17 +109,10 @@ namespace Android.Util
     }
 
 
+    /// <summary>Logcat: no one reads it here.</summary>
     public static class Log
     {
-        /// <summary>Logcat lines, "D/tag: message".</summary>
-        public static List<string> Lines { get; } = new List<string>();
-
-        public static int Debug(string tag, string msg)
-        {
-            lock (Lines)
-                Lines.Add($"D/{tag}: {msg}");
-            return 0;
-        }
+        public static int Debug(string tag, string msg) => 0;
     }
 }
 
@@ -134,10 +127,50 @@ namespace Android.Views
 
         public Context Context { get; }
 
-        /// <summary>How many times the view was asked to redraw.</summary>
-        public int InvalidateCount { get; private set; }
+        /// <summary>Nothing is drawn here, so there is nothing to redraw.</summary>
+        public void Invalidate()
+        {
+        }
 
-        public void Invalidate() => InvalidateCount++;
+        /// <summary>Drag events reach the views listening to them; see Android.Widget.AdapterView.DragItem.</summary>
+        public event EventHandler<DragEventArgs> Drag;
+
+        /// <summary>The drag in progress (one at a time on a phone), until the system ends it.</summary>
+        internal static DragShadowBuilder Dragging { get; set; }
+
+        public bool StartDragAndDrop(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
+        {
+            Dragging = shadowBuilder;
+            return true;
+        }
+
+        /// <summary>Gives the event to the listeners; false when none took it.</summary>
+        internal bool DispatchDragEvent(DragEvent e)
+        {
+            var args = new DragEventArgs(e);
+            Drag?.Invoke(this, args);
+            return Drag != null && args.Handled;
+        }
+
+        public class DragShadowBuilder : Java.Lang.Object
+        {
+            public DragShadowBuilder(View view)
+            {
+            }
+        }
+
+        public class DragEventArgs : EventArgs
+        {
+            public DragEventArgs(DragEvent e)
+            {
+                Event = e;
+            }
+
+            public DragEvent Event { get; }
+
+            /// <summary>True unless the listener says otherwise, as in Xamarin.Android.</summary>
+            public bool Handled { get; set; } = true;
+        }
     }
 }
 

@@ -146,20 +146,12 @@ namespace Android.OS
 
     public class PowerManager : Java.Lang.Object
     {
-        /// <summary>Every wake lock handed out, for the program and tests to read.</summary>
-        public List<WakeLock> WakeLocks { get; } = new List<WakeLock>();
-
         /// <summary>Packages the user exempted from battery optimisation (none on a fresh install).</summary>
         public HashSet<string> IgnoringBatteryOptimizations { get; } = new HashSet<string>();
 
         public bool IsIgnoringBatteryOptimizations(string packageName) => IgnoringBatteryOptimizations.Contains(packageName);
 
-        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag)
-        {
-            var wakeLock = new WakeLock(levelAndFlags, tag);
-            WakeLocks.Add(wakeLock);
-            return wakeLock;
-        }
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(levelAndFlags, tag);
 
         /// <summary>A reference-counted wake lock, as Android's: releasing it when not held throws.</summary>
         public class WakeLock : Java.Lang.Object

@@ -1,6 +1,6 @@
 // Stand-in for Firebase (app, Crashlytics, instance id, messaging), the Azure Notification Hub client and the Facebook
-// SDK: nothing goes over the network; logs, recorded exceptions and hub registrations are kept for the program that
-// plays the phone and tests to read, and a push message is delivered by calling OnMessageReceived.
+// SDK: nothing goes over the network, so logs, recorded exceptions and hub registrations go nowhere; a push message is
+// delivered by calling OnMessageReceived.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -25,22 +25,15 @@ namespace Firebase.Crashlytics
 
         public bool CollectionEnabled { get; private set; }
 
-        public List<string> Logs { get; } = new List<string>();
-
-        public List<Java.Lang.Throwable> Exceptions { get; } = new List<Java.Lang.Throwable>();
-
         public void SetCrashlyticsCollectionEnabled(bool enabled) => CollectionEnabled = enabled;
 
+        /// <summary>Crash reports would go to Firebase; nothing leaves this machine and no one reads them here.</summary>
         public void Log(string message)
         {
-            lock (Logs)
-                Logs.Add(message);
         }
 
         public void RecordException(Java.Lang.Throwable throwable)
         {
-            lock (Exceptions)
-                Exceptions.Add(throwable);
         }
     }
 }
@@ -96,9 +89,6 @@ namespace WindowsAzure.Messaging
 {
     public class NotificationHub : Java.Lang.Object
     {
-        /// <summary>Every registration made, in order.</summary>
-        public static List<Registration> Registrations { get; } = new List<Registration>();
-
         private readonly string _name;
 
         public NotificationHub(string notificationHubPath, string connectionString, Context context)
@@ -106,13 +96,7 @@ namespace WindowsAzure.Messaging
             _name = notificationHubPath;
         }
 
-        public Registration Register(string pnsHandle, params string[] tags)
-        {
-            var registration = new Registration(_name, pnsHandle, tags);
-            lock (Registrations)
-                Registrations.Add(registration);
-            return registration;
-        }
+        public Registration Register(string pnsHandle, params string[] tags) => new Registration(_name, pnsHandle, tags);
     }
 
     public class Registration : Java.Lang.Object

@@ -73,6 +73,9 @@ namespace Plugin.BLE
         public Guid Id { get; }
         public string Name { get; }
         public byte[] Value { get; private set; }
+
+        /// <summary>A device's text is its name, as Plugin.BLE's devices give it.</summary>
+        public override string ToString() => Name;
         public event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
 
         public Task<IService> GetServiceAsync(Guid id, CancellationToken cancellationToken = default)

@@ -1,5 +1,5 @@
-// Stand-in for Plugin.SimpleAudioPlayer: a player loads a sound stream into memory and records that
-// it played; no sound comes out.
+// Stand-in for Plugin.SimpleAudioPlayer: a player loads a sound stream into memory; playing it makes
+// no sound, as this machine has no speaker.
 using System;
 using System.IO;
 
@@ -15,9 +15,6 @@ namespace Plugin.SimpleAudioPlayer
     public class SimpleAudioPlayer : ISimpleAudioPlayer
     {
         private byte[] _sound;
-
-        /// <summary>How many times a loaded sound was played.</summary>
-        public int PlayCount { get; private set; }
 
         public bool Load(Stream audioStream)
         {
@@ -35,10 +32,6 @@ namespace Plugin.SimpleAudioPlayer
 
         public void Play()
         {
-            if (_sound != null)
-            {
-                PlayCount++;
-            }
         }
     }
 

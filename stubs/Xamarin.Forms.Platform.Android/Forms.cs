@@ -110,7 +110,9 @@ namespace Xamarin.Forms
 
         public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage();
 
-        public void OpenUriAction(Uri uri) => Screen.OpenedUris.Add(uri);
+        /// <summary>As on Android: the address goes to the app that views it (the browser) in a new task.</summary>
+        public void OpenUriAction(Uri uri) =>
+            Forms.Context.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.AbsoluteUri)).AddFlags(ActivityFlags.NewTask));
 
         /// <summary>Repeats on the main looper while the callback answers true.</summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)

@@ -1,11 +1,12 @@
 // Stand-in for Xamarin.Forms.Platform.Android's activity and renderer bases: FormsAppCompatActivity hosts the app and
-// passes the activity's lifecycle to it; a renderer keeps its element and native control, draws nothing, and the
-// program that plays the phone or a test makes it with Registrar.Registered and hands it its element (SetElement).
+// passes the activity's lifecycle to it; a renderer keeps its element and native control, attaches the element's
+// platform effects and draws nothing; Platform (Platform.cs) or a test makes it and hands it its element (SetElement).
 using System;
 using System.ComponentModel;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
@@ -100,7 +101,8 @@ namespace Xamarin.Forms.Platform.Android
         void SetElement(VisualElement element);
     }
 
-    public class VisualElementRenderer<TElement> : global::Android.Views.View, IVisualElementRenderer where TElement : VisualElement
+    /// <summary>A renderer is the effect control provider of its element: the element's platform effects attach to it.</summary>
+    public class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
     {
         public VisualElementRenderer(Context context) : base(context)
         {
@@ -117,9 +119,22 @@ namespace Xamarin.Forms.Platform.Android
             if (element != null)
                 element.PropertyChanged += OnElementPropertyChanged;
             OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
+            EffectUtilities.RegisterEffectControlProvider(this, old, element);
         }
 
         VisualElement IVisualElementRenderer.Element => Element;
+
+        void IEffectControlProvider.RegisterEffect(Effect effect)
+        {
+            if (effect is PlatformEffect platformEffect)
+                OnRegisterEffect(platformEffect);
+        }
+
+        protected virtual void OnRegisterEffect(PlatformEffect effect)
+        {
+            effect.SetContainer(this);
+            effect.SetControl(this);
+        }
 
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
@@ -141,6 +156,16 @@ namespace Xamarin.Forms.Platform.Android
 
         public TNativeView Control { get; private set; }
 
-        protected void SetNativeControl(TNativeView control) => Control = control;
+        protected void SetNativeControl(TNativeView control)
+        {
+            Control = control;
+            AddView(control);
+        }
+
+        protected override void OnRegisterEffect(PlatformEffect effect)
+        {
+            base.OnRegisterEffect(effect);
+            effect.SetControl(Control);
+        }
     }
 }

@@ -23,9 +23,6 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Open dialogs, the last on top: AlertArguments, ActionSheetArguments or PromptArguments.</summary>
         public static List<object> Dialogs { get; } = new List<object>();
 
-        /// <summary>Addresses Device.OpenUri asked the phone to open.</summary>
-        public static List<Uri> OpenedUris { get; } = new List<Uri>();
-
         /// <summary>True once the app asked to quit.</summary>
         public static bool Quit { get; set; }
 

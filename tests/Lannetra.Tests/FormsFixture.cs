@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Gms.Auth.Api.SignIn;
 using Lannetra.Droid;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Xamarin.Forms;
@@ -14,11 +15,12 @@ using Xunit;
 
 namespace Lannetra.Tests
 {
-    /// <summary>Starts Forms once, headless, as the app's activity does on Android.</summary>
+    /// <summary>Starts Forms once, headless, as the app's activity does on Android, on a French phone as the Device program's.</summary>
     public class FormsFixture
     {
         public FormsFixture()
         {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("fr-FR");
             var context = new Android.App.Application();
             Android.App.Application.Context = context;
             Forms.Init(context, null);
