@@ -1,16 +1,17 @@
 using Lannetra.Core.Helpers;
-using Microsoft.AspNetCore.Builder;
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace Lannetra.Tests
 {
     /// <summary>
-    /// Starts the backend stand-in (stubs/FitnessApi) once, in-process on a free loopback port, and routes the app's
-    /// shared HttpClient to it: both hosts the repositories name are rewritten to that address.
+    /// Starts the backend stand-in (stubs/FitnessApi) once, in-process on a free loopback port, on the first call the
+    /// app makes, and routes the app's one shared HttpClient to it: both hosts the repositories name are rewritten to
+    /// that address.
     /// </summary>
     public static class BackendStandIn
     {
@@ -21,18 +22,20 @@ namespace Lannetra.Tests
             return new Uri(app.Urls.First());
         });
 
-        /// <summary>A fresh, signed-out client on Context, as the app has before any repository exists.</summary>
-        public static void Route() =>
-            Context.Instance.HttpClient = new HttpClient(new LoopbackHandler(Address.Value) { InnerHandler = new HttpClientHandler() });
+        static readonly HttpClient Client = new HttpClient(new LoopbackHandler { InnerHandler = new HttpClientHandler() });
+
+        /// <summary>The app keeps one client for the process (Context); its repositories and services take it when created.</summary>
+        [ModuleInitializer]
+        internal static void RouteTheApp() => Context.Instance.HttpClient = Client;
+
+        /// <summary>The app's client signed out, as a fresh install has it.</summary>
+        public static void Route() => Client.DefaultRequestHeaders.Authorization = null;
 
         class LoopbackHandler : DelegatingHandler
         {
-            readonly Uri _target;
-            public LoopbackHandler(Uri target) => _target = target;
-
             protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
-                request.RequestUri = new UriBuilder(request.RequestUri) { Scheme = _target.Scheme, Host = _target.Host, Port = _target.Port }.Uri;
+                request.RequestUri = new UriBuilder(request.RequestUri) { Scheme = Address.Value.Scheme, Host = Address.Value.Host, Port = Address.Value.Port }.Uri;
                 return base.SendAsync(request, cancellationToken);
             }
         }

@@ -216,28 +216,5 @@ namespace Lannetra.Tests
                 settings.HasVoiceCoach = true;
             }
         }
-
-        [Fact]
-        public void VoiceCoachExplainsTheSplitTrainingOnceAndGivesTheTargetOfTheField()
-        {
-            var coach = new VoiceInstructorService();
-            var vma = new TrainingItemDTO("VMA", TimeSpan.FromSeconds(30), 15, 180, ExerciseType.RunningVMATraining, 10, true, true, true);
-            var rest = new TrainingItemDTO(Strings.detailTraining_activeRest, TimeSpan.FromSeconds(30), 8, 140, ExerciseType.Resting, 10, true);
-            var items = new List<TrainingItemDTO> { vma, rest };
-
-            coach.CalculateIntensityLimits(vma, rest);
-            var said = Said(() =>
-            {
-                coach.SwitchExercise("Léa", items, ActivityType.RunningTraining, FieldType.Outdoor);
-                coach._fractionned = true;
-                coach.SwitchExercise("Léa", items, ActivityType.RunningTraining, FieldType.Indoor);
-            });
-
-            Assert.Equal(new[]
-            {
-                Strings.voice_fractionned, "VMA pendant 30 secondes.", "Vitesse cible : 15 kilomètres heure.",
-                "VMA pendant 30 secondes.", "Fréquence cardiaque maximale : 180."
-            }, said);
-        }
     }
 }

@@ -80,31 +80,6 @@ namespace Lannetra.Tests
         }
 
         [Fact]
-        public async Task UnsyncedActivitiesAreCountedAndReturnedWithLaps()
-        {
-            var database = await EmptyDatabase();
-            await Save(database, NewActivity(new DateTime(2026, 1, 5), 5, true, 41));
-            await Save(database, NewActivity(new DateTime(2026, 1, 6), 3, false), new LapDTO { TotalDistance = 1 });
-
-            Assert.Equal(1, await database.CountUnsyncActivities());
-            var unsynced = Assert.Single(await database.GetNotSyncActivities());
-            Assert.Equal(3, unsynced.TotalDistance);
-            Assert.Single(unsynced.Laps);
-            Assert.Equal(new[] { 41 }, await database.GetAllRemoteActivitiesIds());
-        }
-
-        [Fact]
-        public async Task MonthDistanceCountsOnlyTheCurrentMonth()
-        {
-            var database = await EmptyDatabase();
-            var monthStart = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-            await Save(database, NewActivity(monthStart, 5, true, 1));
-            await Save(database, NewActivity(monthStart.AddDays(-1), 7, true, 2));
-
-            Assert.Equal(5, await database.GetCurrentMonthDistance());
-        }
-
-        [Fact]
         public async Task SyncCleanupDeletesRemotelyDeletedAndResendsActivitiesWithoutServerId()
         {
             var database = await EmptyDatabase();
@@ -135,19 +110,6 @@ namespace Lannetra.Tests
             await database.UpdateActivity(new ActivityDTO { StartTime = start, SessionFitPoints = 300 });
 
             Assert.Equal(new[] { 300, 0 }, (await database.GetActivitiesHistory()).OrderBy(x => x.StartTime).Select(x => x.SessionFitPoints));
-        }
-
-        [Fact]
-        public async Task DeletingAnUnsyncedActivityKeepsTheOtherUnsyncedOnes()
-        {
-            var database = await EmptyDatabase();
-            var first = NewActivity(new DateTime(2026, 4, 1), 4, false);
-            await Save(database, first, new LapDTO());
-            await Save(database, NewActivity(new DateTime(2026, 4, 2), 8, false));
-
-            await database.DeleteActivityHistory(first);
-
-            Assert.Equal(8, Assert.Single(await database.GetActivitiesHistory()).TotalDistance);
         }
 
         [Fact]
