@@ -137,7 +137,9 @@ namespace Lannetra.Tests
             manual.GeneratePlanCmd.Execute(null);
 
             var plan = Shown<TrainingPlanViewModel>(p => p.WeekItems != null);
-            WaitFor(() => plan.DailyTrainingsToDisplay.Count > 0);
+            // The page lays out the shown day's items in each of its lists last; the next test's app must not race it.
+            var lists = PagesTests.Descendants(Screen.CurrentPage).OfType<Xamarin.Forms.StackLayout>().Where(l => l.IsSet(Xamarin.Forms.BindableLayout.ItemsSourceProperty)).ToList();
+            WaitFor(() => plan.DailyTrainingsItemsToDisplay is List<TrainingItemDTO> items && lists.All(l => l.Children.Count == items.Count));
             Assert.Equal(4, plan.WeekItems.Count);
             Assert.True(CoreContext.Instance.CurrentUser.HasCoachingPlan);
         }

@@ -89,7 +89,7 @@ namespace Lannetra.Tests
         }
 
         // The page's elements, with its toolbar items, the rows of a settings table and the spans of a label.
-        static IEnumerable<Element> Descendants(Element element)
+        internal static IEnumerable<Element> Descendants(Element element)
             => new[] { element }.Concat(((IElementController)element).LogicalChildren
                 .Concat((element as TableView)?.Root.SelectMany(section => section).OfType<ViewCell>().Select(cell => cell.View) ?? Enumerable.Empty<Element>())
                 .Concat((element as Label)?.FormattedText?.Spans ?? Enumerable.Empty<Element>())
