@@ -311,21 +311,9 @@ namespace FitnessApi
 
             // --- Partner offers and subscriptions: billing and trials are refused, always ---
             app.MapGet("/api/Partnership/GetPartnerships", Api(store, (ctx, user, body) => Json(store.Partnerships)));
-            app.MapPost("/api/Subscriptions/EnablePartnerTrialSubscriptionV2", Api(store, (ctx, user, body) =>
-            {
-                store.Requests.Add(new { Kind = "RefusedPartnerTrial", UserId = user.Id, On = Store.Now, Body = body });
-                return Json(new { Message = 1001 }, 400);
-            }));
-            app.MapPost("/api/Subscriptions/InAppPurchase", Api(store, (ctx, user, body) =>
-            {
-                store.Requests.Add(new { Kind = "RefusedPurchase", UserId = user.Id, On = Store.Now, Body = body });
-                return Json(new { Message = "Purchase could not be verified" }, 402);
-            }));
-            app.MapPost("/api/Subscriptions/VerifyIAPSubscription", Api(store, (ctx, user, body) =>
-            {
-                store.Requests.Add(new { Kind = "RefusedVerification", UserId = user.Id, On = Store.Now, Body = body });
-                return Json(new { Message = "Store receipt could not be verified" }, 402);
-            }));
+            app.MapPost("/api/Subscriptions/EnablePartnerTrialSubscriptionV2", Api(store, (ctx, user, body) => Json(new { Message = 1001 }, 400)));
+            app.MapPost("/api/Subscriptions/InAppPurchase", Api(store, (ctx, user, body) => Json(new { Message = "Purchase could not be verified" }, 402)));
+            app.MapPost("/api/Subscriptions/VerifyIAPSubscription", Api(store, (ctx, user, body) => Json(new { Message = "Store receipt could not be verified" }, 402)));
             app.MapPost("/api/Subscriptions/LinkSubscriptionToProductId", Api(store, (ctx, user, body) =>
                 Json(new { Message = "No subscription to link the product to." }, 404)));
         }

@@ -53,7 +53,7 @@ namespace FitnessApi
         public readonly Dictionary<string, string> Tokens = new Dictionary<string, string>();                 // token -> user id
         public readonly Dictionary<(string, string), string> ExternalLogins = new Dictionary<(string, string), string>(); // (provider, key) -> user id
         public readonly List<StoredActivity> Activities = new List<StoredActivity>();
-        public readonly List<object> Requests = new List<object>();   // summary requests and refused purchases, recorded
+        public readonly List<object> Requests = new List<object>();   // the summary and report requests the server would mail, recorded
         public int NextActivityId = 1, NextPlanId = 1;
 
         public readonly List<object> FitRanks;

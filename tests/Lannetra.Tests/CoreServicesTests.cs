@@ -70,6 +70,12 @@ namespace Lannetra.Tests
 
             Assert.True(await navigation.ReturnToRootAsync());
             Assert.IsType<SignInViewModel>(Assert.Single(root.Navigation.NavigationStack).BindingContext);
+
+            // A page that cleared the whole back stack returns to the root the start makes.
+            await navigation.NavigateToAsync<RegisterViewModel>();
+            await navigation.RemoveBackStackAsync();
+            Assert.True(await navigation.ReturnToRootAsync());
+            Assert.IsType<SignInViewModel>(Assert.Single(((NavigationPage)Application.Current.MainPage).Navigation.NavigationStack).BindingContext);
         }
 
         [Fact]

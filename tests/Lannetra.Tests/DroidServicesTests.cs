@@ -83,8 +83,7 @@ namespace Lannetra.Tests
         [Fact]
         public void ATappedStepsNotificationOpensTheReward()
         {
-            // A fresh process: the home pages of earlier tests do not hear this tap.
-            DependencyService.Register<ILocalNotificationService, LocalNotificationService>();
+            // The home pages of earlier tests are still subscribed: only the one shown opens the reward.
             var activity = Launch();
             new SignInViewModel().SignInWithGoogleCmd.Execute(null);
             AnswerGoogle(activity, $"walker-{Guid.NewGuid():N}@example.org");
@@ -100,6 +99,7 @@ namespace Lannetra.Tests
             Assert.Equal(8000, ((GamificationSessionFitsViewModel)reward.BindingContext).Steps);
             // The points are revealed one row at a time; the continue button comes last.
             WaitFor(() => revealed);
+            Assert.Single(reward.Navigation.NavigationStack, p => p.BindingContext is GamificationSessionFitsViewModel);
         }
 
         [Fact]

@@ -141,6 +141,7 @@ namespace Lannetra.Tests
             var lists = PagesTests.Descendants(Screen.CurrentPage).OfType<Xamarin.Forms.StackLayout>().Where(l => l.IsSet(Xamarin.Forms.BindableLayout.ItemsSourceProperty)).ToList();
             WaitFor(() => plan.DailyTrainingsItemsToDisplay is List<TrainingItemDTO> items && lists.All(l => l.Children.Count == items.Count));
             Assert.Equal(4, plan.WeekItems.Count);
+            Assert.All(plan.DailyTrainingsItemsToDisplay, item => Assert.DoesNotContain("web_enums", item.TrainingLabel));
             Assert.True(CoreContext.Instance.CurrentUser.HasCoachingPlan);
         }
 

@@ -1,5 +1,6 @@
 using Lannetra.Core.Helpers;
 using Lannetra.Core.Models.Dto;
+using Lannetra.Core.Resources;
 using Lannetra.Core.ViewModels.Modules.Activity;
 using Lannetra.UI;
 using Lannetra.UI.Views.Modules.Activity;
@@ -28,6 +29,17 @@ namespace Lannetra.Tests
 
         static IEnumerable<Element> Descendants(Element element)
             => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+
+        [Fact]
+        public void ARecordedSessionsRecapOffersToValidateIt()
+        {
+            var page = new ActivityRecapView();
+
+            // As InitializeAsync does for a session just stopped: false, which the property already holds.
+            ((ActivityRecapViewModel)page.BindingContext).IsHistory = false;
+
+            Assert.Contains(page.ToolbarItems, item => item.Text == Strings.validate);
+        }
 
         [Fact]
         public void RankingRowsAreTeamRowsOnlyForWorkAndCurrentMonth()
