@@ -19,11 +19,8 @@ namespace Android.Views
     public enum DragAction
     {
         Started = 1,
-        Location = 2,
         Drop = 3,
         Ended = 4,
-        Entered = 5,
-        Exited = 6,
     }
 
     public class DragEvent : Java.Lang.Object
@@ -52,8 +49,6 @@ namespace Android.Views
         public ViewGroup(Context context) : base(context)
         {
         }
-
-        public int ChildCount => _children.Count;
 
         public void AddView(View child) => _children.Add(child);
 
@@ -95,7 +90,7 @@ namespace Android.Widget
         public void DragItem(int position, int target)
         {
             Dragging = null;
-            ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(this, new View(Context), position, position));
+            ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(new View(Context), position));
             if (Dragging == null)
                 return;
             Dragging = null;
@@ -106,23 +101,15 @@ namespace Android.Widget
 
         public class ItemLongClickEventArgs : EventArgs
         {
-            public ItemLongClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemLongClickEventArgs(View view, int position)
             {
-                Parent = parent;
                 View = view;
                 Position = position;
-                Id = id;
             }
-
-            public AdapterView Parent { get; }
 
             public View View { get; }
 
             public int Position { get; }
-
-            public long Id { get; }
-
-            public bool Handled { get; set; } = true;
         }
     }
 

@@ -81,11 +81,12 @@ namespace Plugin.InAppBilling
         public Task DisconnectAsync() => Task.CompletedTask;
 
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
-            => Task.FromResult(productIds.Where(id => Prices.ContainsKey(id.Substring(id.LastIndexOf('_') + 1))).Select(id => new InAppBillingProduct
-            {
-                ProductId = id,
-                LocalizedPrice = Prices[id.Substring(id.LastIndexOf('_') + 1)].ToString("C", CultureInfo.GetCultureInfo("fr-FR")),
-            }).ToList().AsEnumerable());
+            => Task.FromResult(productIds.Select(id => (Id: id, Period: id.Substring(id.LastIndexOf('_') + 1))).Where(p => Prices.ContainsKey(p.Period))
+                .Select(p => new InAppBillingProduct
+                {
+                    ProductId = p.Id,
+                    LocalizedPrice = Prices[p.Period].ToString("C", CultureInfo.GetCultureInfo("fr-FR")),
+                }).ToList().AsEnumerable());
 
         public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null, string obfuscatedProfileId = null)
             => Task.FromException<InAppBillingPurchase>(new InAppBillingPurchaseException("Aucun achat possible : " + productId));

@@ -1,4 +1,4 @@
-// Stand-in for Plugin.SimpleAudioPlayer: a player loads a sound stream into memory; playing it makes
+// Stand-in for Plugin.SimpleAudioPlayer: a player reads the sound stream it loads; playing it makes
 // no sound, as this machine has no speaker.
 using System;
 using System.IO;
@@ -14,19 +14,14 @@ namespace Plugin.SimpleAudioPlayer
 
     public class SimpleAudioPlayer : ISimpleAudioPlayer
     {
-        private byte[] _sound;
-
         public bool Load(Stream audioStream)
         {
             if (audioStream == null)
             {
                 throw new ArgumentNullException(nameof(audioStream));
             }
-            using (var memory = new MemoryStream())
-            {
-                audioStream.CopyTo(memory);
-                _sound = memory.ToArray();
-            }
+            // The sound is read as a player loads it; with no speaker, nothing keeps it.
+            audioStream.CopyTo(Stream.Null);
             return true;
         }
 
