@@ -199,6 +199,15 @@ namespace Lannetra.Tests
             }
         }
 
+        [Fact]
+        public void ARankingShownEndsItsLoading()
+        {
+            SignedInNewAccount();
+            var ranking = new MainRankingViewModel();
+            // The page shows the spinner instead of the list's empty text while IsLoading holds.
+            WaitFor(() => ranking.Ranking != null && !ranking.IsLoading);
+        }
+
         // --- Company, partner offers, subscription: refused ---
 
         [Fact]

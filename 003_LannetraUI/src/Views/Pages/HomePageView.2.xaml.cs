@@ -49,9 +49,8 @@ namespace Lannetra.UI.Views.Pages
 
             historyGesture.SetBinding(TapGestureRecognizer.CommandProperty, nameof(HomePageViewModel.NavigationToHistoryCmd));
 
-            // Label.Text takes the value's string form as is; any units or number formatting must
-            // already be in HistoryCurrentMonthDistance.
-            monthDistanceLabel.SetBinding(Label.TextProperty, nameof(HomePageViewModel.HistoryCurrentMonthDistance));
+            // Two decimals, as the history page shows the same total; the unit is its own label.
+            monthDistanceLabel.SetBinding(Label.TextProperty, nameof(HomePageViewModel.HistoryCurrentMonthDistance), stringFormat: "{0:F2}");
 
             unsyncActivitiesLabel.SetBinding(Label.TextProperty, nameof(HomePageViewModel.UnsyncActivities));
 

@@ -121,6 +121,7 @@ namespace Lannetra.Core.ViewModels.Modules.Ranking
             }
 
             IsWorkCurrentMonth = IsWorkChecked && IsCurrentMonthChecked;
+            IsLoading = false;
         }
 
         private ICommand showRankListCmd;
