@@ -219,6 +219,7 @@ namespace Android.App
     public enum NotificationImportance
     {
         None = 0,
+        Low = 2,
         Default = 3,
     }
 

@@ -48,9 +48,14 @@ namespace Lannetra.Tests
         static void Fix(double latitude) =>
             LocationServices.Client.Deliver(new Android.Locations.Location("fused") { Latitude = latitude, Longitude = 2.35, Accuracy = 5 });
 
-        /// <summary>The user taps a button of the session's notification.</summary>
-        static void TapSessionButton(string text) =>
-            AndroidSystem.NotificationManager.Posted[1].Actions.First(a => a.Title == text).Intent.Send();
+        /// <summary>The user taps a button of the session's notification, shown since its channel is not blocked.</summary>
+        static void TapSessionButton(string text)
+        {
+            var notification = AndroidSystem.NotificationManager.Posted[1];
+            Assert.NotEqual(NotificationImportance.None, AndroidSystem.NotificationManager.Channels[notification.ChannelId].Importance);
+            notification.Actions.First(a => a.Title == text).Intent.Send();
+        }
+
 
         [Fact]
         public async Task AnOutdoorSessionRecordsItsFixesAndThePauseTakenFromTheNotification()

@@ -46,9 +46,9 @@ namespace Lannetra.Droid.Services.SessionActivity
 
 			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
-				// Channel "9001" is the one GenerateNotification builds on; importance None and no
-				// sound keep the per-second progress updates silent.
-				NotificationChannel channel = new NotificationChannel("9001", "Activity notifications", NotificationImportance.None);
+				// Channel "9001" is the one GenerateNotification builds on; importance Low and no
+				// sound keep the per-second progress updates silent but shown.
+				NotificationChannel channel = new NotificationChannel("9001", "Activity notifications", NotificationImportance.Low);
 				channel.SetSound(null, null);
 
 				if (Android.App.Application.Context.GetSystemService("notification") is NotificationManager manager)
@@ -68,7 +68,7 @@ namespace Lannetra.Droid.Services.SessionActivity
 
 		/// <summary>
 		/// Stores the elapsed time sent by ActivityService and redraws the progress notification
-		/// under id 1 so the shown duration follows the session.
+		/// under the foreground id so the shown duration follows the session.
 		/// </summary>
 		private void HandleTimer(ActivityService arg1, TimeSpan arg2)
 		{
@@ -76,7 +76,7 @@ namespace Lannetra.Droid.Services.SessionActivity
 
 			var manager = GetSystemService(Context.NotificationService) as NotificationManager;
 			Android.App.Notification notification = GenerateNotification();
-			manager.Notify(1, notification);
+			manager.Notify((int)FreeSessionActivityNotificationNotificationKind.ActivityProgess, notification);
 		}
 
 		public override void OnDestroy()
@@ -248,6 +248,7 @@ namespace Lannetra.Droid.Services.SessionActivity
 			// after StopForeground removes it.
 			MessagingCenter.Instance.Unsubscribe<ActivityService, TimeSpan>(this, "TimerUpdate");
 			MessagingCenter.Instance.Unsubscribe<ActivityService>(this, "CooldownEnd");
+			_isRunning = false;
 			try
 			{
 				if (_isOutside)
