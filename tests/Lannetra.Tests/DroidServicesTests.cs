@@ -134,6 +134,23 @@ namespace Lannetra.Tests
         }
 
         [Fact]
+        public void TheBarChartOfAFirstTestWithoutAQualifyingSpeedStartsItsAxisAtZero()
+        {
+            CoreContext.Instance.CurrentUser = new UserDTO { Gender = Gender.Female, Birthday = new DateTime(1990, 1, 1) };
+            // A first test of 21 laps whose 20th lap was walked at 1.5 km/h: no speed above 2 sets the floor.
+            var laps = Enumerable.Range(0, 21).Select(i => new LapDTO { AverageSpeed = i == 19 ? 1.5 : 10 }).ToList();
+            CoreContext.Instance.PerformanceActivities = new List<ActivityDTO> { new ActivityDTO { ActivityType = ActivityType.RunningTrainingFirstTest, StartTime = new DateTime(2024, 3, 1), AverageSpeed = 9.6, Laps = laps } };
+            var chart = Descendants(new PerformanceBarChartPageView()).OfType<UI.Customs.BarChart>().Single();
+
+            var renderer = (BarChartRenderer)Activator.CreateInstance(Registrar.Registered.GetHandlerType(typeof(UI.Customs.BarChart)), Android.App.Application.Context);
+            renderer.SetElement(chart);
+
+            var native = (MikePhil.Charting.Charts.BarChart)renderer.Control;
+            Assert.Equal(0f, native.AxisLeft.AxisMinimum);
+            Assert.Equal(1.5f, ((BarData)native.Data).DataSets[0].Entries.Single().Y);
+        }
+
+        [Fact]
         public void TheVoiceCoachIsHeardInTheOrderItSpeaks()
         {
             TextToSpeech.CharactersPerSecond = 1000;

@@ -148,9 +148,9 @@ namespace Lannetra.Droid.Renderers
                 }
             }
 
-            // Min() throws when no activity passed the filters above; the axis floor sits 2 below
-            // the slowest qualifying speed, e.g. 9.5 gives 7.5.
-            _minSpeed = (float)speeds.Min() - 2;
+            // The axis floor sits 2 below the slowest qualifying speed, e.g. 9.5 gives 7.5; with no
+            // qualifying speed it is 0, as at creation.
+            _minSpeed = (float)speeds.DefaultIfEmpty(2).Min() - 2;
             // This overrides the floor of 0 set at creation, so it must run before the chart is
             // drawn.
             StyleChart();
