@@ -14,7 +14,9 @@ using Lannetra.Droid;
 using Lannetra.Droid.DependencyServices;
 using Lannetra.Droid.Renderers;
 using Lannetra.UI;
+using Lannetra.UI.Customs;
 using Lannetra.UI.Views.Modules.Performances;
+using Lannetra.UI.Views.Modules.Run;
 using MikePhil.Charting.Data;
 using System;
 using System.Collections.Generic;
@@ -55,7 +57,6 @@ namespace Lannetra.Tests
             Assert.NotEqual(NotificationImportance.None, AndroidSystem.NotificationManager.Channels[notification.ChannelId].Importance);
             notification.Actions.First(a => a.Title == text).Intent.Send();
         }
-
 
         [Fact]
         public async Task AnOutdoorSessionRecordsItsFixesAndThePauseTakenFromTheNotification()
@@ -148,6 +149,21 @@ namespace Lannetra.Tests
             var native = (MikePhil.Charting.Charts.BarChart)renderer.Control;
             Assert.Equal(0f, native.AxisLeft.AxisMinimum);
             Assert.Equal(1.5f, ((BarData)native.Data).DataSets[0].Entries.Single().Y);
+        }
+
+        [Fact]
+        public void TheRaceDistanceFieldTakesDecimalsAndItsRendererCanBeDetached()
+        {
+            Xamarin.Forms.Application.Current = new App();
+            var distance = Descendants(new RunIntroductionView()).OfType<LannetraEntry>().Single(e => e.Keyboard == Keyboard.Numeric);
+            var renderer = (LannetraEntryRenderer)Activator.CreateInstance(Registrar.Registered.GetHandlerType(typeof(LannetraEntry)), Android.App.Application.Context);
+            renderer.SetElement(distance);
+            Assert.Equal("m", renderer.Control.SuffixText);
+            Assert.Equal(Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal, renderer.Control.EditText.InputType);
+
+            renderer.SetElement(null);
+
+            Assert.Null(renderer.Element);
         }
 
         [Fact]

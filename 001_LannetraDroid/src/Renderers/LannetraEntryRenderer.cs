@@ -22,6 +22,12 @@ namespace Lannetra.Droid.Renderers
             // The cast assumes only LannetraEntry reaches this renderer.
             LannetraEntry view = (LannetraEntry)Element;
 
+            // A detached renderer gets no new element: there is nothing to set up.
+            if (view == null || Control == null)
+            {
+                return;
+            }
+
             Control.SuffixText = view.Suffix;
             Control.PlaceholderText = view.Title;
 
