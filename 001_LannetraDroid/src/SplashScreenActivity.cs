@@ -112,7 +112,7 @@ namespace Lannetra.Droid
                 }
                 catch (Exception ex)
                 {
-
+                    FirebaseCrashlytics.Instance.RecordException(Java.Lang.Throwable.FromException(ex));
                 }
 
             });
@@ -170,8 +170,7 @@ namespace Lannetra.Droid
 
         /// <summary>
         /// This prefers the file-system path from the media data column. It falls back to uri.Path
-        /// when the query gives no cursor or the column is empty. It throws when the provider has
-        /// no such column.
+        /// when the query gives no cursor, no row, no such column or an empty one.
         /// </summary>
         public string getPath(Android.Net.Uri uri)
         {
@@ -184,9 +183,11 @@ namespace Lannetra.Droid
             }
             else
             {
-                cursor.MoveToFirst();
-                var column_index = cursor.GetColumnIndexOrThrow(projection[0]);
-                path = cursor.GetString(column_index);
+                var column_index = cursor.GetColumnIndex(projection[0]);
+                if (cursor.MoveToFirst() && column_index >= 0)
+                {
+                    path = cursor.GetString(column_index);
+                }
                 cursor.Close();
             }
 

@@ -254,7 +254,7 @@ namespace Android.Database
     {
         void Close();
 
-        int GetColumnIndexOrThrow(string columnName);
+        int GetColumnIndex(string columnName);
 
         string GetString(int columnIndex);
 
