@@ -5,6 +5,7 @@ using Android.Speech.Tts;
 using Lannetra.Core.DependencyServices;
 using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
+using Lannetra.Core.Models.SessionActivity;
 using Lannetra.Core.Resources;
 using Lannetra.Core.Services;
 using Lannetra.Core.ViewModels.Modules.Activity;
@@ -13,6 +14,7 @@ using Lannetra.Core.ViewModels.Pages;
 using Lannetra.Droid;
 using Lannetra.Droid.DependencyServices;
 using Lannetra.Droid.Renderers;
+using Lannetra.Droid.Services.Notification;
 using Lannetra.UI;
 using Lannetra.UI.Customs;
 using Lannetra.UI.Views.Modules.Performances;
@@ -50,10 +52,12 @@ namespace Lannetra.Tests
         static void Fix(double latitude) =>
             LocationServices.Client.Deliver(new Android.Locations.Location("fused") { Latitude = latitude, Longitude = 2.35, Accuracy = 5 });
 
+        const int ProgressId = (int)FreeSessionActivityNotificationNotificationKind.ActivityProgess;
+
         /// <summary>The user taps a button of the session's notification, shown since its channel is not blocked.</summary>
         static void TapSessionButton(string text)
         {
-            var notification = AndroidSystem.NotificationManager.Posted[1];
+            var notification = AndroidSystem.NotificationManager.Posted[ProgressId];
             Assert.NotEqual(NotificationImportance.None, AndroidSystem.NotificationManager.Channels[notification.ChannelId].Importance);
             notification.Actions.First(a => a.Title == text).Intent.Send();
         }
@@ -68,6 +72,12 @@ namespace Lannetra.Tests
             await session.GenerateActivityParams(true);
 
             await session.StartActivity();
+            var push = new LannetraFirebaseMessagingService();
+            push.OnCreate();
+            push.OnMessageReceived(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string> { ["message"] = "Nouveau défi" }));
+            // The progress is redrawn each second; the push message stays shown beside it.
+            WaitFor(() => !AndroidSystem.NotificationManager.Posted[ProgressId].Text.EndsWith("00:00:00"));
+            Assert.Equal("Nouveau défi", AndroidSystem.NotificationManager.Posted[1].Text);
             Fix(48.850);
             Fix(48.851);
             TapSessionButton(Strings.pause);
@@ -82,7 +92,7 @@ namespace Lannetra.Tests
                 session.ActivityLocationPoints.Select(p => p.LocationPointType));
             // Two moving steps of 111 m; the one walked in pause does not count.
             Assert.Equal(0.222, session.Distance, 3);
-            Assert.False(AndroidSystem.NotificationManager.Posted.ContainsKey(1));
+            Assert.False(AndroidSystem.NotificationManager.Posted.ContainsKey(ProgressId));
             Assert.Empty(LocationServices.Client.Requests);
         }
 

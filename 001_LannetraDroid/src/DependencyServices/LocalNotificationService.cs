@@ -19,7 +19,7 @@ namespace Lannetra.Droid.DependencyServices
     {
         const string ChannelId = "70";
 
-        // Numbered above the session's notification (id 1), which these must not replace.
+        // Numbered above the session's notification, which these must not replace.
         int notificationId = (int)Lannetra.Core.Models.SessionActivity.FreeSessionActivityNotificationNotificationKind.ActivityProgess;
         EventHandler<ReceiveNotificationParam> notificationReceived;
         ReceiveNotificationParam pendingNotification;

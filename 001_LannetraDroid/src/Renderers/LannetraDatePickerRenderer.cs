@@ -35,6 +35,12 @@ namespace Lannetra.Droid.Renderers
 
             LannetraDatePicker view = (LannetraDatePicker)Element;
             // Assumes the element is always a LannetraDatePicker; any other type fails the cast.
+            // A detached renderer gets no new element: there is nothing to set up.
+            if (view == null || Control == null)
+            {
+                return;
+            }
+
             Control.SetHint(view.Title, Element);
 
             if (Xamarin.Forms.Application.Current.RequestedTheme == OSAppTheme.Dark)
