@@ -20,10 +20,10 @@ namespace Lannetra.Core.Helpers
         {
             try
             {
-                // UserId is not copied here, so it stays at its default on the stored entity.
                 Activity activity = new Activity
                 {
                     Id = activityToConvert.Id,
+                    UserId = activityToConvert.UserId,
                     TrainingId = activityToConvert.TrainingId,
                     ActivityType = activityToConvert.ActivityType,
                     FieldType = activityToConvert.FieldType,
