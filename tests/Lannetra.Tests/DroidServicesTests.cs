@@ -45,7 +45,7 @@ namespace Lannetra.Tests
             => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         /// <summary>The GPS gets a fix at <paramref name="latitude"/> (each 0.001° is 111 m).</summary>
-        static void Fix(double latitude) =>
+        internal static void Fix(double latitude) =>
             LocationServices.Client.Deliver(new Android.Locations.Location("fused") { Latitude = latitude, Longitude = 2.35, Accuracy = 5 });
 
         /// <summary>The user taps a button of the session's notification.</summary>

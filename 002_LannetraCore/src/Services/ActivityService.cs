@@ -546,11 +546,13 @@ namespace Lannetra.Core.Services
                 ActivityViewModelParams.TrainingItems.CollectionChanged -= TrainingItems_CollectionChanged;
             }
 
-            if (ActivityViewModelParams.IsRace && ActivityViewModelParams.TrainingItems != null)
+            // The warm-up still holds items, or has just been reset by the removal of its last
+            // one; the race itself, started after that reset, has none.
+            if (ActivityViewModelParams.IsRace && (ActivityViewModelParams.TrainingItems.Any() || !IsStarted))
             {
                 await TerminateRaceHeatingActivity();
             }
-            else if (ActivityViewModelParams.IsRace && ActivityViewModelParams.TrainingItems == null)
+            else if (ActivityViewModelParams.IsRace)
             {
                 TerminateRace();
             }
@@ -1066,8 +1068,12 @@ namespace Lannetra.Core.Services
 
             voiceInstructor.PresentRealRace();
             GenerateActivityTitle(ActivityType, _isOutside);
-            // StopActivity disposed the old timer. StartActivity attaches HandleTimer to whatever
+            // A warm-up ended by the removal of its last item comes here without StopActivity, so
+            // the warm-up's timer is released here. StartActivity attaches HandleTimer to whatever
             // _timer holds, so this new one drives the real race.
+            _timer.Stop();
+            _timer.Elapsed -= HandleTimer;
+            _timer.Dispose();
             _timer = new Timer(1000);
 
             Task.Run(() =>

@@ -195,11 +195,14 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
             IsStarting = true;
             ((Command)StartActivityCmd).ChangeCanExecute();
             ActivityLocationPoints = new ObservableCollection<LocationPointDTO>();
-            // Handlers are attached on every start, so a start after a warm-up reset adds them a
-            // second time.
-            ActivityService.CountdownTimerChanged += (sender, timer) => StartButtonText = timer.TotalSeconds.ToString();
-            ActivityService.ActivityDurationChanged += ActivityService_ActivityDurationChanged;
-            ActivityService.LocationPointAdded += (object sender, LocationPointDTO locationPoint) => ActivityLocationPoints.Add(locationPoint);
+            // Handlers are attached on the first start only: the race itself is started after its
+            // warm-up reset the screen, and the warm-up's handlers are still attached.
+            if (!ActivityParams.IsRace || IsRaceWarmup)
+            {
+                ActivityService.CountdownTimerChanged += (sender, timer) => StartButtonText = timer.TotalSeconds.ToString();
+                ActivityService.ActivityDurationChanged += ActivityService_ActivityDurationChanged;
+                ActivityService.LocationPointAdded += (object sender, LocationPointDTO locationPoint) => ActivityLocationPoints.Add(locationPoint);
+            }
             ActivityService.StartActivity();
             ActivityService.StopSessionFromNotification += ActivityService_StopSessionFromNotification;
         }
