@@ -18,6 +18,7 @@ using Lannetra.Core.ViewModels.Modules.Run;
 using Lannetra.Core.ViewModels.Pages;
 using Lannetra.Droid;
 using Lannetra.UI;
+using Plugin.BLE;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -223,6 +224,35 @@ namespace Lannetra.Tests
             {
                 voiceSettings.HasDistanceAndPace = true;
                 settings.HasVoiceCoach = true;
+            }
+        }
+
+        [Fact]
+        public async Task ASessionWithABeltThatHasSentNoHeartRateYetRecordsItsFixes()
+        {
+            Application.Current = new App();
+            Context.Instance.CurrentUser = new UserDTO { Weight = 70 };
+            Preferences.Set("HasCountdown", false);
+            await BluetoothService.Instance.ConnectToDevice(BluetoothRange.AddHeartRateBelt("Silent belt"));
+            WaitFor(() => BluetoothService.Instance.HasDeviceConnected);
+            try
+            {
+                var session = new ActivityService { ActivityViewModelParams = new ActivityViewModelParams { IsOutside = true, IsFreeSession = true } };
+                await session.GenerateActivityParams(true);
+
+                await session.StartActivity();
+                DroidServicesTests.Fix(48.850);
+                DroidServicesTests.Fix(48.851);
+                DroidServicesTests.Fix(48.852);
+                await session.StopActivity();
+                WaitFor(() => session.Fits != string.Empty);
+
+                Assert.Equal(0.222, session.Activity.TotalDistance, 3);
+            }
+            finally
+            {
+                await BluetoothService.Instance.DisconnectDevice();
+                WaitFor(() => !BluetoothService.Instance.HasDeviceConnected);
             }
         }
 

@@ -334,7 +334,7 @@ namespace Lannetra.Core.Services
                 {
                     return;
                 }
-                else if ((_lastOnTimeSecond - (int)ActivityDuration.TotalSeconds) > 1)
+                else if (((int)ActivityDuration.TotalSeconds - _lastOnTimeSecond) > 1)
                 {
                     skippedSecond = true;
                 }
@@ -427,11 +427,12 @@ namespace Lannetra.Core.Services
             {
                 var recordedHeartRates = HeartRates.ToList();
                 var lastRecordedHeartRate = recordedHeartRates.LastOrDefault();
-                var timeElapsedSinceLastHeartRateRecorded = DateTime.Now.Subtract(lastRecordedHeartRate.Time);
+                var timeElapsedSinceLastHeartRateRecorded = DateTime.Now.Subtract(lastRecordedHeartRate?.Time ?? activityStartTime);
 
                 // Escalating recovery while the sensor reports 0, measured from the last recorded
-                // sample. Reconnect after 10 s, then after 20 s and 40 s with a spoken warning
-                // each time. After 80 s, sampling stops for the rest of the session.
+                // sample, or from the start when none is recorded yet. Reconnect after 10 s, then
+                // after 20 s and 40 s with a spoken warning each time. After 80 s, sampling stops
+                // for the rest of the session.
                 switch (_disconnectBluetoothDeviceCount)
                 {
                     case 0:
@@ -963,7 +964,7 @@ namespace Lannetra.Core.Services
 
                 var locationPoints = ActivityLocationPoints.ToList();
 
-                if (!ActivityViewModelParams.IsFreeSession && (!ActivityViewModelParams.IsRace || ActivityViewModelParams.TrainingItems.Any()))
+                if (!ActivityViewModelParams.IsFreeSession && ActivityViewModelParams.TrainingItems.Any())
                 {
                     // For coached items this is the item's duration minus the time since the last
                     // lap (or start), that is, the time left in the item. When less than the
