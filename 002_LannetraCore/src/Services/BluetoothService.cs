@@ -79,7 +79,7 @@ namespace Lannetra.Core.Services
         public void StartScanForDevices()
         {
             // A non-null token means a scan is still running, so a second call is ignored. The
-            // token is cleared only when the scan times out or a device connects.
+            // token is cleared only when the scan times out or fails, or a device connects.
             if (_cancellationToken != null)
             {
                 return;
@@ -94,8 +94,13 @@ namespace Lannetra.Core.Services
             _adapter.ScanTimeoutElapsed += Adapter_ScanTimeoutElapsed;
             // Only devices advertising the heart rate service are reported. The task is not
             // awaited, so the method returns and IsScanning turns true while the scan is still
-            // running.
-            _adapter.StartScanningForDevicesAsync(new[]{SERVICE_HEARTRATE}, null, false, _cancellationToken.Token);
+            // running. A scan that fails (Bluetooth switched off) is logged and ends as a timed-out
+            // one, so a later scan can start.
+            _adapter.StartScanningForDevicesAsync(new[]{SERVICE_HEARTRATE}, null, false, _cancellationToken.Token).ContinueWith(t =>
+            {
+                DependencyService.Get<ILogging>().LogCrash(t.Exception, "Bluetooth scan error");
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Adapter_ScanTimeoutElapsed(this, EventArgs.Empty));
+            }, TaskContinuationOptions.OnlyOnFaulted);
 
             IsScanning = true;
         }
@@ -185,6 +190,7 @@ namespace Lannetra.Core.Services
         {
             // Stop looking for BLE devices.
             _adapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
+            _adapter.ScanTimeoutElapsed -= Adapter_ScanTimeoutElapsed;
             IsScanning = false;
             // The scan ends once a device connects. Disposing and clearing the token lets
             // StartScanForDevices start a new scan later.
@@ -251,6 +257,7 @@ namespace Lannetra.Core.Services
         {
             // Stop discovering devices.
             _adapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
+            _adapter.ScanTimeoutElapsed -= Adapter_ScanTimeoutElapsed;
 
             // Set param.
             IsScanning = false;
