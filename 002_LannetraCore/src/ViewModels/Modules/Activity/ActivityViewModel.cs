@@ -329,6 +329,7 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
             catch (Exception)
             {
                 UserDialogs.Instance.HideLoading();
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
             }
         }
 
