@@ -49,7 +49,7 @@ namespace Lannetra.Tests
             => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         /// <summary>The GPS gets a fix at <paramref name="latitude"/> (each 0.001° is 111 m).</summary>
-        static void Fix(double latitude) =>
+        internal static void Fix(double latitude) =>
             LocationServices.Client.Deliver(new Android.Locations.Location("fused") { Latitude = latitude, Longitude = 2.35, Accuracy = 5 });
 
         const int ProgressId = (int)FreeSessionActivityNotificationNotificationKind.ActivityProgess;

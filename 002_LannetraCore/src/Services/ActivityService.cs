@@ -334,7 +334,7 @@ namespace Lannetra.Core.Services
                 {
                     return;
                 }
-                else if ((_lastOnTimeSecond - (int)ActivityDuration.TotalSeconds) > 1)
+                else if (((int)ActivityDuration.TotalSeconds - _lastOnTimeSecond) > 1)
                 {
                     skippedSecond = true;
                 }
@@ -427,11 +427,12 @@ namespace Lannetra.Core.Services
             {
                 var recordedHeartRates = HeartRates.ToList();
                 var lastRecordedHeartRate = recordedHeartRates.LastOrDefault();
-                var timeElapsedSinceLastHeartRateRecorded = DateTime.Now.Subtract(lastRecordedHeartRate.Time);
+                var timeElapsedSinceLastHeartRateRecorded = DateTime.Now.Subtract(lastRecordedHeartRate?.Time ?? activityStartTime);
 
                 // Escalating recovery while the sensor reports 0, measured from the last recorded
-                // sample. Reconnect after 10 s, then after 20 s and 40 s with a spoken warning
-                // each time. After 80 s, sampling stops for the rest of the session.
+                // sample, or from the start when none is recorded yet. Reconnect after 10 s, then
+                // after 20 s and 40 s with a spoken warning each time. After 80 s, sampling stops
+                // for the rest of the session.
                 switch (_disconnectBluetoothDeviceCount)
                 {
                     case 0:
@@ -546,11 +547,13 @@ namespace Lannetra.Core.Services
                 ActivityViewModelParams.TrainingItems.CollectionChanged -= TrainingItems_CollectionChanged;
             }
 
-            if (ActivityViewModelParams.IsRace && ActivityViewModelParams.TrainingItems != null)
+            // The warm-up still holds items, or has just been reset by the removal of its last
+            // one; the race itself, started after that reset, has none.
+            if (ActivityViewModelParams.IsRace && (ActivityViewModelParams.TrainingItems.Any() || !IsStarted))
             {
                 await TerminateRaceHeatingActivity();
             }
-            else if (ActivityViewModelParams.IsRace && ActivityViewModelParams.TrainingItems == null)
+            else if (ActivityViewModelParams.IsRace)
             {
                 TerminateRace();
             }
@@ -961,7 +964,7 @@ namespace Lannetra.Core.Services
 
                 var locationPoints = ActivityLocationPoints.ToList();
 
-                if (!ActivityViewModelParams.IsFreeSession && (!ActivityViewModelParams.IsRace || ActivityViewModelParams.TrainingItems.Any()))
+                if (!ActivityViewModelParams.IsFreeSession && ActivityViewModelParams.TrainingItems.Any())
                 {
                     // For coached items this is the item's duration minus the time since the last
                     // lap (or start), that is, the time left in the item. When less than the
@@ -1066,8 +1069,12 @@ namespace Lannetra.Core.Services
 
             voiceInstructor.PresentRealRace();
             GenerateActivityTitle(ActivityType, _isOutside);
-            // StopActivity disposed the old timer. StartActivity attaches HandleTimer to whatever
+            // A warm-up ended by the removal of its last item comes here without StopActivity, so
+            // the warm-up's timer is released here. StartActivity attaches HandleTimer to whatever
             // _timer holds, so this new one drives the real race.
+            _timer.Stop();
+            _timer.Elapsed -= HandleTimer;
+            _timer.Dispose();
             _timer = new Timer(1000);
 
             Task.Run(() =>
