@@ -101,10 +101,10 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
                         _requirements = LocalFileStorage.LocalFileStorage.Instance.LoadFirstStressTest();
                     }
 
-                    // VMA is read from the lap at index 19, times 10. This throws if the test
-                    // recorded fewer than 20 laps. The exception ends this background task without
-                    // reaching the user.
-                    Context.Instance.CurrentUser.VMA = ActivityService.Activity.Laps[19].TotalDistance * 10;
+                    // VMA is read from the lap at index 19, times 10. A test stopped before its
+                    // 20th lap measured none, so the VMA stays as it was.
+                    if (ActivityService.Activity.Laps.Count > 19)
+                        Context.Instance.CurrentUser.VMA = ActivityService.Activity.Laps[19].TotalDistance * 10;
                     SubCycleDTO plan = LocalFileStorage.LocalFileStorage.Instance.LoadCoachingPlan();
 
                     // A plan is fetched from the server only when none is cached locally.
@@ -124,18 +124,17 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
 
             if (_isFirstTest)
             {
-                // This speaks the VMA already stored on the user. Here it runs before the
-                // background task sets the new value, so the number spoken is the one from before
-                // this test.
-                tts.SpeakAsync($"{Resources.Strings.stress_speak_endTestPartOne} {Context.Instance.CurrentUser.VMA:0}");
+                // This speaks the VMA the test measured (lap 19), which the background task
+                // stores on the user later; a test stopped before it speaks the VMA stored.
+                tts.SpeakAsync($"{Resources.Strings.stress_speak_endTestPartOne} {(ActivityService.Activity.Laps.Count > 19 ? ActivityService.Activity.Laps[19].TotalDistance * 10 : Context.Instance.CurrentUser.VMA):0}");
                 tts.SpeakAsync($"{Resources.Strings.stress_speak_endTestPartTwo}");
             }
             else
             {
-                // For a training test, the lap at index 4 must exist. Sessions longer than one
-                // hour also speak the hours. Shorter sessions speak only minutes and seconds, so
-                // the Hours part is dropped.
-                tts.SpeakAsync(ActivityService.Activity.ActivityType == ActivityType.RunningTrainingTest ?
+                // A training test speaks the VMA of its lap at index 4; one stopped before it gets
+                // the session summary. Sessions longer than one hour also speak the hours. Shorter
+                // sessions speak only minutes and seconds, so the Hours part is dropped.
+                tts.SpeakAsync(ActivityService.Activity.ActivityType == ActivityType.RunningTrainingTest && ActivityService.Activity.Laps.Count > 4 ?
                     $"{Resources.Strings.freeRunSummary_summaryTrainingTestCongrats} {ActivityService.Activity.Laps[4].TotalDistance * 10:F1} {Resources.Strings.freeRunSummary_summaryTrainingTest}" :
                     ActivityService.Activity.TotalDuration > TimeSpan.FromHours(1) ?
                     $"{Resources.Strings.freeRunSummary_summaryText1Congrats} {Context.Instance.CurrentUser.FirstName} {Resources.Strings.freeRunSummary_summaryText1} {ActivityService.Activity.TotalDistance:F2} {Resources.Strings.freeRunSummary_summaryText2} {ActivityService.Activity.TotalDuration.Hours} {Resources.Strings.summary_freerun_hour} {ActivityService.Activity.TotalDuration.Minutes} {Resources.Strings.tracking_speak_time2} {ActivityService.Activity.TotalDuration.Seconds} {Resources.Strings.freeRunSummary_summaryText3} {ActivityService.Activity.AverageSpeed:F1} {Resources.Strings.freeRunSummary_summaryText4}" :
@@ -357,7 +356,9 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
                     ActivityService.Activity.SessionFitPoints = returnadActivity.SessionFitPoints;
                     ActivityService.Activity.IsSynced = true;
                     CoachingPlanRepository coachingPlanRepository = new CoachingPlanRepository();
-                    await coachingPlanRepository.GenerateCoachingPlan(_requirements);
+                    // A plan the server did not generate offers the same choice again.
+                    if (!await coachingPlanRepository.GenerateCoachingPlan(_requirements))
+                        throw new Exception("No plan generated");
 
                     Context.Instance.CurrentUser.HasCoachingPlan = true;
                     LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
@@ -408,10 +409,11 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
                 CoachingPlanRepository coachingPlanRepository = new CoachingPlanRepository();
                 SubCycleDTO coachingPlanSubDTOs = await coachingPlanRepository.RetrieveCoachingPlan();
 
-                // With no plan returned, it goes to root. The loading dialog started in
-                // SaveStressTest is not hidden on this path.
+                // With no plan returned, it hides the loading dialog started in SaveStressTest and
+                // goes to root.
                 if (coachingPlanSubDTOs == null)
                 {
+                    UserDialogs.Instance.HideLoading();
                     await NavigationService.ReturnToRootAsync();
                     return;
                 }
@@ -438,8 +440,9 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
                 LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
 
             // These saved requirements are what InitializeData reloads when a first test is opened
-            // without requirements.
-            LocalFileStorage.LocalFileStorage.Instance.SaveFirstStressTest(_requirements);
+            // without requirements; until it has, the stored ones stay.
+            if (_requirements != null)
+                LocalFileStorage.LocalFileStorage.Instance.SaveFirstStressTest(_requirements);
             NavigationService.ReturnToRootAsync();
         }
 
