@@ -215,7 +215,7 @@ namespace Lannetra.Core.ViewModels.Modules.FreeSession
                 ElevationGain = _elevationUp,
                 ElevationLoss = _elevationDown,
                 AverageSpeed = _speedAvg,
-                MaxSpeed = SessionLocations.Max(x => x.Speed),
+                MaxSpeed = SessionLocations.Count > 0 ? SessionLocations.Max(x => x.Speed) : 0,
                 ActivityType = SessionType.ActivityType,
                 FieldType = SessionType.Type == ActivitySessionTypeEnum.OUTDOOR ? FieldType.Outdoor : FieldType.Indoor
             };
