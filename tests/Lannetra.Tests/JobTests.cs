@@ -40,7 +40,7 @@ namespace Lannetra.Tests
         }
 
         /// <summary>A new account made on the register page of a fresh install; home is shown.</summary>
-        static string SignedInNewAccount()
+        internal static string SignedInNewAccount()
         {
             SignedOut().NavToRegisterCmd.Execute(null);
             var email = NewEmail();
@@ -53,14 +53,14 @@ namespace Lannetra.Tests
         }
 
         /// <summary>The view model of the page shown, once it is <paramref name="ready"/>.</summary>
-        static T Shown<T>(Func<T, bool> ready = null) where T : class
+        internal static T Shown<T>(Func<T, bool> ready = null) where T : class
         {
             WaitFor(() => Screen.CurrentPage?.BindingContext is T shown && (ready == null || ready(shown)));
             return (T)Screen.CurrentPage.BindingContext;
         }
 
         /// <summary>The alert titled <paramref name="title"/> (default: error) that <paramref name="action"/> opens.</summary>
-        static AlertArguments AlertAfter(Action action, string title = null)
+        internal static AlertArguments AlertAfter(Action action, string title = null)
         {
             var open = Screen.Dialogs.ToList();
             action();
@@ -69,7 +69,7 @@ namespace Lannetra.Tests
             return Opened();
         }
 
-        static CoachingPlanRequirementsDTO FiveTenKilometres() => new CoachingPlanRequirementsDTO
+        internal static CoachingPlanRequirementsDTO FiveTenKilometres() => new CoachingPlanRequirementsDTO
         {
             CoachingPlanType = CoachingPlanType.Running, CoachingPlanGoal = CoachingPlanGoal.RunningFiveTenKilometers,
             EndsOn = DateTime.Now.AddDays(169), UserAvailability = new[] { 0, 0, 0 },
