@@ -40,7 +40,7 @@ namespace Lannetra.Tests
         }
 
         /// <summary>A new account made on the register page of a fresh install; home is shown.</summary>
-        static string SignedInNewAccount()
+        internal static string SignedInNewAccount()
         {
             SignedOut().NavToRegisterCmd.Execute(null);
             var email = NewEmail();
@@ -69,7 +69,7 @@ namespace Lannetra.Tests
             return Opened();
         }
 
-        static CoachingPlanRequirementsDTO FiveTenKilometres() => new CoachingPlanRequirementsDTO
+        internal static CoachingPlanRequirementsDTO FiveTenKilometres() => new CoachingPlanRequirementsDTO
         {
             CoachingPlanType = CoachingPlanType.Running, CoachingPlanGoal = CoachingPlanGoal.RunningFiveTenKilometers,
             EndsOn = DateTime.Now.AddDays(169), UserAvailability = new[] { 0, 0, 0 },
