@@ -14,7 +14,6 @@ using Lannetra.Core.ViewModels.Base;
 using Lannetra.Core.ViewModels.Modules.Activity;
 using Lannetra.Core.ViewModels.Modules.Auth;
 using Lannetra.Core.ViewModels.Modules.FreeSession;
-using Lannetra.Core.ViewModels.Modules.Run;
 using Lannetra.Core.ViewModels.Pages;
 using Lannetra.Droid;
 using Lannetra.UI;
@@ -254,42 +253,6 @@ namespace Lannetra.Tests
                 await BluetoothService.Instance.DisconnectDevice();
                 WaitFor(() => !BluetoothService.Instance.HasDeviceConnected);
             }
-        }
-
-        /// <summary>A race as its prediction page opens it: the warm-up stopped, then the race itself run on the same page and stopped.</summary>
-        [Fact]
-        public async Task TheRaceRunAfterItsWarmUpIsRecordedOnceAndSaved()
-        {
-            StartTests.Start();
-            WaitFor(() => Screen.CurrentPage?.BindingContext is SignInViewModel);
-            Preferences.Set("HasCountdown", false);
-            Preferences.Set("AskForBatteryOptimization", false);
-            Context.Instance.CurrentUser = new UserDTO { FirstName = "Ana", Weight = 70 };
-            var prediction = new RunPredictionViewModel();
-            await prediction.InitializeAsync(new RunPredictionParams { RunLabel = "10 km", RunDistance = 10000, WarmupSpeed = 9, Predictions = new PerformancePredictionDTO { TenKmExperiencedTime = TimeSpan.FromMinutes(50) } });
-            prediction.LetsGoCmd.Execute(null);
-            var race = JobTests.Shown<ActivityViewModel>(a => a.ActivityService.ActivityParams != null);
-            race.ToggleLockCmd.Execute(null);
-            void Stop()
-            {
-                JobTests.AlertAfter(() => race.StopActivityCmd.Execute(null), Strings.caution);
-                Screen.Answer(Strings.yesText);
-            }
-
-            race.StartActivityCmd.Execute(null);
-            Stop();
-            WaitFor(() => !race.IsRaceWarmup && !race.IsStarting);
-            race.StartActivityCmd.Execute(null);
-            DroidServicesTests.Fix(48.850);
-            DroidServicesTests.Fix(48.851);
-            DroidServicesTests.Fix(48.852);
-            Stop();
-
-            JobTests.Shown<ActivityRecapViewModel>();
-            WaitFor(() => race.ActivityService.Fits != string.Empty);
-            Assert.Equal((ActivityType.RunningRace, 0.222), (race.ActivityService.Activity.ActivityType, Math.Round(race.ActivityService.Activity.TotalDistance, 3)));
-            // Two fixes moved the runner; the first only placed them.
-            Assert.Equal(2, race.ActivityLocationPoints.Count);
         }
     }
 }

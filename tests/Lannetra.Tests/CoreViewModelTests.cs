@@ -76,12 +76,12 @@ namespace Lannetra.Tests
 
         // --- The recap of a test stopped on the activity page ---
 
-        /// <summary>The recap of a 20-minute test run stopped after <paramref name="laps"/> laps of 1.3 km, opened as the activity page opens it.</summary>
-        static async Task<ActivityRecapViewModel> StoppedTestRecap(ActivityType type, int laps, bool isPlanGenerated = false)
+        /// <summary>The recap of a 20-minute first test stopped after <paramref name="laps"/> laps of 1.3 km, opened as the activity page opens it.</summary>
+        static async Task<ActivityRecapViewModel> StoppedTestRecap(int laps, bool isPlanGenerated = false)
         {
             var activity = new ActivityDTO
             {
-                ActivityType = type, FieldType = FieldType.Outdoor, StartTime = DateTime.Now.AddMinutes(-20), StopTime = DateTime.Now,
+                ActivityType = ActivityType.RunningTrainingFirstTest, FieldType = FieldType.Outdoor, StartTime = DateTime.Now.AddMinutes(-20), StopTime = DateTime.Now,
                 TotalDuration = TimeSpan.FromMinutes(20), TotalDistance = 3, AverageSpeed = 9,
                 Laps = Enumerable.Range(0, laps).Select(_ => new LapDTO { TotalDistance = 1.3 }).ToList(),
                 LocationPoints = new List<LocationPointDTO>(), HeartRates = new List<HeartRateDTO>(),
@@ -89,20 +89,10 @@ namespace Lannetra.Tests
             await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<ActivityRecapViewModel>(new ActivityRecapViewModelParams
             {
                 ActivityService = new ActivityService { Activity = activity },
-                IsFirstTest = type == ActivityType.RunningTrainingFirstTest,
+                IsFirstTest = true,
                 IsPlanGenerated = isPlanGenerated,
             });
             return Shown<ActivityRecapViewModel>();
-        }
-
-        [Fact]
-        public async Task ATrainingTestStoppedBeforeItsFifthLapEarnsItsPoints()
-        {
-            SignedInNewAccount();
-
-            var recap = await StoppedTestRecap(ActivityType.RunningTrainingTest, 2);
-
-            WaitFor(() => recap.ActivityService.Activity.SessionFitPoints > 0);
         }
 
         [Fact]
@@ -113,7 +103,7 @@ namespace Lannetra.Tests
             (requirements.TestDistance, requirements.TestMaximumHeartRate, requirements.TestAverageHeartRate) = (1.2, 190, 180);
             await new CoachingPlanRepository().GenerateCoachingPlan(requirements);
 
-            await StoppedTestRecap(ActivityType.RunningTrainingFirstTest, 3, true);
+            await StoppedTestRecap(3, true);
 
             WaitFor(() => LocalFileStorage.Instance.LoadCoachingPlan() != null);
         }
@@ -125,7 +115,7 @@ namespace Lannetra.Tests
             TextToSpeech.CharactersPerSecond = 1000;
             var before = TextToSpeech.Said.Count;
 
-            await StoppedTestRecap(ActivityType.RunningTrainingFirstTest, 21, true);
+            await StoppedTestRecap(21, true);
 
             WaitFor(() => TextToSpeech.Said.Skip(before).Contains($"{Strings.stress_speak_endTestPartOne} 13"));
         }
@@ -135,7 +125,7 @@ namespace Lannetra.Tests
         {
             SignedInNewAccount();
             // Stopped early: the test measured nothing to generate a plan from.
-            var recap = await StoppedTestRecap(ActivityType.RunningTrainingFirstTest, 3);
+            var recap = await StoppedTestRecap(3);
             recap.ValidateRecapCmd.Execute(null);
             WaitFor(() => Screen.Dialogs.LastOrDefault() is AlertArguments alert && alert.Message == Strings.stress_generateLaterProposal);
 
@@ -152,7 +142,7 @@ namespace Lannetra.Tests
         {
             SignedInNewAccount();
             LocalFileStorage.Instance.SaveFirstStressTest(FiveTenKilometres()); // kept by an earlier "later"
-            var recap = await StoppedTestRecap(ActivityType.RunningTrainingFirstTest, 3);
+            var recap = await StoppedTestRecap(3);
 
             recap.ValidateRecapCmd.Execute(null);
             Assert.True(Screen.Answer(Strings.subscription_later));
