@@ -179,6 +179,40 @@ namespace Lannetra.Tests
         }
 
         [Fact]
+        public async Task ARefusedUploadKeepsTheUnsyncedActivity()
+        {
+            SignedInNewAccount();
+            var database = await LocalDatabaseTests.EmptyDatabase();
+            await LocalDatabaseTests.Save(database, LocalDatabaseTests.NewActivity(DateTime.Today.AddHours(7), 3, false), new LapDTO { TotalDistance = 1 });
+            BackendStandIn.Route(); // the session is no longer accepted: every call fails
+
+            var history = new HistoryPageViewModel();
+            history.RefreshHistoryCmd.Execute(null);
+
+            WaitFor(() => !history.IsRefreshing);
+            Assert.Equal(1, Assert.Single(Assert.Single(await database.GetNotSyncActivities()).Laps).TotalDistance);
+        }
+
+        [Fact]
+        public async Task AnOlderMonthsActivitySentWithoutLapsOpensItsRecap()
+        {
+            SignedInNewAccount();
+            var database = await LocalDatabaseTests.EmptyDatabase();
+            await LocalDatabaseTests.Save(database, await SendRun(DateTime.Today.AddHours(7), 30));
+            // Recorded last month on another phone, which sent no lap list.
+            var lastMonth = DateTime.Today.AddMonths(-1);
+            await new ActivityRepository().SendActivity(JsonConvert.SerializeObject(new ActivityDTO { ActivityType = ActivityType.Walking, StartTime = lastMonth, StopTime = lastMonth.AddMinutes(20), Laps = null }));
+
+            var history = new HistoryPageViewModel();
+            WaitFor(() => history.ActivityDTOs?.Count == 1);
+            history.LoadNextMonthCmd.Execute(null);
+            WaitFor(() => history.ActivityDTOs.Count == 2);
+
+            history.ShowHistoryDetailCmd.Execute(Assert.Single(history.ActivityDTOs[1]));
+            Assert.Empty(Shown<Lannetra.Core.ViewModels.Modules.Activity.ActivityRecapViewModel>().ActivityService.Laps);
+        }
+
+        [Fact]
         public async Task RankingsPutTheUserWithMorePointsAhead()
         {
             SignedInNewAccount();

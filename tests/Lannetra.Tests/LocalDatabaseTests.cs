@@ -94,7 +94,7 @@ namespace Lannetra.Tests
             Assert.Equal(new[] { 6.0, 7.0 }, history.Select(x => x.TotalDistance).OrderBy(x => x));
             Assert.Equal(7, Assert.Single(await database.GetNotSyncActivities()).TotalDistance);
 
-            // Before an activity is sent again, its row is deleted by server id.
+            // A row is deleted by its server id.
             await database.DeleteActivityHistory(11);
             Assert.Equal(7, Assert.Single(await database.GetActivitiesHistory()).TotalDistance);
         }

@@ -83,7 +83,7 @@ namespace Lannetra.Core.ViewModels.Pages
             get
             {
                 // Navigation is blocked while IsBusy. The recap receives copies of the point,
-                // heart-rate and lap lists, so those lists must not be null.
+                // heart-rate and lap lists; a list the server sent as null is given empty.
                 return _showHistoryDetailCmd ?? (_showHistoryDetailCmd = new Command<ActivityDTO>(PerformShowHistoryDetail, (activity) => !IsBusy));
             }
         }
@@ -154,20 +154,24 @@ namespace Lannetra.Core.ViewModels.Pages
                 // Appending to the last shown group only when the first fetched month has the same
                 // "MMMM yyyy" label keeps one group per month when the fetch starts partway
                 // through a month already on screen. The label depends on the current culture, so
-                // both sides must be formatted the same way.
-                if (groupByDate.FirstOrDefault().Key.ToString("MMMM yyyy") == ActivityDTOs.LastOrDefault().Name) 
+                // both sides must be formatted the same way. The bound groups change on the UI
+                // thread only.
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    ActivityDTOs.LastOrDefault().AddRange(groupByDate.FirstOrDefault());
-                    groupByDate.RemoveAt(0);
-                }
+                    if (groupByDate.FirstOrDefault().Key.ToString("MMMM yyyy") == ActivityDTOs.LastOrDefault().Name) 
+                    {
+                        ActivityDTOs.LastOrDefault().AddRange(groupByDate.FirstOrDefault());
+                        groupByDate.RemoveAt(0);
+                    }
                 
-                foreach (var group in groupByDate)
-                {
-                    ActivityDTOs.Add(new ListActivityDisplayGroup(group.Key.ToString("MMMM yyyy"), group.OrderByDescending(x => x.StartTime).ToList()));
-                }
+                    foreach (var group in groupByDate)
+                    {
+                        ActivityDTOs.Add(new ListActivityDisplayGroup(group.Key.ToString("MMMM yyyy"), group.OrderByDescending(x => x.StartTime).ToList()));
+                    }
 
-                _tempList.AddRange(newActivities);
-                IsRefreshing = false;
+                    _tempList.AddRange(newActivities);
+                    IsRefreshing = false;
+                });
             });
         }
 
@@ -177,9 +181,9 @@ namespace Lannetra.Core.ViewModels.Pages
             {
                 ActivityService = new Services.ActivityService
                 {
-                    ActivityLocationPoints = new ObservableCollection<LocationPointDTO>(activity.LocationPoints),
-                    HeartRates = new ObservableCollection<HeartRateDTO>(activity.HeartRates),
-                    Laps = new ObservableCollection<LapDTO>(activity.Laps),
+                    ActivityLocationPoints = new ObservableCollection<LocationPointDTO>(activity.LocationPoints ?? new List<LocationPointDTO>()),
+                    HeartRates = new ObservableCollection<HeartRateDTO>(activity.HeartRates ?? new List<HeartRateDTO>()),
+                    Laps = new ObservableCollection<LapDTO>(activity.Laps ?? new List<LapDTO>()),
                     ActivityDuration = activity.TotalDuration,
                     AvgSpeed = activity.AverageSpeed,
                     Distance = activity.TotalDistance,
@@ -243,8 +247,9 @@ namespace Lannetra.Core.ViewModels.Pages
             {
                 var returnedIds = await activityRepository.SendActivityIdsForDelete(activityIdsToDelete);
                 // The stored list of pending deletions is replaced by whatever the server
-                // returned, so only those ids are kept for the next refresh.
-                LocalFileStorage.Instance.ReplaceActivityIdsToDelete(returnedIds);
+                // returned, so only those ids are kept for the next refresh; a failed call (null)
+                // keeps them all.
+                LocalFileStorage.Instance.ReplaceActivityIdsToDelete(returnedIds ?? activityIdsToDelete);
             }
 
             Progress = 0.1;
@@ -291,18 +296,22 @@ namespace Lannetra.Core.ViewModels.Pages
                 foreach (var activity in unsyncActivities)
                 {
                     Done = doneCounter;
-                    // The existing local row is deleted before sending, then inserted again with
-                    // the server's Id, fit points and IsSynced = true. If SendActivity throws, the
-                    // local copy has already been removed at this point.
-                    await database.DeleteActivityHistory(activity.Id);
+                    // Once the server has stored the activity, its local row (found by start time,
+                    // as an unsynced activity has no server id) is replaced by one with the server's
+                    // Id, fit points and IsSynced = true. A failed send (null) keeps the local row
+                    // unsynced, to be sent again at the next refresh.
                     var activityInserted = await activityRepository.SendActivity(JsonConvert.SerializeObject(activity));
-                    activity.Id = activityInserted.Id;
-                    activity.SessionFitPoints = activityInserted.SessionFitPoints;
-                    activity.IsSynced = true;
-                    var dbActivity = await database.InsertActivitySession(activity);
-                    if (activity.Laps != null && activity.Laps.Count > 0)
+                    if (activityInserted != null)
                     {
-                        await database.InsertLap(activity.Laps.Select(x => ActivityHelper.ConvertLapDTOToLapModel(x, dbActivity.LocalId)).ToList());
+                        await database.DeleteActivityHistory(activity);
+                        activity.Id = activityInserted.Id;
+                        activity.SessionFitPoints = activityInserted.SessionFitPoints;
+                        activity.IsSynced = true;
+                        var dbActivity = await database.InsertActivitySession(activity);
+                        if (activity.Laps != null && activity.Laps.Count > 0)
+                        {
+                            await database.InsertLap(activity.Laps.Select(x => ActivityHelper.ConvertLapDTOToLapModel(x, dbActivity.LocalId)).ToList());
+                        }
                     }
                     doneCounter++;
                     Progress += progress;
