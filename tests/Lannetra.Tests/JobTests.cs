@@ -213,6 +213,25 @@ namespace Lannetra.Tests
         }
 
         [Fact]
+        public async Task AManualActivityTappedTwiceIsSavedOnce()
+        {
+            SignedInNewAccount();
+            var database = await LocalDatabaseTests.EmptyDatabase();
+            Shown<HomePageViewModel>().NavigationCmd.Execute(null);
+            Shown<HomeActivityPageViewModel>().NavToSaveActivityCmd.Execute(null);
+            var manual = Shown<ManualActivityPageViewModel>();
+            manual.ActivityDistance = "5000";
+
+            // Two quick taps on Save, each taken only while it is enabled.
+            for (int tap = 0; tap < 2; tap++)
+                if (manual.SaveActivityCmd.CanExecute(null))
+                    manual.SaveActivityCmd.Execute(null);
+
+            WaitFor(() => !manual.IsBusy && Screen.CurrentPage?.BindingContext is HomePageViewModel);
+            Assert.Single(await database.GetActivitiesHistory());
+        }
+
+        [Fact]
         public async Task RankingsPutTheUserWithMorePointsAhead()
         {
             SignedInNewAccount();

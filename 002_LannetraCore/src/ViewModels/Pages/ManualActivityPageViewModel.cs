@@ -234,6 +234,11 @@ namespace Lannetra.Core.ViewModels.Pages
         /// </summary>
         public async Task SaveActivity()
         {
+            // Busy from the first tap until the return to the root page, so a second tap cannot
+            // post and store the activity again.
+            IsBusy = true;
+            ((Command)SaveActivityCmd).ChangeCanExecute();
+
             ActivityDTO untrackedActivity = new ActivityDTO
             {
                 FieldType = FieldType.Encoded,
@@ -260,8 +265,8 @@ namespace Lannetra.Core.ViewModels.Pages
             // their defaults instead of yielding absurd values.
             if (untrackedActivity.TotalDistance > 0.01)
             {
-                // Kilometres per hour: 5.2 km over 0.5 h gives 10.4.
-                untrackedActivity.AverageSpeed = untrackedActivity.TotalDistance / untrackedActivity.TotalDuration.TotalHours;
+                // Kilometres per hour: 5.2 km over 0.5 h gives 10.4. A zero duration leaves 0.
+                untrackedActivity.AverageSpeed = untrackedActivity.TotalDuration.TotalHours > 0 ? untrackedActivity.TotalDistance / untrackedActivity.TotalDuration.TotalHours : 0;
 
                 // Minutes per kilometre: 30 min over 5.2 km gives about 5.77, i.e. 5:46 per km. A
                 // zero duration yields 0 and the guard skips Infinity or NaN.
@@ -290,6 +295,8 @@ namespace Lannetra.Core.ViewModels.Pages
                     });
             // Navigation happens after the alert is shown, without waiting for it to be dismissed.
             await NavigationService.ReturnToRootAsync();
+            IsBusy = false;
+            ((Command)SaveActivityCmd).ChangeCanExecute();
         }
 
         async Task SelectDateTime()
@@ -325,9 +332,11 @@ namespace Lannetra.Core.ViewModels.Pages
             // The dialog is opened with the current duration as its starting value.
             durationPickerService.OpenDurationDialog(ActivityDuration);
 
-            // A handler is added every time the picker opens and is never removed, so earlier
-            // handlers also keep setting ActivityDuration.
-            durationPickerService.OnDurationChanged += (sender, args) => ActivityDuration = args;
+            // The handler removes itself once the picked duration is set, so handlers do not pile
+            // up on the shared service and keep this view model alive.
+            EventHandler<TimeSpan> onDurationChanged = null;
+            onDurationChanged = (sender, args) => { durationPickerService.OnDurationChanged -= onDurationChanged; ActivityDuration = args; };
+            durationPickerService.OnDurationChanged += onDurationChanged;
         }
 
         /// <summary>
