@@ -125,6 +125,29 @@ namespace Lannetra.Tests
             Assert.Equal("ana-runs", (await new AuthRepository().GetUserInformations()).PublicUsername);
         }
 
+        [Fact]
+        public void ACameraPhotoEnablesSaveAndARefusedSaveSaysSoOnTheProfilePage()
+        {
+            SignedInNewAccount();
+            Shown<HomePageViewModel>().NavigationToProfileCmd.Execute(null);
+            var profile = Shown<ProfilePageViewModel>();
+            var save = PagesTests.Descendants(Screen.CurrentPage).OfType<Xamarin.Forms.Button>().Single(b => b.Text == Strings.save);
+            Plugin.Media.CrossMedia.CameraPhotoPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"lannetra-photo-{Guid.NewGuid():N}.jpg");
+            using (var photo = System.IO.File.Create(Plugin.Media.CrossMedia.CameraPhotoPath))
+                new Android.Graphics.Bitmap(40, 30).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, photo);
+
+            profile.EditProfilePictureCmd.Execute(null);
+            WaitFor(() => Screen.Dialogs.LastOrDefault() is ActionSheetArguments);
+            Screen.Answer(Strings.profile_camera);
+            WaitFor(() => save.IsEnabled);
+
+            BackendStandIn.Route(); // the session is no longer accepted: the update fails
+            Assert.Equal(Strings.errorHasOccured, AlertAfter(() => ((Xamarin.Forms.IButtonController)save).SendClicked()).Message);
+            WaitFor(() => !profile.IsBusy);
+            Assert.Same(profile, Screen.CurrentPage.BindingContext);
+            Assert.Null(CoreContext.Instance.CurrentUser.ProfilePictureBytes);
+        }
+
         // --- Plan and predictions ---
 
         [Fact]

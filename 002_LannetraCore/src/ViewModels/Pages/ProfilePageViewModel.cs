@@ -126,9 +126,9 @@ namespace Lannetra.Core.ViewModels.Pages
         public ICommand EditProfilePictureCmd => _editProfilePictureCmd ?? (_editProfilePictureCmd = new Command(async () => await EditProfilePicture()));
         /// <summary>
         /// CanExecute is checked again only when ChangeCanExecute is called, which is why every
-        /// setter raises it.
+        /// setter raises it. A save in progress keeps it disabled.
         /// </summary>
-        public ICommand SaveProfileCmd => _saveProfileCmd ?? (_saveProfileCmd = new Command(async () => await SaveProfile(), () => HasBeenUpdated()));
+        public ICommand SaveProfileCmd => _saveProfileCmd ?? (_saveProfileCmd = new Command(async () => await SaveProfile(), () => !IsBusy && HasBeenUpdated()));
 
         private async Task EditProfilePicture()
         {
@@ -179,8 +179,6 @@ namespace Lannetra.Core.ViewModels.Pages
                     return;
                 }
 
-                // The camera branch never calls ChangeCanExecute, so Save may stay disabled until
-                // another field changes.
                 MediaFile file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { DefaultCamera = CameraDevice.Front, Directory = "profilePictures", Name = "profilePicture.jpg", AllowCropping = true });
                 if (file == null)
                     return;
@@ -192,6 +190,8 @@ namespace Lannetra.Core.ViewModels.Pages
                         var imageBytes = DependencyService.Get<IImageResizerService>().ResizeImage(ms.ToArray(), 500, 500);
                         ProfilePicture = imageBytes;
                         ProfilePictureUrl = null;
+
+                        ((Command)SaveProfileCmd).ChangeCanExecute();
                     }
                 }
             }
@@ -270,8 +270,9 @@ namespace Lannetra.Core.ViewModels.Pages
             var resProfile = await authRepository.UpdateUser(Context.Instance.CurrentUser);
 
             // A null response is treated as failure: the same object gets its original values
-            // back, then goes through the normal path so the local copy stays consistent.
-            // ProfilePictureBytes is not rolled back.
+            // back, then goes through the normal path so the local copy stays consistent. The
+            // refused picture's bytes are cleared too, so they are not kept locally.
+            var saved = resProfile != null;
             if (resProfile == null)
             {
                 var orgUser = Context.Instance.CurrentUser;
@@ -283,6 +284,7 @@ namespace Lannetra.Core.ViewModels.Pages
                 orgUser.Height = _orgHeight ?? 0;
                 orgUser.Weight = _orgWeight ?? 0;
                 orgUser.WaistSize = _orgWaistSize ?? 0;
+                orgUser.ProfilePictureBytes = null;
                 resProfile = orgUser;
             }
 
@@ -291,8 +293,17 @@ namespace Lannetra.Core.ViewModels.Pages
 
             UserDialogs.Instance.HideLoading();
 
-            // The app returns home on success and on failure alike.
-            await NavigationService.NavigateToAsync<HomePageViewModel>();
+            // The app returns home once the server took the profile; on failure the error is
+            // shown and the page stays, so the user can try again.
+            if (saved)
+                await NavigationService.NavigateToAsync<HomePageViewModel>();
+            else
+                UserDialogs.Instance.Alert(new AlertConfig
+                {
+                    Title = Strings.error,
+                    Message = Strings.errorHasOccured,
+                    OkText = Strings.okText
+                });
             IsBusy = false;
             ((Command)SaveProfileCmd).ChangeCanExecute();
         }
