@@ -56,15 +56,13 @@ namespace Lannetra.Core.Repositories
 			if (response.IsSuccessStatusCode) return;
 
 			var rawResponse = await response.Content.ReadAsStringAsync();
-			// A failure body that is not a JSON object throws a JsonReaderException here, ahead of
-			// any message-key mapping.
-			JObject responseJObject = JObject.Parse(rawResponse);
 			int errorCode;
 
 			try
 			{
-				// The server puts a numeric error code in the "Message" field; a missing or
-				// non-numeric value falls back to 0.
+				// The server puts a numeric error code in the "Message" field; a body that is not a
+				// JSON object, or a missing or non-numeric value, falls back to 0.
+				JObject responseJObject = JObject.Parse(rawResponse);
 				errorCode = responseJObject.Value<int>("Message");
 			}
 			catch

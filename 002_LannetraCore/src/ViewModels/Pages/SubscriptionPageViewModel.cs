@@ -138,8 +138,10 @@ namespace Lannetra.Core.ViewModels.Pages
                     var productsInfoResult = await _appBilling.GetProductInfoAsync(ItemType.Subscription, productIds);
 
                     // Either product can come back null when the store does not return that id.
-                    MonthlySubscription = productsInfoResult.FirstOrDefault(x => x.ProductId == "lannetra_premium_monthly");
-                    YearlySubscription = productsInfoResult.FirstOrDefault(x => x.ProductId == "lannetra_premium_yearly");
+                    // The bound properties are set on the UI thread, ahead of the finally's update.
+                    var monthly = productsInfoResult.FirstOrDefault(x => x.ProductId == "lannetra_premium_monthly");
+                    var yearly = productsInfoResult.FirstOrDefault(x => x.ProductId == "lannetra_premium_yearly");
+                    Device.BeginInvokeOnMainThread(() => { MonthlySubscription = monthly; YearlySubscription = yearly; });
                 }
             }
             catch (InAppBillingPurchaseException)

@@ -102,7 +102,7 @@ namespace Lannetra.Core.ViewModels.Modules.Partnership
             try
             {
                 // On failure, the exception message is used as a resource key to look up the error
-                // text.
+                // text; a message that is no key shows the generic error.
                 await partnerhsipRepository.SubscribeToPartnership(PartnershipRequest);
                 UserDialogs.Instance.HideLoading();
                 UserDialogs.Instance.Alert(new AlertConfig
@@ -122,7 +122,7 @@ namespace Lannetra.Core.ViewModels.Modules.Partnership
                 UserDialogs.Instance.Alert(new AlertConfig
                 {
                     Title = Strings.error,                    
-                    Message = Strings.ResourceManager.GetString(e.Message),
+                    Message = Strings.ResourceManager.GetString(e.Message) ?? Strings.errorHasOccured,
                     OkText = Strings.okText
                 });
             }
