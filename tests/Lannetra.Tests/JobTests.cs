@@ -125,6 +125,29 @@ namespace Lannetra.Tests
             Assert.Equal("ana-runs", (await new AuthRepository().GetUserInformations()).PublicUsername);
         }
 
+        [Fact]
+        public void ACameraPhotoEnablesSaveAndARefusedSaveSaysSoOnTheProfilePage()
+        {
+            SignedInNewAccount();
+            Shown<HomePageViewModel>().NavigationToProfileCmd.Execute(null);
+            var profile = Shown<ProfilePageViewModel>();
+            var save = PagesTests.Descendants(Screen.CurrentPage).OfType<Xamarin.Forms.Button>().Single(b => b.Text == Strings.save);
+            Plugin.Media.CrossMedia.CameraPhotoPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"lannetra-photo-{Guid.NewGuid():N}.jpg");
+            using (var photo = System.IO.File.Create(Plugin.Media.CrossMedia.CameraPhotoPath))
+                new Android.Graphics.Bitmap(40, 30).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, photo);
+
+            profile.EditProfilePictureCmd.Execute(null);
+            WaitFor(() => Screen.Dialogs.LastOrDefault() is ActionSheetArguments);
+            Screen.Answer(Strings.profile_camera);
+            WaitFor(() => save.IsEnabled);
+
+            BackendStandIn.Route(); // the session is no longer accepted: the update fails
+            Assert.Equal(Strings.errorHasOccured, AlertAfter(() => ((Xamarin.Forms.IButtonController)save).SendClicked()).Message);
+            WaitFor(() => !profile.IsBusy);
+            Assert.Same(profile, Screen.CurrentPage.BindingContext);
+            Assert.Null(CoreContext.Instance.CurrentUser.ProfilePictureBytes);
+        }
+
         // --- Plan and predictions ---
 
         [Fact]
@@ -176,6 +199,59 @@ namespace Lannetra.Tests
             Assert.All(history.ActivityDTOs.SelectMany(month => month), a => Assert.True(a.IsSynced && a.Id > 0));
             Assert.Equal(2, (await new ActivityRepository().GetActivitiesIdsFromApi()).Count);
             Assert.Equal(0, await database.CountUnsyncActivities());
+        }
+
+        [Fact]
+        public async Task ARefusedUploadKeepsTheUnsyncedActivity()
+        {
+            SignedInNewAccount();
+            var database = await LocalDatabaseTests.EmptyDatabase();
+            await LocalDatabaseTests.Save(database, LocalDatabaseTests.NewActivity(DateTime.Today.AddHours(7), 3, false), new LapDTO { TotalDistance = 1 });
+            BackendStandIn.Route(); // the session is no longer accepted: every call fails
+
+            var history = new HistoryPageViewModel();
+            history.RefreshHistoryCmd.Execute(null);
+
+            WaitFor(() => !history.IsRefreshing);
+            Assert.Equal(1, Assert.Single(Assert.Single(await database.GetNotSyncActivities()).Laps).TotalDistance);
+        }
+
+        [Fact]
+        public async Task AnOlderMonthsActivitySentWithoutLapsOpensItsRecap()
+        {
+            SignedInNewAccount();
+            var database = await LocalDatabaseTests.EmptyDatabase();
+            await LocalDatabaseTests.Save(database, await SendRun(DateTime.Today.AddHours(7), 30));
+            // Recorded last month on another phone, which sent no lap list.
+            var lastMonth = DateTime.Today.AddMonths(-1);
+            await new ActivityRepository().SendActivity(JsonConvert.SerializeObject(new ActivityDTO { ActivityType = ActivityType.Walking, StartTime = lastMonth, StopTime = lastMonth.AddMinutes(20), Laps = null }));
+
+            var history = new HistoryPageViewModel();
+            WaitFor(() => history.ActivityDTOs?.Count == 1);
+            history.LoadNextMonthCmd.Execute(null);
+            WaitFor(() => history.ActivityDTOs.Count == 2);
+
+            history.ShowHistoryDetailCmd.Execute(Assert.Single(history.ActivityDTOs[1]));
+            Assert.Empty(Shown<Lannetra.Core.ViewModels.Modules.Activity.ActivityRecapViewModel>().ActivityService.Laps);
+        }
+
+        [Fact]
+        public async Task AManualActivityTappedTwiceIsSavedOnce()
+        {
+            SignedInNewAccount();
+            var database = await LocalDatabaseTests.EmptyDatabase();
+            Shown<HomePageViewModel>().NavigationCmd.Execute(null);
+            Shown<HomeActivityPageViewModel>().NavToSaveActivityCmd.Execute(null);
+            var manual = Shown<ManualActivityPageViewModel>();
+            manual.ActivityDistance = "5000";
+
+            // Two quick taps on Save, each taken only while it is enabled.
+            for (int tap = 0; tap < 2; tap++)
+                if (manual.SaveActivityCmd.CanExecute(null))
+                    manual.SaveActivityCmd.Execute(null);
+
+            WaitFor(() => !manual.IsBusy && Screen.CurrentPage?.BindingContext is HomePageViewModel);
+            Assert.Single(await database.GetActivitiesHistory());
         }
 
         [Fact]
