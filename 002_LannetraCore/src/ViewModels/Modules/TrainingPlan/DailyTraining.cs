@@ -22,7 +22,7 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                 training = value;
                 IconStringReplacement = new Dictionary<string, string>
                 {
-                    { "fill=\"#000000\"", $"fill=\"{(value.IsDone ? "#32ac00" : Color.LightGray.ToHex())}\"" },
+                    { "fill=\"#000000\"", $"fill=\"{(value.IsDone ? "#32ac00" : "#d3d3d3")}\"" },
                 };
             }
         }

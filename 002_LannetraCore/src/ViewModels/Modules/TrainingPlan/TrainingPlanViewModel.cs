@@ -186,7 +186,7 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
         private void GenerateDailyCard(int? weekIndex = null)
         {
             var weekNumber = weekIndex ?? SelectedWeekIndex;
-            var pageIndexes = Enumerable.Range(0, numberOfPages);
+            var pageIndexes = Enumerable.Range(DailyTrainings.Count - numberOfPages, numberOfPages);
             var mockDailyTrainings = new ObservableCollection<DailyTraining>();
             var dailyTrainings = SubCycle.Trainings.Where(x => x.TrainingWeekNumber == weekNumber + 1);
 
@@ -212,8 +212,8 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
         }
 
         /// <summary>
-        /// This runs on a thread-pool task and replaces the page collections in DailyTrainings one
-        /// by one. No change notification is raised for those pages.
+        /// This builds the pages on a thread-pool task and replaces them in DailyTrainings one by one
+        /// on the main thread, raising the shown week's change in case the user opened that page first.
         /// </summary>
         private void GenerateBackgroundWeeks(IEnumerable<int> pageIndexes, int weekNumber)
         {
@@ -236,7 +236,12 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                         mockDailyTrainings.Add(dailyTraining);
                     }
 
-                    DailyTrainings[pageIndex] = mockDailyTrainings;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DailyTrainings[pageIndex] = mockDailyTrainings;
+                        OnPropertyChanged(nameof(DailyTrainingsToDisplay));
+                        OnPropertyChanged(nameof(DailyTrainingsItemsToDisplay));
+                    });
                 }
             });
         }
@@ -472,7 +477,7 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                 // an integer. The trailing newline is removed just after the loop.
                 trainingItem += $"{item.TrainingLabel}: {item.Duration} - {item.SpeedMax} km/h - {(int)item.HeartrateMax}bpm{Environment.NewLine}";
             }
-            trainingItem = trainingItem.Remove(trainingItem.LastIndexOf(Environment.NewLine));
+            trainingItem = trainingItem.TrimEnd(Environment.NewLine.ToCharArray());
 
             // Any failure from the platform calendar service is caught and shown as a generic
             // error dialog.
@@ -531,18 +536,28 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                 }
 
                 UserDialogs.Instance.ShowLoading(Strings.loading);
-                // The last known position is used when one is available, because it is quicker
-                // than a fresh fix. A new fix is requested only when none is cached. The location
-                // is stored before navigating, so the activity screen can read it.
-                Context.Instance.UserCurrentLocation = await Geolocation.GetLastKnownLocationAsync();
-                if (Context.Instance.UserCurrentLocation == null)
+                try
                 {
-                    Context.Instance.UserCurrentLocation = await Geolocation.GetLocationAsync();
-                }
+                    // The last known position is used when one is available, because it is quicker
+                    // than a fresh fix. A new fix is requested only when none is cached. The location
+                    // is stored before navigating, so the activity screen can read it.
+                    Context.Instance.UserCurrentLocation = await Geolocation.GetLastKnownLocationAsync();
+                    if (Context.Instance.UserCurrentLocation == null)
+                    {
+                        Context.Instance.UserCurrentLocation = await Geolocation.GetLocationAsync();
+                    }
 
-                // The loading dialog is hidden only after navigation returns.
-                await NavigationService.NavigateToAsync<ActivityViewModel>(activityParams);
-                UserDialogs.Instance.HideLoading();
+                    await NavigationService.NavigateToAsync<ActivityViewModel>(activityParams);
+                }
+                catch (Exception)
+                {
+                    UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+                }
+                finally
+                {
+                    // The loading dialog is hidden only after navigation returns or fails.
+                    UserDialogs.Instance.HideLoading();
+                }
                 return;
             }
 
@@ -596,14 +611,24 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                 return;
             }
             UserDialogs.Instance.ShowLoading(Strings.loading);
-            Context.Instance.UserCurrentLocation = await Geolocation.GetLastKnownLocationAsync();
-            if (Context.Instance.UserCurrentLocation == null)
+            try
             {
-                Context.Instance.UserCurrentLocation = await Geolocation.GetLocationAsync();
-            }
+                Context.Instance.UserCurrentLocation = await Geolocation.GetLastKnownLocationAsync();
+                if (Context.Instance.UserCurrentLocation == null)
+                {
+                    Context.Instance.UserCurrentLocation = await Geolocation.GetLocationAsync();
+                }
 
-            await NavigationService.NavigateToAsync<ActivityViewModel>(activityParams);
-            UserDialogs.Instance.HideLoading();
+                await NavigationService.NavigateToAsync<ActivityViewModel>(activityParams);
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
         }
 
         private async Task PerformWeekTapped(int weekNumber)
