@@ -7,6 +7,7 @@ using Lannetra.Core.Resources;
 using Lannetra.Core.Services.LocalFileStorage;
 using Lannetra.Core.ViewModels.Base;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -63,83 +64,91 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
 
             var userRepository = new AuthRepository();
 
-            Context.Instance.CurrentUser = await userRepository.UpdateUser(Context.Instance.CurrentUser);
-
-            requirements.CoachingPlanLevel = CoachingPlanLevel.Experienced;
-
-            double detectedVma, detectedHR;
-
-            var parsedVMA = double.TryParse(Vma, out detectedVma);
-            var parsedHR = double.TryParse(HeartRateMax, out detectedHR);
-
-            if (IsManual)
+            try
             {
-                // Invalid or non-positive manual input returns with no message. The user has
-                // already been updated on the server by this point.
-                if (!parsedVMA || !parsedHR || detectedVma <= 0 || detectedHR <= 0)
-                {
-                    UserDialogs.Instance.HideLoading();
-                    return; // Wrong Data
-                }
+                // A failed update returns null; the user as it stands is kept.
+                Context.Instance.CurrentUser = await userRepository.UpdateUser(Context.Instance.CurrentUser) ?? Context.Instance.CurrentUser;
 
-                // Speed is divided by 10 to get the test distance. For example, 12 becomes 1.2,
-                // and the defaults 10 and 9 give 1 and 0.9, matching the automatic branch.
-                requirements.TestDistance = detectedVma / 10;
-                requirements.TestMaximumHeartRate = detectedHR;
-            }
-            else
-            {
-                if (Context.Instance.CurrentUser.Gender == Gender.Male)
+                requirements.CoachingPlanLevel = CoachingPlanLevel.Experienced;
+
+                double detectedVma, detectedHR;
+
+                var parsedVMA = double.TryParse(Vma, out detectedVma);
+                var parsedHR = double.TryParse(HeartRateMax, out detectedHR);
+
+                if (IsManual)
                 {
-                    requirements.TestDistance = 1;
-                    requirements.TestMaximumHeartRate = 220 - (DateTime.Now.Year - Context.Instance.CurrentUser.Birthday.Year);
+                    // Invalid or non-positive manual input returns with no message. The user has
+                    // already been updated on the server by this point.
+                    if (!parsedVMA || !parsedHR || detectedVma <= 0 || detectedHR <= 0)
+                    {
+                        return; // Wrong Data
+                    }
+
+                    // Speed is divided by 10 to get the test distance. For example, 12 becomes 1.2,
+                    // and the defaults 10 and 9 give 1 and 0.9, matching the automatic branch.
+                    requirements.TestDistance = detectedVma / 10;
+                    requirements.TestMaximumHeartRate = detectedHR;
                 }
                 else
                 {
-                    requirements.TestDistance = 0.9;
-                    requirements.TestMaximumHeartRate = 226 - (DateTime.Now.Year - Context.Instance.CurrentUser.Birthday.Year);
+                    if (Context.Instance.CurrentUser.Gender == Gender.Male)
+                    {
+                        requirements.TestDistance = 1;
+                        requirements.TestMaximumHeartRate = 220 - (DateTime.Now.Year - Context.Instance.CurrentUser.Birthday.Year);
+                    }
+                    else
+                    {
+                        requirements.TestDistance = 0.9;
+                        requirements.TestMaximumHeartRate = 226 - (DateTime.Now.Year - Context.Instance.CurrentUser.Birthday.Year);
+                    }
                 }
+
+                // The average is always ten below the maximum, so a maximum of 190 gives 180.
+                requirements.TestAverageHeartRate = requirements.TestMaximumHeartRate - 10;
+                requirements.NoTestGeneration = true;
+
+                var result = await coachingPlanRepository.GenerateCoachingPlan(requirements);
+
+                Context.Instance.CurrentUser.HasCoachingPlan = result;
+
+                // The profile is saved before the result is checked, so a failed generation is also
+                // stored as having no plan.
+                LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+
+                if (!result)
+                {
+                    UserDialogs.Instance.Alert(Strings.planCreator_needConnectivity, Strings.error, Strings.okText);
+                    return;
+                }
+
+                var plan = await coachingPlanRepository.RetrieveCoachingPlan();
+
+                LocalFileStorage.Instance.SaveCoachingPlan(plan);
+
+                await NavigationService.NavigateToAsync<TrainingPlanViewModel>(plan);
+                // Runs after navigation so that going back cannot return to this creation screen.
+                await NavigationService.RemoveBackStackAsync(true);
+
+                // This is not awaited. The refreshed user may replace CurrentUser after the loading
+                // dialog closes; a failed refresh keeps the user as it stands.
+                Task.Run(async () =>
+                {
+                    var user = await userRepository.GetUserInformations() ?? Context.Instance.CurrentUser;
+
+                    Context.Instance.CurrentUser = user;
+
+                    LocalFileStorage.Instance.SaveUserProfile(user);
+                });
             }
-
-            // The average is always ten below the maximum, so a maximum of 190 gives 180.
-            requirements.TestAverageHeartRate = requirements.TestMaximumHeartRate - 10;
-            requirements.NoTestGeneration = true;
-
-            var result = await coachingPlanRepository.GenerateCoachingPlan(requirements);
-
-            Context.Instance.CurrentUser.HasCoachingPlan = result;
-
-            // The profile is saved before the result is checked, so a failed generation is also
-            // stored as having no plan.
-            LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
-
-            if (!result)
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+            }
+            finally
             {
                 UserDialogs.Instance.HideLoading();
-                UserDialogs.Instance.Alert(Strings.planCreator_needConnectivity, Strings.error, Strings.okText);
-                return;
             }
-
-            var plan = await coachingPlanRepository.RetrieveCoachingPlan();
-
-            LocalFileStorage.Instance.SaveCoachingPlan(plan);
-
-            await NavigationService.NavigateToAsync<TrainingPlanViewModel>(plan);
-            // Runs after navigation so that going back cannot return to this creation screen.
-            await NavigationService.RemoveBackStackAsync(true);
-
-            // This is not awaited. The refreshed user may replace CurrentUser after the loading
-            // dialog closes.
-            Task.Run(async () =>
-            {
-                var user = await userRepository.GetUserInformations();
-
-                Context.Instance.CurrentUser = user;
-
-                LocalFileStorage.Instance.SaveUserProfile(user);
-            });
-
-            UserDialogs.Instance.HideLoading();
         }
         #endregion
 
@@ -160,9 +169,9 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
             get { return vma; }
             set
             {
-                // The value is stored with a comma as decimal separator, so "10.5" becomes "10,5"
-                // before parsing. A null value throws here.
-                vma = value.Replace('.', ',');
+                // The value is stored with the phone's decimal separator, so on a French phone
+                // "10.5" becomes "10,5" before parsing. A null value throws here.
+                vma = value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 OnPropertyChanged("Vma");
             }
         }
