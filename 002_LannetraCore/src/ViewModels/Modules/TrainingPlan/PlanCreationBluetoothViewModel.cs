@@ -94,9 +94,9 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
 			if (lastTestActivity != null)
 			{
 				// The two test types need different lap counts before their result can be reused:
-				// 4 for the first test and 5 for the repeat test. OfferOldTestGeneration indexes
+				// 20 for the first test and 5 for the repeat test. OfferOldTestGeneration indexes
 				// into these laps.
-				if ((lastTestActivity.ActivityType == ActivityType.RunningTrainingFirstTest && lastTestActivity.Laps != null && lastTestActivity.Laps.Count() >= 4)
+				if ((lastTestActivity.ActivityType == ActivityType.RunningTrainingFirstTest && lastTestActivity.Laps != null && lastTestActivity.Laps.Count() >= 20)
 					|| (lastTestActivity.ActivityType == ActivityType.RunningTrainingTest && lastTestActivity.Laps != null && lastTestActivity.Laps.Count() >= 5))
 				{
 					// Called without await, so PerformStartTest returns before the dialog is
@@ -176,9 +176,8 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
 			else
 			{
 				requirements.CoachingPlanLevel = CoachingPlanLevel.Experienced;
-				// Lap index 19 needs 20 laps, but PerformStartTest only guarantees 4 for
-				// RunningTrainingFirstTest. With 4 to 19 laps this indexing throws inside an
-				// unawaited task.
+				// Lap index 19, the six-minute run, exists: PerformStartTest asks 20 laps of a
+				// RunningTrainingFirstTest.
 				requirements.TestDistance = lastTest.Laps[19].TotalDistance;
 				// Lap values of 100 bpm or less are treated as unusable and replaced by the
 				// age-based estimate, even when samples exist. The running-test branch has no such
@@ -200,27 +199,36 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
 		async Task GeneratePlan()
 		{
 			UserDialogs.Instance.ShowLoading(Strings.oneMoment);
-			// The user is updated on the server before plan generation, and the returned user
-			// replaces the local one. If that call throws, the loading dialog stays shown.
-			Context.Instance.CurrentUser = await new AuthRepository().UpdateUser(Context.Instance.CurrentUser);
-			// Marks this request as based on test data, unlike flows that generate without a test.
-			requirements.NoTestGeneration = false;
-			bool res = await coachingPlanRepository.GenerateCoachingPlan(requirements);
-			// The result is also persisted in the local profile, so a failed generation records
-			// HasCoachingPlan = false locally.
-			Context.Instance.CurrentUser.HasCoachingPlan = res;
-			LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
-			if (res)
+			try
 			{
-				// HideLoading runs only after LoadPlan finishes, so the spinner stays up during
-				// download, save and navigation.
-				await LoadPlan();
-				UserDialogs.Instance.HideLoading();
+				// The user is updated on the server before plan generation, and the returned user
+				// replaces the local one; a failed update returns null and the local one is kept.
+				Context.Instance.CurrentUser = await new AuthRepository().UpdateUser(Context.Instance.CurrentUser) ?? Context.Instance.CurrentUser;
+				// Marks this request as based on test data, unlike flows that generate without a test.
+				requirements.NoTestGeneration = false;
+				bool res = await coachingPlanRepository.GenerateCoachingPlan(requirements);
+				// The result is also persisted in the local profile, so a failed generation records
+				// HasCoachingPlan = false locally.
+				Context.Instance.CurrentUser.HasCoachingPlan = res;
+				LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+				if (res)
+				{
+					// HideLoading runs only after LoadPlan finishes, so the spinner stays up during
+					// download, save and navigation.
+					await LoadPlan();
+				}
+				else
+				{
+					UserDialogs.Instance.Alert(new AlertConfig { Title = Strings.error, Message = Strings.planCreator_needConnectivity, OkText = Strings.okText });
+				}
 			}
-			else
+			catch (Exception)
+			{
+				UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+			}
+			finally
 			{
 				UserDialogs.Instance.HideLoading();
-				UserDialogs.Instance.Alert(new AlertConfig { Title = Strings.error, Message = Strings.planCreator_needConnectivity, OkText = Strings.okText });
 			}
 		}
 
@@ -329,7 +337,7 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
 		{
 			IsBusy = isBusy;
 			IsSearching = isBusy;
-			((Command)ConnectCmd).ChangeCanExecute();
+			((Command)StartTestCmd).ChangeCanExecute();
 		}
 
 		#region Public accessors
