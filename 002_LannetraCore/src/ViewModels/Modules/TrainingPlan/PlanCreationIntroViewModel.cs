@@ -177,10 +177,14 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                 availabilities[i] = duration;
             }
 
-            coachingPlanRequirements.CoachingPlanGoal = PlanGoal;
-            // Without a planned race the plan ends 169 days from now, which is 24 weeks plus one
-            // day. This is the same horizon as PlanGoalMaxDate.
-            coachingPlanRequirements.EndsOn = hasRacePlanned ? RaceGoalDate : DateTime.Now.AddDays(169);
+            // A subscription bought for a goal keeps the goal and end date HandleSubscription set.
+            if (!IsOneShotSubscription)
+            {
+                coachingPlanRequirements.CoachingPlanGoal = PlanGoal;
+                // Without a planned race the plan ends 169 days from now, which is 24 weeks plus one
+                // day. This is the same horizon as PlanGoalMaxDate.
+                coachingPlanRequirements.EndsOn = hasRacePlanned ? RaceGoalDate : DateTime.Now.AddDays(169);
+            }
             coachingPlanRequirements.UserAvailability = availabilities;
             Context.Instance.CurrentUser.Height = Height;
             Context.Instance.CurrentUser.Weight = Weight;
@@ -188,10 +192,11 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
             Context.Instance.CurrentUser.Birthday = Birthdate;
 
             // The profile update is not awaited, so navigation goes ahead before it finishes.
-            // CurrentUser is replaced with the returned user whenever the call completes.
+            // CurrentUser is replaced with the returned user whenever the call completes, and
+            // kept when the update fails.
             _ = Task.Run(async () =>
               {
-                  Context.Instance.CurrentUser = await new AuthRepository().UpdateUser(Context.Instance.CurrentUser);
+                  Context.Instance.CurrentUser = await new AuthRepository().UpdateUser(Context.Instance.CurrentUser) ?? Context.Instance.CurrentUser;
               });
 
             await HandleTestGeneration();
@@ -286,8 +291,6 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                 coachingPlanRequirements.TestMaximumHeartRate = (Gender == Gender.Male ? 220 : 226) - (DateTime.Now.Year - Context.Instance.CurrentUser.Birthday.Year);
                 coachingPlanRequirements.TestAverageHeartRate = coachingPlanRequirements.TestMaximumHeartRate - 10;
             }
-
-            coachingPlanRequirements.TestDistance = 1;
 
             return null;
         }
