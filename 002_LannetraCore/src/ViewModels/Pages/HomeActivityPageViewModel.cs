@@ -131,9 +131,12 @@ namespace Lannetra.Core.ViewModels.Pages {
                 return;
             }
             // HasCoachingPlan is set and saved only after the server returns a plan, so a failed
-            // request leaves the user on the creation path and keeps the stress test.
-            Context.Instance.CurrentUser.HasCoachingPlan = true;
-            LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+            // request leaves the user on the creation path and keeps the stress test. Without a
+            // loaded profile there is no flag to set.
+            if (Context.Instance.CurrentUser != null) {
+                Context.Instance.CurrentUser.HasCoachingPlan = true;
+                LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+            }
             LocalFileStorage.Instance.SaveFirstStressTest(null);
             await LoadPlan();
         }
