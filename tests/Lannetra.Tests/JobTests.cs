@@ -1,8 +1,10 @@
+using Acr.UserDialogs;
 using Lannetra.Core.Models.Commons;
 using Lannetra.Core.Models.Dto;
 using Lannetra.Core.Repositories;
 using Lannetra.Core.Resources;
 using Lannetra.Core.Services;
+using Lannetra.Core.ViewModels.Modules.Activity;
 using Lannetra.Core.ViewModels.Modules.AtWork;
 using Lannetra.Core.ViewModels.Modules.Auth;
 using Lannetra.Core.ViewModels.Modules.Club;
@@ -14,6 +16,7 @@ using Lannetra.Core.ViewModels.Pages;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
@@ -67,6 +70,32 @@ namespace Lannetra.Tests
             AlertArguments Opened() => Screen.Dialogs.ToList().OfType<AlertArguments>().LastOrDefault(a => a.Title == (title ?? Strings.error) && !open.Contains(a));
             WaitFor(() => Opened() != null);
             return Opened();
+        }
+
+        /// <summary>The plan page, once <paramref name="ready"/> and once it has laid out the shown day's items in each of its lists.</summary>
+        static TrainingPlanViewModel ShownPlan(Func<TrainingPlanViewModel, bool> ready = null)
+        {
+            var plan = Shown<TrainingPlanViewModel>(p => p.WeekItems != null && (ready == null || ready(p)));
+            // The page lays out the shown day's items in each of its lists last; the next test's app must not race it.
+            var lists = PagesTests.Descendants(Screen.CurrentPage).OfType<Xamarin.Forms.StackLayout>().Where(l => l.IsSet(Xamarin.Forms.BindableLayout.ItemsSourceProperty)).ToList();
+            WaitFor(() => plan.DailyTrainingsItemsToDisplay is List<TrainingItemDTO> items && lists.All(l => l.Children.Count == items.Count));
+            return plan;
+        }
+
+        /// <summary>The user taps <paramref name="button"/> once the dialog saying <paramref name="message"/> is on top.</summary>
+        static void Answer(string message, string button)
+        {
+            WaitFor(() => Screen.Dialogs.LastOrDefault() is AlertArguments alert && alert.Message == message);
+            Screen.Answer(button);
+        }
+
+        /// <summary>A first fitness test of <paramref name="laps"/> laps (20 reach its six-minute run), kept on the phone.</summary>
+        static async Task KeepFirstTest(int laps)
+        {
+            var test = LocalDatabaseTests.NewActivity(DateTime.Today.AddHours(7), 3, true);
+            test.ActivityType = ActivityType.RunningTrainingFirstTest;
+            await LocalDatabaseTests.Save(await LocalDatabaseTests.EmptyDatabase(), test,
+                Enumerable.Range(0, laps).Select(i => new LapDTO { StartTime = test.StartTime.AddMinutes(i), TotalDistance = 0.1 }).ToArray());
         }
 
         static CoachingPlanRequirementsDTO FiveTenKilometres() => new CoachingPlanRequirementsDTO
@@ -136,10 +165,7 @@ namespace Lannetra.Tests
 
             manual.GeneratePlanCmd.Execute(null);
 
-            var plan = Shown<TrainingPlanViewModel>(p => p.WeekItems != null);
-            // The page lays out the shown day's items in each of its lists last; the next test's app must not race it.
-            var lists = PagesTests.Descendants(Screen.CurrentPage).OfType<Xamarin.Forms.StackLayout>().Where(l => l.IsSet(Xamarin.Forms.BindableLayout.ItemsSourceProperty)).ToList();
-            WaitFor(() => plan.DailyTrainingsItemsToDisplay is List<TrainingItemDTO> items && lists.All(l => l.Children.Count == items.Count));
+            var plan = ShownPlan();
             Assert.Equal(4, plan.WeekItems.Count);
             Assert.All(plan.DailyTrainingsItemsToDisplay, item => Assert.DoesNotContain("web_enums", item.TrainingLabel));
             Assert.True(CoreContext.Instance.CurrentUser.HasCoachingPlan);
@@ -157,6 +183,106 @@ namespace Lannetra.Tests
 
             var prediction = Shown<PredictionPageViewModel>(p => p.PerformancePrediction != null).PerformancePrediction;
             Assert.InRange(prediction.FiveKmExperiencedTime, TimeSpan.FromMinutes(10), prediction.TenKmExperiencedTime);
+        }
+
+        [Fact]
+        public async Task APlanStartingOnItsSecondWeekShowsItsLastWeekInLightGray()
+        {
+            SignedInNewAccount();
+            var requirements = FiveTenKilometres();
+            requirements.EndsOn = DateTime.Now.AddDays(21); // three weeks: the month's first week is empty
+            var manual = new PlanCreationManualTestViewModel { Vma = "12", HeartRateMax = "190" };
+            await manual.InitializeAsync(requirements);
+            manual.GeneratePlanCmd.Execute(null);
+
+            var plan = ShownPlan();
+            Assert.False(plan.HasWeek1);
+            plan.Week4TappedCmd.Execute(null);
+
+            ShownPlan(p => p.DailyTrainingsToDisplay.Any());
+            // A pending day's icon: its black fill drawn light gray, as SVG reads a colour (#RRGGBB).
+            Assert.All(plan.DailyTrainingsToDisplay, day => Assert.Equal("fill=\"#d3d3d3\"", day.IconStringReplacement["fill=\"#000000\""]));
+        }
+
+        [Fact]
+        public void APlanBoughtForAGoalIsMadeForThatGoal()
+        {
+            SignedInNewAccount();
+            CoreContext.Instance.CurrentUser.Subscriptions = new List<SubscriptionDTO> { new SubscriptionDTO { CoachingPlanGoal = CoachingPlanGoal.RunningHalfMarathon, EndsOn = DateTime.Today.AddDays(56) } };
+            new HomeActivityPageViewModel().NavToTrainCmd.Execute(null);
+
+            Shown<PlanCreationIntroViewModel>().StartPlanCreationFormCmd.Execute(null);
+            Answer(Strings.planCreator_testDescription, Strings.planCreator_continueWithoutTest);
+            Shown<PlanCreationManualTestViewModel>().GeneratePlanCmd.Execute(null);
+
+            Assert.Equal(CoachingPlanGoal.RunningHalfMarathon, ShownPlan().SubCycle.CoachingPlanGoal);
+        }
+
+        [Fact]
+        public async Task ADecimalSpeedTypedWithADotGivesItsTestDistanceWhereDecimalsTakeADot()
+        {
+            SignedInNewAccount();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                var requirements = FiveTenKilometres();
+                var manual = new PlanCreationManualTestViewModel { Vma = "10.5", HeartRateMax = "190" };
+                await manual.InitializeAsync(requirements);
+
+                manual.GeneratePlanCmd.Execute(null);
+
+                ShownPlan();
+                Assert.Equal(1.05, requirements.TestDistance, 6);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public async Task APlanThatCannotBeMadeSaysSoAndEndsTheLoading()
+        {
+            SignedInNewAccount();
+            var manual = new PlanCreationManualTestViewModel { Vma = "12", HeartRateMax = "190" };
+            await manual.InitializeAsync(FiveTenKilometres());
+            BackendStandIn.Route(); // the connection lost: every call the backend answers unauthorized
+
+            AlertAfter(() => manual.GeneratePlanCmd.Execute(null));
+
+            WaitFor(() => UserDialogs.Loading == null);
+            Assert.NotNull(CoreContext.Instance.CurrentUser);
+        }
+
+        [Fact]
+        public async Task APlanThatCannotBeMadeFromTheLastTestSaysSoAndEndsTheLoading()
+        {
+            SignedInNewAccount();
+            await KeepFirstTest(21);
+            var bluetooth = new PlanCreationBluetoothViewModel();
+            await bluetooth.InitializeAsync(FiveTenKilometres());
+            BackendStandIn.Route();
+
+            bluetooth.StartTestCmd.Execute(null);
+            WaitFor(() => Screen.Dialogs.LastOrDefault() is AlertArguments alert && alert.Accept == Strings.planCreator_wantToUseTest);
+            AlertAfter(() => Screen.Answer(Strings.planCreator_wantToUseTest));
+
+            WaitFor(() => UserDialogs.Loading == null);
+            Assert.NotNull(CoreContext.Instance.CurrentUser);
+        }
+
+        [Fact]
+        public async Task AFirstTestStoppedBeforeItsSixMinuteRunIsTakenAgain()
+        {
+            SignedInNewAccount();
+            await KeepFirstTest(4);
+            var bluetooth = new PlanCreationBluetoothViewModel();
+            await bluetooth.InitializeAsync(FiveTenKilometres());
+
+            bluetooth.StartTestCmd.Execute(null);
+
+            Shown<ActivityViewModel>();
         }
 
         // --- Activities: history and rankings ---
