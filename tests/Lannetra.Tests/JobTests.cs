@@ -103,6 +103,49 @@ namespace Lannetra.Tests
         }
 
         [Fact]
+        public void AGoogleSignInAfterACancelledOneOpensHomeOnce()
+        {
+            var activity = StartTests.Start();
+            var signIn = Shown<SignInViewModel>();
+            signIn.SignInWithGoogleCmd.Execute(null);
+            AnswerGoogle(activity, null);
+            WaitFor(() => !signIn.IsBusy);
+            var homes = 0;
+            Xamarin.Forms.Application.Current.PropertyChanged += (s, e) => homes += e.PropertyName == "MainPage" ? 1 : 0;
+
+            signIn.SignInWithGoogleCmd.Execute(null);
+            AnswerGoogle(activity, NewEmail());
+
+            Shown<HomePageViewModel>();
+            WaitFor(() => !signIn.IsBusy);
+            // A second handling of the same sign-in would end within this time.
+            System.Threading.Thread.Sleep(1000);
+            Assert.Equal(1, homes);
+        }
+
+        [Fact]
+        public async Task AfterAGoogleSignInDeletingThePlanOpenedFromActivitiesReturnsHome()
+        {
+            var activity = StartTests.Start();
+            Shown<SignInViewModel>().SignInWithGoogleCmd.Execute(null);
+            AnswerGoogle(activity, NewEmail());
+            Shown<HomePageViewModel>();
+            var requirements = FiveTenKilometres();
+            requirements.TestDistance = 1.2;
+            await new CoachingPlanRepository().GenerateCoachingPlan(requirements);
+            CoreContext.Instance.CurrentUser = await new AuthRepository().GetUserInformations();
+
+            new HomeActivityPageViewModel().NavToTrainCmd.Execute(null);
+            // The plan opened from the activities is the only page left.
+            var plan = Shown<TrainingPlanViewModel>(p => p.WeekItems != null && Screen.CurrentPage.Navigation.NavigationStack.Count == 1);
+            plan.DeleteCoachingPlanCmd.Execute(null);
+            WaitFor(() => Screen.Dialogs.LastOrDefault() is AlertArguments confirm && confirm.Message == Strings.subscription_confirmDelete);
+            Screen.Answer(Strings.yesText);
+
+            Shown<HomePageViewModel>();
+        }
+
+        [Fact]
         public void RegisteringATakenEmailShowsTheServersMessage()
         {
             var email = SignedInNewAccount();

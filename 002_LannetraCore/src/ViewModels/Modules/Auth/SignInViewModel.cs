@@ -37,10 +37,13 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
         ICommand _signInWithEmailCmd;
         ICommand _navToRegisterCmd;
 
+        readonly EventHandler<GoogleUser> _googleSignInResult;
+
         public SignInViewModel()
         {
             authRepository = new AuthRepository();
             fitsRepository = new FitsRepository();
+            _googleSignInResult = async (s, e) => await SignInWithGoogleResult(s, e);
         }
 
         public ICommand SignInWithGoogleCmd => _signInWithGoogleCmd ?? (_signInWithGoogleCmd = new Command(async () => await SignInWithGoogle(), () => !IsBusy));
@@ -60,9 +63,8 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
         private async Task SignInWithGoogleResult(object sender, GoogleUser googleUser)
         {
             var googleSignService = Xamarin.Forms.DependencyService.Get<IGoogleSignInService>();
-            // This removes a new lambda instance, which is not the one added in SignInWithGoogle,
-            // so the earlier subscription stays attached.
-            googleSignService.SignInResult -= async (s, e) => await SignInWithGoogleResult(s, e);
+            // Removes the handler that SignInWithGoogle added, so it runs once for one sign-in.
+            googleSignService.SignInResult -= _googleSignInResult;
 
             var registerBody = new RegisterExternalDTO
             {
@@ -83,6 +85,7 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
             }
 
             await SecureStorage.SetAsync("token", token);
+            Context.Instance.UserAccessToken = token;
             Context.Instance.CurrentUser = await authRepository.GetUserInformations();
             Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
 
@@ -96,6 +99,8 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
             IsBusy = true;
 
             var googleSignInService = Xamarin.Forms.DependencyService.Get<IGoogleSignInService>();
+            // The handler an earlier attempt added goes, so this sign-in is not handled twice.
+            googleSignInService.SignInResult -= _googleSignInResult;
             var user = await googleSignInService.SignIn();
 
             // A null user means the result arrives later through the SignInResult event rather
@@ -106,9 +111,7 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
             }
             else
             {
-                // Each null result adds another handler, so repeated attempts can run
-                // SignInWithGoogleResult more than once for one sign-in.
-                googleSignInService.SignInResult += async (s, e) => await SignInWithGoogleResult(s, e);
+                googleSignInService.SignInResult += _googleSignInResult;
             }
 
             IsBusy = false;
