@@ -65,185 +65,231 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
             var googleSignService = Xamarin.Forms.DependencyService.Get<IGoogleSignInService>();
             // Removes the handler that SignInWithGoogle added, so it runs once for one sign-in.
             googleSignService.SignInResult -= _googleSignInResult;
-
-            var registerBody = new RegisterExternalDTO
-            {
-                UserName = googleUser.Email, Device = Device.RuntimePlatform, Idiom = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,
-                DeviceModel = Xamarin.Essentials.DeviceInfo.Model, OSVersion = Xamarin.Essentials.DeviceInfo.VersionString,
-                AppVersion = Xamarin.Essentials.VersionTracking.CurrentVersion, Provider = "Google", ExternalAccessToken = googleUser.ExternalId
-            };
-
-            var token = await authRepository.RegisterGoogle(registerBody);
-            // An empty token means the server rejected the Google account; IsBusy is reset here
-            // because this path can run from the event after SignInWithGoogle has already
-            // returned.
-            if (string.IsNullOrEmpty(token))
-            {
-                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
-                IsBusy = false;
-                return;
-            }
-
-            await SecureStorage.SetAsync("token", token);
-            Context.Instance.UserAccessToken = token;
-            Context.Instance.CurrentUser = await authRepository.GetUserInformations();
-            Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
-
-            await NavToHomePage();
-
-            IsBusy = false;
-        }
-
-        async Task SignInWithGoogle()
-        {
-            IsBusy = true;
-
-            var googleSignInService = Xamarin.Forms.DependencyService.Get<IGoogleSignInService>();
-            // The handler an earlier attempt added goes, so this sign-in is not handled twice.
-            googleSignInService.SignInResult -= _googleSignInResult;
-            var user = await googleSignInService.SignIn();
-
-            // A null user means the result arrives later through the SignInResult event rather
-            // than from this call.
-            if(user != null)
-            {
-                await SignInWithGoogleResult(null, user);
-            }
-            else
-            {
-                googleSignInService.SignInResult += _googleSignInResult;
-            }
-
-            IsBusy = false;
-        }
-
-        async Task SignInWithApple()
-        {
-            IsBusy = true;
-            var account = await DependencyService.Get<ISignInWithAppleService>().SignInAsync();
-            // A null account means the Apple sign-in produced no account, whether it was cancelled
-            // or failed.
-            if(account == null)
-            {
-                UserDialogs.Instance.Alert(new AlertConfig
-                {
-                    Title = Strings.error,
-                    Message = Strings.errorHasOccured,
-                    OkText = Strings.okText
-                });
-
-                IsBusy = false;
-                return;
-            }
-
-            string token = await authRepository.RegisterExternalApple(account);
-            if(string.IsNullOrEmpty(token))
-            {
-                UserDialogs.Instance.Alert(Strings.error, Strings.error);
-
-                IsBusy = false;
-                return;
-            }
-
-            await SecureStorage.SetAsync("token", token);
-            Context.Instance.UserAccessToken = token;
-
-            Context.Instance.CurrentUser = await authRepository.GetUserInformations();
-            Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
-
-            await NavToHomePage();
-            IsBusy = false;
-        }
-
-        async Task SignInWithFacebook()
-        {
-            IsBusy = true;
-            // Logs out first so the Facebook login starts fresh instead of reusing a cached
-            // session.
-            CrossFacebookClient.Current.Logout();
-            var permissions = new[] { "email" };
-            var fbLoginResponse = await CrossFacebookClient.Current.LoginAsync(permissions, FacebookPermissionType.Read);
-
-            // A cancelled or failed Facebook login ends quietly, without an alert.
-            if(fbLoginResponse.Status != FacebookActionStatus.Completed)
-            {
-                IsBusy = false;
-                return;
-            }
-
-            var userDataResponse = await CrossFacebookClient.Current.RequestUserDataAsync(new string[] { "email" }, new string[] { "email" }, FacebookPermissionType.Read);
-            if(userDataResponse.Status != FacebookActionStatus.Completed)
-            {
-                IsBusy = false;
-                return;
-            }
-
-            var jResponse = Newtonsoft.Json.Linq.JObject.Parse(userDataResponse.Data);
-            // The email may be missing if the user did not grant it, leaving facebookEmail null
-            // for the registration below.
-            string facebookEmail = jResponse.SelectToken("email")?.ToString();
-
-            // Tries to log in with the existing Facebook token first; an empty result is treated
-            // as no account yet, and the user is registered below.
-            var facebookLoginToken = await authRepository.LoginExternal("Facebook", CrossFacebookClient.Current.ActiveToken);
-
-            if(string.IsNullOrEmpty(facebookLoginToken))
+            try
             {
                 var registerBody = new RegisterExternalDTO
                 {
-                    UserName = facebookEmail, Device = Device.RuntimePlatform, Idiom = DeviceInfo.Idiom.ToString(), DeviceModel = DeviceInfo.Model,
-                    OSVersion = DeviceInfo.VersionString, AppVersion = VersionTracking.CurrentVersion, Provider = "Facebook", ExternalAccessToken = CrossFacebookClient.Current.ActiveToken
+                    UserName = googleUser.Email, Device = Device.RuntimePlatform, Idiom = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName,
+                    DeviceModel = Xamarin.Essentials.DeviceInfo.Model, OSVersion = Xamarin.Essentials.DeviceInfo.VersionString,
+                    AppVersion = Xamarin.Essentials.VersionTracking.CurrentVersion, Provider = "Google", ExternalAccessToken = googleUser.ExternalId
                 };
-                facebookLoginToken = await authRepository.RegisterExternal(registerBody);
 
-                if(string.IsNullOrEmpty(facebookLoginToken))
+                var token = await authRepository.RegisterGoogle(registerBody);
+                // An empty token means the server rejected the Google account; IsBusy is reset here
+                // because this path can run from the event after SignInWithGoogle has already
+                // returned.
+                if (string.IsNullOrEmpty(token))
                 {
                     UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
                     IsBusy = false;
                     return;
                 }
+
+                await SecureStorage.SetAsync("token", token);
+                Context.Instance.UserAccessToken = token;
+                Context.Instance.CurrentUser = await authRepository.GetUserInformations();
+                Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+
+                await NavToHomePage();
             }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
 
-            await SecureStorage.SetAsync("token", facebookLoginToken);
-            Context.Instance.UserAccessToken = facebookLoginToken;
+        async Task SignInWithGoogle()
+        {
+            IsBusy = true;
+            try
+            {
+                var googleSignInService = Xamarin.Forms.DependencyService.Get<IGoogleSignInService>();
+                // The handler an earlier attempt added goes, so this sign-in is not handled twice.
+                googleSignInService.SignInResult -= _googleSignInResult;
+                var user = await googleSignInService.SignIn();
 
-            Context.Instance.CurrentUser = await authRepository.GetUserInformations();
-            Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
-            await NavToHomePage();
-            IsBusy = false;
+                // A null user means the result arrives later through the SignInResult event rather
+                // than from this call.
+                if(user != null)
+                {
+                    await SignInWithGoogleResult(null, user);
+                }
+                else
+                {
+                    googleSignInService.SignInResult += _googleSignInResult;
+                }
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        async Task SignInWithApple()
+        {
+            IsBusy = true;
+            try
+            {
+                var account = await DependencyService.Get<ISignInWithAppleService>().SignInAsync();
+                // A null account means the Apple sign-in produced no account, whether it was cancelled
+                // or failed.
+                if(account == null)
+                {
+                    UserDialogs.Instance.Alert(new AlertConfig
+                    {
+                        Title = Strings.error,
+                        Message = Strings.errorHasOccured,
+                        OkText = Strings.okText
+                    });
+
+                    IsBusy = false;
+                    return;
+                }
+
+                string token = await authRepository.RegisterExternalApple(account);
+                if(string.IsNullOrEmpty(token))
+                {
+                    UserDialogs.Instance.Alert(Strings.error, Strings.error);
+
+                    IsBusy = false;
+                    return;
+                }
+
+                await SecureStorage.SetAsync("token", token);
+                Context.Instance.UserAccessToken = token;
+
+                Context.Instance.CurrentUser = await authRepository.GetUserInformations();
+                Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+
+                await NavToHomePage();
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        async Task SignInWithFacebook()
+        {
+            IsBusy = true;
+            try
+            {
+                // Logs out first so the Facebook login starts fresh instead of reusing a cached
+                // session.
+                CrossFacebookClient.Current.Logout();
+                var permissions = new[] { "email" };
+                var fbLoginResponse = await CrossFacebookClient.Current.LoginAsync(permissions, FacebookPermissionType.Read);
+
+                // A cancelled or failed Facebook login ends quietly, without an alert.
+                if(fbLoginResponse.Status != FacebookActionStatus.Completed)
+                {
+                    IsBusy = false;
+                    return;
+                }
+
+                var userDataResponse = await CrossFacebookClient.Current.RequestUserDataAsync(new string[] { "email" }, new string[] { "email" }, FacebookPermissionType.Read);
+                if(userDataResponse.Status != FacebookActionStatus.Completed)
+                {
+                    IsBusy = false;
+                    return;
+                }
+
+                var jResponse = Newtonsoft.Json.Linq.JObject.Parse(userDataResponse.Data);
+                // The email may be missing if the user did not grant it, leaving facebookEmail null
+                // for the registration below.
+                string facebookEmail = jResponse.SelectToken("email")?.ToString();
+
+                // Tries to log in with the existing Facebook token first; an empty result is treated
+                // as no account yet, and the user is registered below.
+                var facebookLoginToken = await authRepository.LoginExternal("Facebook", CrossFacebookClient.Current.ActiveToken);
+
+                if(string.IsNullOrEmpty(facebookLoginToken))
+                {
+                    var registerBody = new RegisterExternalDTO
+                    {
+                        UserName = facebookEmail, Device = Device.RuntimePlatform, Idiom = DeviceInfo.Idiom.ToString(), DeviceModel = DeviceInfo.Model,
+                        OSVersion = DeviceInfo.VersionString, AppVersion = VersionTracking.CurrentVersion, Provider = "Facebook", ExternalAccessToken = CrossFacebookClient.Current.ActiveToken
+                    };
+                    facebookLoginToken = await authRepository.RegisterExternal(registerBody);
+
+                    if(string.IsNullOrEmpty(facebookLoginToken))
+                    {
+                        UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+                        IsBusy = false;
+                        return;
+                    }
+                }
+
+                await SecureStorage.SetAsync("token", facebookLoginToken);
+                Context.Instance.UserAccessToken = facebookLoginToken;
+
+                Context.Instance.CurrentUser = await authRepository.GetUserInformations();
+                Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+                await NavToHomePage();
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         async Task SignInWithEmail()
         {
             IsBusy = true;
             UserDialogs.Instance.ShowLoading(Strings.please_wait);
-            string token = await authRepository.SignInAsync(EmailField, PasswordField);
-            // The token is assigned before it is checked, so a failed sign-in leaves an empty
-            // token in Context.
-            Context.Instance.UserAccessToken = token;
-
-            if(!string.IsNullOrEmpty(token))
+            try
             {
-                await SecureStorage.SetAsync("token", token);
+                string token = await authRepository.SignInAsync(EmailField, PasswordField);
+                // The token is assigned before it is checked, so a failed sign-in leaves an empty
+                // token in Context.
+                Context.Instance.UserAccessToken = token;
 
-                Context.Instance.CurrentUser = await authRepository.GetUserInformations();
-                Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
-                UserDialogs.Instance.HideLoading();
-
-                await NavToHomePage();
-            }
-            else
-            {
-                UserDialogs.Instance.HideLoading();
-                UserDialogs.Instance.Alert(new AlertConfig
+                if(!string.IsNullOrEmpty(token))
                 {
-                    Title = Strings.error,
-                    Message = "Une erreur est survenue lors de la connexion. Veuillez réessayer",
-                    OkText = Strings.okText
-                });
-            }
+                    await SecureStorage.SetAsync("token", token);
 
-            IsBusy = false;
+                    Context.Instance.CurrentUser = await authRepository.GetUserInformations();
+                    Services.LocalFileStorage.LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
+                    UserDialogs.Instance.HideLoading();
+
+                    await NavToHomePage();
+                }
+                else
+                {
+                    UserDialogs.Instance.HideLoading();
+                    UserDialogs.Instance.Alert(new AlertConfig
+                    {
+                        Title = Strings.error,
+                        Message = "Une erreur est survenue lors de la connexion. Veuillez réessayer",
+                        OkText = Strings.okText
+                    });
+                }
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+                IsBusy = false;
+            }
         }
 
         async Task NavToRegister()
