@@ -66,9 +66,9 @@ namespace Lannetra.Core.Helpers
                     return "F";
                 }
                 // Last-name initial first, then the first-name initial. For LastName "Doe" and
-                // FirstName "Ann" this gives "DA". A null name adds nothing, so a user with only
-                // FirstName "Ann" gives "A".
-                return $"{CurrentUser.LastName?[0]}{CurrentUser.FirstName?[0]}";
+                // FirstName "Ann" this gives "DA". A null or empty name adds nothing, so a user with
+                // only FirstName "Ann" gives "A".
+                return $"{(string.IsNullOrEmpty(CurrentUser.LastName) ? "" : CurrentUser.LastName.Substring(0, 1))}{(string.IsNullOrEmpty(CurrentUser.FirstName) ? "" : CurrentUser.FirstName.Substring(0, 1))}";
             }
         }
 
