@@ -64,16 +64,25 @@ namespace Lannetra.Core.ViewModels.Modules.Club
 
         #region Binding
         /// <summary>
-        /// A new command is created on every read, and the save task is started without being
-        /// awaited.
+        /// A new command is created on every read; it awaits the save.
         /// </summary>
-        public ICommand SaveFitnessCmd => new Command(() => { PerformSaveFitness(); });
+        public ICommand SaveFitnessCmd => new Command(async () => await PerformSaveFitness());
 
         private async Task PerformSaveFitness()
         {
             UserDialogs.Instance.ShowLoading(Resources.Strings.please_wait);
-            await ClubFeedbackService.Instance.SaveFitness();
-            UserDialogs.Instance.HideLoading();
+            try
+            {
+                await ClubFeedbackService.Instance.SaveFitness();
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Resources.Strings.errorHasOccured, Resources.Strings.error);
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
         }
         #endregion
 

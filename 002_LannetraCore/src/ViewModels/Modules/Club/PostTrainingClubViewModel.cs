@@ -51,13 +51,23 @@ namespace Lannetra.Core.ViewModels.Modules.Club
         }
 
         #region Binding
-        public ICommand SavePostTrainingCmd => new Command(() => { PerformSavePostTraining(); });
+        public ICommand SavePostTrainingCmd => new Command(async () => await PerformSavePostTraining());
 
         private async Task PerformSavePostTraining()
         {
             UserDialogs.Instance.ShowLoading(Resources.Strings.please_wait);
-            await ClubFeedbackService.Instance.SavePostTraining();
-            UserDialogs.Instance.HideLoading();
+            try
+            {
+                await ClubFeedbackService.Instance.SavePostTraining();
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Resources.Strings.errorHasOccured, Resources.Strings.error);
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
         }
         #endregion
 
