@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Lannetra.Core.Services;
 using Lannetra.Core.ViewModels.Base;
@@ -13,17 +14,16 @@ namespace Lannetra.Core.ViewModels.Modules.Club
         /// <summary>
         /// The command can run only while IsBusy is false.
         /// </summary>
-        public ICommand StartClubFormCmd => _startClubFormCmd ?? (_startClubFormCmd = new Command(PerformStartClubForm, () => !IsBusy));
+        public ICommand StartClubFormCmd => _startClubFormCmd ?? (_startClubFormCmd = new Command(async () => await PerformStartClubForm(), () => !IsBusy));
         #endregion
 
-        void PerformStartClubForm()
+        async Task PerformStartClubForm()
         {
-            IsBusy = true;
+            IsBusy = true; ((Command)StartClubFormCmd).ChangeCanExecute();
 
-            // Not awaited, so IsBusy is reset before the navigation has finished.
-            NavigationService.NavigateToAsync<MainClubViewModel>();
+            await NavigationService.NavigateToAsync<MainClubViewModel>();
 
-            IsBusy = false;
+            IsBusy = false; ((Command)StartClubFormCmd).ChangeCanExecute();
         }
     }
 }
