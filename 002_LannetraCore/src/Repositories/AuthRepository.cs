@@ -196,8 +196,8 @@ namespace Lannetra.Core.Repositories
         }
 
         /// <summary>
-        /// provider and key are concatenated into the query string without URL escaping, so
-        /// characters such as '&amp;', '+' or '=' in them change how the query is split.
+        /// provider and key are URL-escaped into the query string, so characters such as '&amp;',
+        /// '+' or '=' in them reach the server unchanged.
         /// </summary>
         public async Task<string> LoginExternal(string provider, string key)
         {
@@ -205,7 +205,7 @@ namespace Lannetra.Core.Repositories
             {
                 HttpResponseMessage httpResponse = await httpClient.GetAsync(System.IO.Path.Combine(
                     _repoUrl,
-                    "Obtainlocalaccesstoken?provider=" + provider + "&externalAccessToken=" + key));
+                    "Obtainlocalaccesstoken?provider=" + Uri.EscapeDataString(provider) + "&externalAccessToken=" + Uri.EscapeDataString(key)));
                 httpResponse.EnsureSuccessStatusCode();
 
                 var contentReq = await httpResponse.Content.ReadAsStringAsync();
