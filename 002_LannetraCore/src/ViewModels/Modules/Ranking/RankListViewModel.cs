@@ -1,6 +1,9 @@
+using Acr.UserDialogs;
 using Lannetra.Core.Models.Dto;
+using Lannetra.Core.Resources;
 using Lannetra.Core.Services.LocalDatabase;
 using Lannetra.Core.ViewModels.Base;
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -12,11 +15,18 @@ namespace Lannetra.Core.ViewModels.Modules.Ranking
         public RankListViewModel ()
         {
             // Loaded in the background; FitRanks stays null until the local database query
-            // returns.
+            // returns, and stays null with an error shown if it fails.
             Task.Run (async () =>
             {
-                var localDatabase = await LocalDatabase.Instance;
-                FitRanks = await localDatabase.GetFitRanks ();
+                try
+                {
+                    var localDatabase = await LocalDatabase.Instance;
+                    FitRanks = await localDatabase.GetFitRanks ();
+                }
+                catch (Exception)
+                {
+                    UserDialogs.Instance.Alert (Strings.errorHasOccured, Strings.error);
+                }
             });
         }
 
