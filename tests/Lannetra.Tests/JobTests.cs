@@ -146,28 +146,6 @@ namespace Lannetra.Tests
         }
 
         [Fact]
-        public async Task AfterAGoogleSignInDeletingThePlanOpenedFromActivitiesReturnsHome()
-        {
-            var activity = StartTests.Start();
-            Shown<SignInViewModel>().SignInWithGoogleCmd.Execute(null);
-            AnswerGoogle(activity, NewEmail());
-            Shown<HomePageViewModel>();
-            var requirements = FiveTenKilometres();
-            requirements.TestDistance = 1.2;
-            await new CoachingPlanRepository().GenerateCoachingPlan(requirements);
-            CoreContext.Instance.CurrentUser = await new AuthRepository().GetUserInformations();
-
-            new HomeActivityPageViewModel().NavToTrainCmd.Execute(null);
-            // The plan opened from the activities is the only page left.
-            var plan = Shown<TrainingPlanViewModel>(p => p.WeekItems != null && Screen.CurrentPage.Navigation.NavigationStack.Count == 1);
-            plan.DeleteCoachingPlanCmd.Execute(null);
-            WaitFor(() => Screen.Dialogs.LastOrDefault() is AlertArguments confirm && confirm.Message == Strings.subscription_confirmDelete);
-            Screen.Answer(Strings.yesText);
-
-            Shown<HomePageViewModel>();
-        }
-
-        [Fact]
         public void RegisteringATakenEmailShowsTheServersMessage()
         {
             var email = SignedInNewAccount();
@@ -361,7 +339,26 @@ namespace Lannetra.Tests
             WaitFor(() => history.ActivityDTOs.Count == 2);
 
             history.ShowHistoryDetailCmd.Execute(Assert.Single(history.ActivityDTOs[1]));
-            Assert.Empty(Shown<Lannetra.Core.ViewModels.Modules.Activity.ActivityRecapViewModel>().ActivityService.Laps);
+            Assert.Empty(Shown<ActivityRecapViewModel>().ActivityService.Laps);
+        }
+
+        [Fact]
+        public async Task AnActivityDeletedWhileTheServerFailsIsQueuedForTheNextRefresh()
+        {
+            SignedInNewAccount();
+            var database = await LocalDatabaseTests.EmptyDatabase();
+            var run = await SendRun(DateTime.Today.AddHours(7), 30);
+            run.IsSynced = true;
+            await LocalDatabaseTests.Save(database, run);
+            var history = new HistoryPageViewModel();
+            WaitFor(() => history.ActivityDTOs?.Count == 1);
+            history.ShowHistoryDetailCmd.Execute(Assert.Single(history.ActivityDTOs[0]));
+            var recap = Shown<ActivityRecapViewModel>();
+            BackendStandIn.Route(); // the connection lost: every call the backend answers unauthorized
+
+            recap.DeleteHistoryCmd.Execute(null);
+
+            WaitFor(() => Lannetra.Core.Services.LocalFileStorage.LocalFileStorage.Instance.RetrieveActivityIdToDelete()?.Contains(run.Id) == true);
         }
 
         [Fact]

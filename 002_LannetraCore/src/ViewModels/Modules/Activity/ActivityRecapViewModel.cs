@@ -459,6 +459,9 @@ namespace Lannetra.Core.ViewModels.Modules.Activity
                 {
                     ActivityRepository activityRepository = new ActivityRepository();
                     var isDeletedWeb = await activityRepository.DeleteActivity(new List<int>() { ActivityService.Activity.Id });
+                    // A failed call returns null: the id is queued as below.
+                    if (isDeletedWeb == null)
+                        LocalFileStorage.LocalFileStorage.Instance.AddActivityIdToDelete(ActivityService.Activity.Id);
                 }
                 catch
                 {

@@ -78,16 +78,25 @@ namespace Lannetra.Core.ViewModels.Modules.Club
 
         #region Binding
         /// <summary>
-        /// A new command is built on every read, and the save task runs without being awaited, so
-        /// errors in it are not observed here.
+        /// A new command is built on every read; it awaits the save.
         /// </summary>
-        public ICommand SaveWorkoutCmd => new Command(() => { PerformSaveWorkout(); });
+        public ICommand SaveWorkoutCmd => new Command(async () => await PerformSaveWorkout());
 
         private async Task PerformSaveWorkout()
         {
             UserDialogs.Instance.ShowLoading(Resources.Strings.please_wait);
-            await ClubFeedbackService.Instance.SaveWorkout();
-            UserDialogs.Instance.HideLoading();
+            try
+            {
+                await ClubFeedbackService.Instance.SaveWorkout();
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Alert(Resources.Strings.errorHasOccured, Resources.Strings.error);
+            }
+            finally
+            {
+                UserDialogs.Instance.HideLoading();
+            }
         }
         #endregion
 
