@@ -56,20 +56,20 @@ namespace Lannetra.UI
 
             //Token loaded - confirm validit or load user informations with token
             if (!string.IsNullOrEmpty(Context.Instance.UserAccessToken))
-                Task.Run(async () =>
+                await Task.Run(async () =>
                 {
                     await authRepository.SignInWithToken();
-                }).Wait();
+                });
 
             //Load profile informations
             if (!string.IsNullOrEmpty(Context.Instance.UserAccessToken))
-                Task.Run(async () =>
+                await Task.Run(async () =>
                 {
                     // Saving the fetched profile here lets a later offline start restore it
                     // through LoadUserProfile.
                     Context.Instance.CurrentUser = await authRepository.GetUserInformations();
                     LocalFileStorage.Instance.SaveUserProfile(Context.Instance.CurrentUser);
-                }).Wait();
+                });
 
             //Load all fit ranks in local database - so we won't need to look in api every time
             _ = Task.Run(async () =>

@@ -31,7 +31,7 @@ namespace Lannetra.Tests
         /// <summary>The app's client signed out, as a fresh install has it.</summary>
         public static void Route() => Client.DefaultRequestHeaders.Authorization = null;
 
-        class LoopbackHandler : DelegatingHandler
+        internal class LoopbackHandler : DelegatingHandler
         {
             protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {

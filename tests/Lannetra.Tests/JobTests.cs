@@ -40,7 +40,7 @@ namespace Lannetra.Tests
         }
 
         /// <summary>A new account made on the register page of a fresh install; home is shown.</summary>
-        static string SignedInNewAccount()
+        internal static string SignedInNewAccount()
         {
             SignedOut().NavToRegisterCmd.Execute(null);
             var email = NewEmail();
@@ -53,7 +53,7 @@ namespace Lannetra.Tests
         }
 
         /// <summary>The view model of the page shown, once it is <paramref name="ready"/>.</summary>
-        static T Shown<T>(Func<T, bool> ready = null) where T : class
+        internal static T Shown<T>(Func<T, bool> ready = null) where T : class
         {
             WaitFor(() => Screen.CurrentPage?.BindingContext is T shown && (ready == null || ready(shown)));
             return (T)Screen.CurrentPage.BindingContext;

@@ -5,13 +5,17 @@ using Lannetra.Core.Resources;
 using Lannetra.Core.ViewModels.Base;
 using Lannetra.Core.ViewModels.Modules.Steps;
 using Lannetra.Core.ViewModels.Modules.TrainingPlan;
+using Lannetra.Core.ViewModels.Pages;
 using Lannetra.Droid;
 using Lannetra.UI;
 using Lannetra.UI.Views.Modules.TrainingPlan;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -78,6 +82,42 @@ namespace Lannetra.Tests
             female.IsChecked = true;
 
             Assert.Equal(Gender.Female, ((PlanCreationIntroViewModel)page.BindingContext).Gender);
+        }
+
+        [Fact]
+        public void AStartWithASavedTokenLeavesTheMainThreadWhileTheProfileLoads()
+        {
+            var email = JobTests.SignedInNewAccount();
+            var shared = Context.Instance.HttpClient;
+            var slow = new HeldHandler { InnerHandler = new BackendStandIn.LoopbackHandler { InnerHandler = new HttpClientHandler() } };
+            Context.Instance.HttpClient = new HttpClient(slow);
+            try
+            {
+                // The activity starts the app on Android's main thread: its OnStart must return while the network answers.
+                var launched = Task.Run(Phone.Launch);
+                Phone.WaitFor(() => launched.IsCompleted);
+
+                slow.Answer.SetResult(true);
+                JobTests.Shown<HomePageViewModel>();
+                Assert.Equal(email, Context.Instance.CurrentUser.Email);
+            }
+            finally
+            {
+                slow.Answer.TrySetResult(true);
+                Context.Instance.HttpClient = shared;
+            }
+        }
+
+        /// <summary>A network that answers only once the test lets it.</summary>
+        class HeldHandler : DelegatingHandler
+        {
+            public readonly TaskCompletionSource<bool> Answer = new TaskCompletionSource<bool>();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                await Answer.Task;
+                return await base.SendAsync(request, cancellationToken);
+            }
         }
 
         /// <summary>The app loaded by its activity as Android creates it, with a signed-in user.</summary>
