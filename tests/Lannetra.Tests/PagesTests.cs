@@ -8,6 +8,8 @@ using Lannetra.Core.ViewModels.Modules.TrainingPlan;
 using Lannetra.Core.ViewModels.Pages;
 using Lannetra.Droid;
 using Lannetra.UI;
+using Lannetra.UI.Customs;
+using Lannetra.UI.Views.Modules.Auth;
 using Lannetra.UI.Views.Modules.TrainingPlan;
 using System;
 using System.Collections.Generic;
@@ -106,6 +108,18 @@ namespace Lannetra.Tests
                 slow.Answer.TrySetResult(true);
                 Context.Instance.HttpClient = shared;
             }
+        }
+
+        [Fact]
+        public void TheSignInPagesAppleButtonIsWhiteAndRunsItsCommandOncePerTap()
+        {
+            var apple = Descendants(new SignInView()).OfType<AppleSignInButton>().Single();
+            var runs = 0;
+            apple.Command = new Command(() => runs++);
+
+            ((IButtonController)apple).SendClicked();
+
+            Assert.Equal((Color.Black, Color.White, 1), (apple.TextColor, apple.BorderColor, runs));
         }
 
         /// <summary>A network that answers only once the test lets it.</summary>

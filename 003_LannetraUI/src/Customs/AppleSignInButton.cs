@@ -19,45 +19,51 @@ namespace Lannetra.UI.Customs
             Text = Strings.auth_apple;
             BorderWidth = 1;
 
-            // ButtonStyle is read once, while the constructor runs, so the colors reflect its
-            // value at that point.
-            switch (ButtonStyle)
+            ButtonStyle = AppleSignInButtonStyle.Black;
+        }
+
+        AppleSignInButtonStyle _buttonStyle;
+
+        /// <summary>
+        /// Setting this restyles the button, so a style given in markup or an initializer applies.
+        /// </summary>
+        public AppleSignInButtonStyle ButtonStyle
+        {
+            get => _buttonStyle;
+            set
             {
-                case AppleSignInButtonStyle.Black:
-                    {
-                        BackgroundColor = Color.Black;
-                        TextColor = Color.White;
-                        BorderColor = Color.Black;
-                        break;
-                    }
-                case AppleSignInButtonStyle.White:
-                    {
-                        BackgroundColor = Color.White;
-                        TextColor = Color.Black;
-                        BorderColor = Color.White;
-                        break;
-                    }
-                case AppleSignInButtonStyle.WhiteOutline:
-                    {
-                        BackgroundColor = Color.White;
-                        TextColor = Color.Black;
-                        BorderColor = Color.Black;
-                        break;
-                    }
+                _buttonStyle = value;
+                switch (value)
+                {
+                    case AppleSignInButtonStyle.Black:
+                        {
+                            BackgroundColor = Color.Black;
+                            TextColor = Color.White;
+                            BorderColor = Color.Black;
+                            break;
+                        }
+                    case AppleSignInButtonStyle.White:
+                        {
+                            BackgroundColor = Color.White;
+                            TextColor = Color.Black;
+                            BorderColor = Color.White;
+                            break;
+                        }
+                    case AppleSignInButtonStyle.WhiteOutline:
+                        {
+                            BackgroundColor = Color.White;
+                            TextColor = Color.Black;
+                            BorderColor = Color.Black;
+                            break;
+                        }
+                }
             }
         }
 
-        /// <summary>
-        /// Changing this after construction does not restyle the button.
-        /// </summary>
-        public AppleSignInButtonStyle ButtonStyle { get; set; }
-
         private void AppleSignInButton_Clicked(object sender, EventArgs e)
         {
-            // SignIn handlers run before Command, and both are skipped when nothing is attached.
+            // The base button has already executed Command before raising Clicked.
             SignIn?.Invoke(sender, e);
-
-            Command?.Execute(CommandParameter);
         }
 
         /// <summary>
@@ -70,7 +76,7 @@ namespace Lannetra.UI.Customs
         /// </summary>
         public void InvokeSignInEvent(object sender, EventArgs e)
         {
-            // Same order as a click, so calling this manually behaves like pressing the button.
+            // Both steps of a click, so calling this manually behaves like pressing the button.
             SignIn?.Invoke(sender, e);
 
             Command?.Execute(CommandParameter);
