@@ -45,14 +45,15 @@ namespace Lannetra.UI.Views.Modules.FreeSession
                 Task.Run(async () =>
                 {
                     // The first centring uses the cached location; this background fix then
-                    // recentres on a fresh reading, marshalled back to the main thread because map
-                    // calls must run on the UI thread.
+                    // recentres on a fresh reading, if there is one, marshalled back to the main
+                    // thread because map calls must run on the UI thread.
                     var location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Best));
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        map.MoveToRegion(new MapSpan(
-                            new Position(location.Latitude, location.Longitude), 0.01, 0.01).WithZoom(zoomLevel));
-                    });
+                    if (location != null)
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            map.MoveToRegion(new MapSpan(
+                                new Position(location.Latitude, location.Longitude), 0.01, 0.01).WithZoom(zoomLevel));
+                        });
                 });
                 
 
