@@ -123,29 +123,29 @@ namespace Lannetra.UI.Views.Modules.Activity
                             d = 0;
                             totalDuration = TimeSpan.FromSeconds(0);
                         }
+                    }
 
-                        // The final partial lap takes the fraction of the activity's total
-                        // distance (5.37 km gives 0.37 km) rather than the summed d.
-                        if (i == locationPoints.Count - 2 && d > 0)
+                    // The final partial lap takes the fraction of the activity's total
+                    // distance (5.37 km gives 0.37 km) rather than the summed d.
+                    if (i == locationPoints.Count - 2 && d > 0)
+                    {
+                        var distanceLast = service.Activity.TotalDistance - Math.Truncate(service.Activity.TotalDistance);
+
+                        var lapDTO = new LapDTO
                         {
-                            var distanceLast = service.Activity.TotalDistance - Math.Truncate(service.Activity.TotalDistance);
+                            Id = l.Count + 1,
+                            TotalDistance = distanceLast,
+                            TotalDuration = totalDuration,
+                            AverageHeartRate = unitOfTime,
+                            Pace = distanceLast > 0 ? TimeSpan.FromMinutes(totalDuration.TotalMinutes / distanceLast) : TimeSpan.Zero
+                        };
 
-                            var lapDTO = new LapDTO
-                            {
-                                Id = l.Count + 1,
-                                TotalDistance = distanceLast,
-                                TotalDuration = totalDuration,
-                                AverageHeartRate = unitOfTime,
-                                Pace = distanceLast > 0 ? TimeSpan.FromMinutes(totalDuration.TotalMinutes / distanceLast) : TimeSpan.Zero
-                            };
-
-                            if (lapDTO.TotalDistance > 0.01 && lapDTO.TotalDuration > new TimeSpan(0, 0, 2))
-                            {
-                                lapDTO.AverageSpeed = lapDTO.TotalDistance / lapDTO.TotalDuration.TotalHours;
-                            }
-
-                            l.Add(lapDTO);
+                        if (lapDTO.TotalDistance > 0.01 && lapDTO.TotalDuration > new TimeSpan(0, 0, 2))
+                        {
+                            lapDTO.AverageSpeed = lapDTO.TotalDistance / lapDTO.TotalDuration.TotalHours;
                         }
+
+                        l.Add(lapDTO);
                     }
                 }
 
