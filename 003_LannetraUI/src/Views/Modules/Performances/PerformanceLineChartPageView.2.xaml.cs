@@ -81,7 +81,8 @@ namespace Lannetra.UI.Views.Modules.Performances
             speedUnitLabel.SetBinding(VisualElement.IsVisibleProperty, "IsGraphVisible");
             speedUnitLabel.Text = "km/h";
             speedUnitLabel.SetAppThemeColor(Label.TextColorProperty, Color.DarkGray, Color.LightGray);
-            speedUnitLabel.IsVisible = Device.RuntimePlatform == Device.Android;
+            if (Device.RuntimePlatform != Device.Android)
+                speedUnitLabel.IsVisible = false;
             chartGrid.Children.Add(speedUnitLabel);
 
             var lineChart = new LineChart();
@@ -99,7 +100,8 @@ namespace Lannetra.UI.Views.Modules.Performances
             heartRateLabel.SetBinding(VisualElement.IsVisibleProperty, "IsGraphVisible");
             heartRateLabel.Text = Strings.graph_heartrate;
             heartRateLabel.SetAppThemeColor(Label.TextColorProperty, Color.DarkGray, Color.LightGray);
-            heartRateLabel.IsVisible = Device.RuntimePlatform == Device.Android;
+            if (Device.RuntimePlatform != Device.Android)
+                heartRateLabel.IsVisible = false;
             chartGrid.Children.Add(heartRateLabel);
 
             rootGrid.Children.Add(chartGrid);
