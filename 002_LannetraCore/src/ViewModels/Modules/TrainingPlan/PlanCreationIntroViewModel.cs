@@ -292,6 +292,8 @@ namespace Lannetra.Core.ViewModels.Modules.TrainingPlan
                 coachingPlanRequirements.TestAverageHeartRate = coachingPlanRequirements.TestMaximumHeartRate - 10;
             }
 
+            coachingPlanRequirements.TestDistance = 1;
+
             return null;
         }
         List<TrainingItemDTO> GenerateNewPlanItems()
