@@ -75,13 +75,12 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
                 };
 
                 var token = await authRepository.RegisterGoogle(registerBody);
-                // An empty token means the server rejected the Google account; IsBusy is reset here
-                // because this path can run from the event after SignInWithGoogle has already
-                // returned.
+                // An empty token means the server rejected the Google account; IsBusy is reset in
+                // the finally below because this path can run from the event after SignInWithGoogle
+                // has already returned.
                 if (string.IsNullOrEmpty(token))
                 {
                     UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
-                    IsBusy = false;
                     return;
                 }
 
@@ -149,8 +148,6 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
                         Message = Strings.errorHasOccured,
                         OkText = Strings.okText
                     });
-
-                    IsBusy = false;
                     return;
                 }
 
@@ -158,8 +155,6 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
                 if(string.IsNullOrEmpty(token))
                 {
                     UserDialogs.Instance.Alert(Strings.error, Strings.error);
-
-                    IsBusy = false;
                     return;
                 }
 
@@ -195,14 +190,12 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
                 // A cancelled or failed Facebook login ends quietly, without an alert.
                 if(fbLoginResponse.Status != FacebookActionStatus.Completed)
                 {
-                    IsBusy = false;
                     return;
                 }
 
                 var userDataResponse = await CrossFacebookClient.Current.RequestUserDataAsync(new string[] { "email" }, new string[] { "email" }, FacebookPermissionType.Read);
                 if(userDataResponse.Status != FacebookActionStatus.Completed)
                 {
-                    IsBusy = false;
                     return;
                 }
 
@@ -227,7 +220,6 @@ namespace Lannetra.Core.ViewModels.Modules.Auth
                     if(string.IsNullOrEmpty(facebookLoginToken))
                     {
                         UserDialogs.Instance.Alert(Strings.errorHasOccured, Strings.error);
-                        IsBusy = false;
                         return;
                     }
                 }
